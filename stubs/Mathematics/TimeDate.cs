@@ -16,3 +16,18 @@ namespace Solribex.Mathematics.Model.TimeDate
         public override string ToString() => ToDateTime().ToString("yyyy-MM-dd");
     }
 }
+
+namespace Solribex.Mathematics.Model.TimeDate
+{
+    public readonly record struct Ano(int Value);
+
+    /// <summary>An instant, as milliseconds since 2000-01-01.</summary>
+    public readonly record struct SolribexEpochTime(long Milissegundos)
+    {
+        private static readonly DateTime Epoch = new(2000, 1, 1);
+
+        public Ano Year => new(ToDateTime().Year);
+
+        public DateTime ToDateTime() => Epoch.AddMilliseconds(Milissegundos);
+    }
+}
