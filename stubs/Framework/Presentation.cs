@@ -34,6 +34,9 @@ namespace Solribex.Presentation.View
 
         public IPresentationModel? Top { get { lock (stack) return stack.Count == 0 ? null : stack[^1].Model; } }
 
+        /// <summary>Raised when a screen is pushed, before its model starts, so a host can bind to it.</summary>
+        public event Action<IPresentationModel>? Pushing;
+
         public async Task<TOutput> PushAsync<TModel, TInput, TOutput>(PresenterBase<TModel, TInput, TOutput> presenter, TInput input)
             where TModel : PresentationModelBase<TInput, TOutput>
             => (TOutput)(await PushModelAsync(presenter.Model, input) ?? default(TOutput))!;
@@ -55,6 +58,7 @@ namespace Solribex.Presentation.View
         {
             var result = new TaskCompletionSource<object?>(TaskCreationOptions.RunContinuationsAsynchronously);
             lock (stack) stack.Add((model, result));
+            Pushing?.Invoke(model);
             await model.Start(input);
             return await result.Task;
         }

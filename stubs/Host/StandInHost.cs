@@ -13,7 +13,8 @@ namespace Solribex.StandIn
 {
     public static class StandInHost
     {
-        public static ServiceProvider Build(ImmutableContainerBuilder module, SerialPortFactory? serialPorts = null)
+        /// <summary>Builds the container; a test may give its own serial ports and seed data (JSON text).</summary>
+        public static ServiceProvider Build(ImmutableContainerBuilder module, SerialPortFactory? serialPorts = null, string? seed = null)
         {
             var services = new ServiceCollection();
             module.RegisterInto(services);
@@ -22,7 +23,7 @@ namespace Solribex.StandIn
             services.AddSingleton(ui);
             services.AddSingleton<SynchronizationContext>(ui);
             services.AddSingleton(bus);
-            services.AddSingleton(new StandInBackEnd(bus, StandInBackEnd.LoadSeed()));
+            services.AddSingleton(new StandInBackEnd(bus, seed == null ? StandInBackEnd.LoadSeed() : System.Text.Json.JsonDocument.Parse(seed).RootElement.Clone()));
             services.AddSingleton<NavigationController>();
             services.AddSingleton<MessageDialog>();
             services.AddSingleton(serialPorts ?? new SerialPortFactory());
