@@ -27,16 +27,7 @@ namespace Solribex.Mathematics.Model.Geographic
     {
         private readonly (double X, double Y)[] vertices;
 
-        internal PolygonUtm2D(int zone, bool north, (double X, double Y)[] vertices)
-        {
-            Zone = zone;
-            North = north;
-            this.vertices = vertices;
-        }
-
-        public int Zone { get; }
-
-        public bool North { get; }
+        internal PolygonUtm2D((double X, double Y)[] vertices) => this.vertices = vertices;
 
         /// <summary>The enclosed area (shoelace formula), whatever the direction of the points.</summary>
         public SquareMetre Area()
@@ -69,7 +60,7 @@ namespace Solribex.Mathematics.Model.Geographic
             var transform = new CoordinateTransformationFactory().CreateFromCoordinateSystems(
                 GeographicCoordinateSystem.WGS84, ProjectedCoordinateSystem.WGS84_UTM(zone, north)).MathTransform;
             var vertices = points.Select(p => transform.Transform(p.Longitude, p.Latitude)).ToArray();
-            return new PolygonUtm2D(zone, north, vertices);
+            return new PolygonUtm2D(vertices);
         }
     }
 }

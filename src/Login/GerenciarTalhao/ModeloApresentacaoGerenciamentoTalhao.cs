@@ -808,6 +808,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
             // before setting bound popup properties and raising ShowMessageEvent.
             await ContextSwitcher.SwitchTo(synchronizationContext);
             await ShowMessage("Talhão excluído com sucesso.").WithSync();
+            await ObterTalhoes().WithSync();
         }
         
         /// <summary>

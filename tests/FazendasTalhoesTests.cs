@@ -1,0 +1,276 @@
+using System.Globalization;
+using Solribex.Framework.Aplicacao.Messaging;
+using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.GerenciarFazenda;
+using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.GerenciarTalhao;
+using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
+using Solribex.Maquina.Mensagens.ModuloCapacidade.Fazendas;
+using Solribex.Maquina.Mensagens.ModuloCapacidade.Fazendas.Dados;
+using Solribex.Maquina.Mensagens.ModuloCapacidade.Fazendas.Eventos;
+using Solribex.Maquina.Mensagens.ModuloCapacidade.Talhoes;
+using Solribex.Maquina.Mensagens.ModuloCapacidade.Talhoes.Dados;
+using Solribex.Mathematics.Model.Dimensions.Area;
+using Solribex.Mathematics.Model.Geographic;
+
+namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Tests;
+
+public class FazendasTalhoesTests
+{
+    /// <summary>0.01° by 0.01° at 22° S, 47° W (about 114 ha).</summary>
+    private static readonly GeoPolygon2D Quadra = new([new(-22.0, -47.0), new(-22.0, -46.99), new(-22.01, -46.99), new(-22.01, -47.0)]);
+
+    private static T Topo<T>(Harness host) => Assert.IsType<T>(host.Navegacao.Top);
+
+    private static T Enviar<T>(Harness host, Message<T> mensagem) => host.Ui.Run(host.Bus.Send(mensagem), TimeSpan.FromSeconds(5));
+
+    private static IdentidadeDispositivo Dispositivo(Harness host)
+        => host.Ui.Run(host.Resolver<ModeloApresentacaoConfig>().InformacoesDispositivo(), TimeSpan.FromSeconds(5)).Identidade;
+
+    /// <summary>Registers a farm through ComandoNovo of the farm list, as a user does.</summary>
+    private static void NovaFazenda(Harness host, ModeloApresentacaoGerenciamentoFazenda lista, string nome, string hectares)
+    {
+        host.Executar(lista.ComandoNovo);
+        var cadastro = Topo<ModeloApresentacaoCadastroFazenda>(host);
+        cadastro.Nome = nome;
+        cadastro.Hectares = hectares;
+        host.Executar(cadastro.ComandoSalvar);
+    }
+
+    private static Fazenda[] Fazendas(Harness host)
+        => Enviar(host, new ObterTodasFazendas(Dispositivo(host), 0, 100)).Value.Itens;
+
+    /// <summary>Registers a field of the farm through the back end and lets its event reach the screens.</summary>
+    private static void NovoTalhao(Harness host, IdentidadeFazenda fazenda, string nome)
+    {
+        Assert.Equal(AvisosTalhao.Executado, Enviar(host, new CadastrarTalhao(Dispositivo(host),
+            new Talhao(new IdentidadeTalhao(fazenda, 0), nome, "Milho", new Hectare(10), Quadra, GeoPolyLine2D.Zero))));
+        host.Bombear();
+    }
+
+    [Fact]
+    public void GerenciamentoDeFazendasListaPesquisaOrdenaPaginaExcluiESeleciona()
+    {
+        using var host = new Harness();
+        host.Login();
+        var (lista, resultado) = host.Abrir<ModeloApresentacaoGerenciamentoFazenda>();
+        foreach (var nome in new[] { "Cedro", "Aroeira", "Jatobá", "Ipê", "Buriti", "Pequi", "Angico" })
+            NovaFazenda(host, lista, "Fazenda " + nome, "50");
+        Assert.Same(lista, host.Navegacao.Top);
+
+        // The farm just registered comes first, on page 1 of ceil(7 / 6) = 2.
+        Assert.Equal(["Fazenda Angico", "Fazenda Cedro", "Fazenda Aroeira", "Fazenda Jatobá", "Fazenda Ipê", "Fazenda Buriti"], lista.Fazendas.Select(f => f.Nome));
+        Assert.Equal((1, 2, "Página 01 de 02"), (lista.PaginaAtual, lista.TotalPaginas, lista.TextoPaginacao));
+
+        host.Executar(lista.ComandoOrdenarAlfabeticamente);
+        Assert.Equal("Fazenda Pequi", lista.Fazendas[0].Nome);
+        host.Executar(lista.ComandoUltimaPage);
+        Assert.Equal(["Fazenda Angico"], lista.Fazendas.Select(f => f.Nome));
+        host.Executar(lista.ComandoProximaPage);
+        Assert.Equal(2, lista.PaginaAtual);
+
+        // A search that leaves one page moves back to it.
+        lista.TextoBusca = "ip";
+        Assert.Equal((1, 1), (lista.PaginaAtual, lista.TotalPaginas));
+        Assert.Equal(["Fazenda Ipê"], lista.Fazendas.Select(f => f.Nome));
+
+        host.Executar(lista.ComandoExcluir, lista.Fazendas[0]);
+        Assert.Equal("Fazenda excluída com sucesso!", lista.PopupMensagem);
+        Assert.False(lista.HasFazendas);
+        Assert.Equal(6, Fazendas(host).Length);
+
+        lista.TextoBusca = string.Empty;
+        lista.FazendaSelecionada = lista.Fazendas.First(f => f.Nome == "Fazenda Buriti");
+        host.Executar(lista.ComandoSelecionar);
+        var escolhida = Assert.IsType<Fazenda>(resultado.Result);
+        Assert.Equal(("Fazenda Buriti", 50d), (escolhida.Nome, escolhida.Tamanho.Value));
+        Assert.Null(host.Navegacao.Top);
+    }
+
+    [Fact]
+    public void CadastroDeFazendaRecusaNomeCurtoCadastraEAlteraAFazendaCarregada()
+    {
+        using var host = new Harness();
+        host.Login();
+        var (lista, _) = host.Abrir<ModeloApresentacaoGerenciamentoFazenda>();
+        host.Executar(lista.ComandoNovo);
+        var cadastro = Topo<ModeloApresentacaoCadastroFazenda>(host);
+        Assert.Equal("Nova Fazenda", cadastro.TituloCadastro);
+
+        cadastro.Nome = "Fa";
+        cadastro.Hectares = "120";
+        Assert.False(cadastro.BotaoSalvarHabilitado);
+        host.Executar(cadastro.ComandoSalvar);
+        Assert.Equal(("Validação de dados", "Informe o nome da Fazenda (min. 3 letras)."), (cadastro.PopupTitle, cadastro.PopupMensagem));
+        Assert.Same(cadastro, host.Navegacao.Top);
+
+        cadastro.Nome = "Fazenda Primavera";
+        cadastro.Hectares = "0";
+        Assert.False(cadastro.BotaoSalvarHabilitado);
+        host.Executar(cadastro.ComandoSalvar);
+        Assert.Equal("Informe os Hectares, valor deve ser maior do que 0.", cadastro.PopupMensagem);
+        Assert.Empty(Fazendas(host));
+
+        cadastro.Hectares = "120";
+        Assert.True(cadastro.BotaoSalvarHabilitado);
+        host.Executar(cadastro.ComandoSalvar);
+        Assert.Same(lista, host.Navegacao.Top);
+        var fazenda = Assert.Single(Fazendas(host));
+        Assert.Equal((7, 1, "Fazenda Primavera", 120d), (fazenda.Identidade.IdentidadeCliente.Valor, fazenda.Identidade.Numero, fazenda.Nome, fazenda.Tamanho.Value));
+
+        host.Executar(lista.ComandoEditar, lista.Fazendas[0]);
+        var edicao = Topo<ModeloApresentacaoCadastroFazenda>(host);
+        Assert.Equal(("Editar Fazenda", "Fazenda Primavera", 120d), (edicao.TituloCadastro, edicao.Nome, double.Parse(edicao.Hectares, CultureInfo.DefaultThreadCurrentCulture)));
+        edicao.Nome = "Fazenda Primavera II";
+        host.Executar(edicao.ComandoSalvar);
+        Assert.Same(lista, host.Navegacao.Top);
+        Assert.Equal(fazenda with { Nome = "Fazenda Primavera II" }, Assert.Single(Fazendas(host)));
+        Assert.Equal("Fazenda Primavera II", lista.Fazendas[0].Nome);
+    }
+
+    [Fact]
+    public void GerenciamentoDeTalhoesFiltraPorFazendaExcluiESeleciona()
+    {
+        using var host = new Harness();
+        host.Login();
+        var (fazendas, _) = host.Abrir<ModeloApresentacaoGerenciamentoFazenda>();
+        NovaFazenda(host, fazendas, "Fazenda Norte", "100");
+        NovaFazenda(host, fazendas, "Fazenda Sul", "100");
+        var (norte, sul) = (Fazendas(host)[0].Identidade, Fazendas(host)[1].Identidade);
+        NovoTalhao(host, norte, "Talhão A");
+        NovoTalhao(host, sul, "Talhão B");
+        NovoTalhao(host, norte, "Talhão C");
+        host.Executar(fazendas.ComandoVoltar);
+
+        var (todos, _) = host.Abrir<ModeloApresentacaoGerenciamentoTalhao>();
+        Assert.Equal(["Talhão A", "Talhão B", "Talhão C"], todos.ListaTalhoes.Select(t => t.Nome));
+        Assert.Equal(["Fazenda Norte", "Fazenda Sul", "Fazenda Norte"], todos.ListaTalhoes.Select(t => t.Fazenda));
+        Assert.Equal(["Selecione a Fazenda", "Fazenda Norte", "Fazenda Sul"], todos.Fazendas.Select(f => f.Nome));
+        host.Executar(todos.ComandoVoltar);
+
+        var (lista, resultado) = host.Abrir<ModeloApresentacaoGerenciamentoTalhao>(norte);
+        Assert.Equal(["Talhão A", "Talhão C"], lista.ListaTalhoes.Select(t => t.Nome));
+        Assert.Equal(2, lista.ListaTalhoes[1].IdentidadeTalhao.Numero);
+        host.Executar(lista.ComandoOrdenarAlfabeticamente);
+        Assert.Equal(["Talhão C", "Talhão A"], lista.ListaTalhoes.Select(t => t.Nome));
+
+        _ = lista.ExcluirTalhao(lista.ListaTalhoes[0]);
+        host.Bombear();
+        Assert.Equal("Talhão excluído com sucesso.", lista.PopupMensagem);
+        Assert.Equal(2, Enviar(host, new ObterTodosTalhoes(Dispositivo(host), 0, 100)).Value.Total);
+
+        lista.TalhaoSelecionado = Assert.Single(lista.ListaTalhoes);
+        host.Executar(lista.ComandoSelecionar);
+        var talhao = Assert.IsType<Talhao>(resultado.Result);
+        Assert.Equal((norte, 1, "Talhão A"), (talhao.Identidade.IdentidadeFazenda, talhao.Identidade.Numero, talhao.Nome));
+    }
+
+    [Fact]
+    public void CadastroDeTalhaoCalculaHectaresDoContornoSalvaEEdita()
+    {
+        using var host = new Harness();
+        host.Login();
+        var (fazendas, _) = host.Abrir<ModeloApresentacaoGerenciamentoFazenda>();
+        NovaFazenda(host, fazendas, "Fazenda Norte", "100");
+        host.Executar(fazendas.ComandoVoltar);
+        var (lista, _) = host.Abrir<ModeloApresentacaoGerenciamentoTalhao>();
+
+        host.Executar(lista.ComandoNovo);
+        var cadastro = Topo<ModeloApresentacaoCadastroTalhao>(host);
+        Assert.Equal(("Novo Talhão", "Fazenda Norte"), (cadastro.TituloCadastro, cadastro.ListaFazenda.Single().Nome));
+        cadastro.RegistroTalhao.Nome = "Talhão Sede";
+        cadastro.RegistroTalhao.Descricao = "Soja";
+        host.Executar(cadastro.ComandoSalvar);
+        Assert.Equal("Selecione a Fazenda", cadastro.PopupMensagem);
+
+        host.Executar(cadastro.ComandoCarregarArquivos);
+        Assert.Equal("Arquivo de Contorno não foi carregado.", cadastro.PopupMensagem);
+        cadastro.FazendaSelecionada = cadastro.ListaFazenda[0];
+        cadastro.NomeArquivoShape = "sede.shp";
+        cadastro.GeoPoligonos = [Quadra];
+        host.Executar(cadastro.ComandoCarregarArquivos);
+        Assert.Equal(114.37, double.Parse(cadastro.Hectares, CultureInfo.DefaultThreadCurrentCulture), 1);
+        Assert.True(cadastro.ArquivoValido && cadastro.BotaoSalvarHabilitado);
+        Assert.Equal("sede.shp", cadastro.ArquivoContorno);
+
+        host.Executar(cadastro.ComandoLimpar);
+        Assert.Null(cadastro.Contorno);
+        Assert.Equal(("", false, "Selecione o arquivo"), (cadastro.Hectares, cadastro.ArquivoValido, cadastro.ArquivoContorno));
+        cadastro.ValidarCampos();
+        Assert.False(cadastro.BotaoSalvarHabilitado);
+        host.Executar(cadastro.ComandoCarregarArquivos);
+
+        host.Executar(cadastro.ComandoSalvar);
+        Assert.Equal(("Cadastro Talhão", "Cadastro realizado com sucesso", true), (cadastro.PopupTitle, cadastro.PopupMensagem, cadastro.PopupExecuteGoBack));
+        host.Executar(cadastro.ComandoVoltar);
+        var item = Assert.Single(lista.ListaTalhoes);
+        Assert.Equal(("Talhão Sede", "Soja", "Fazenda Norte"), (item.Nome, item.Cultura, item.Fazenda));
+        var salvo = Enviar(host, new ConsultarTalhao(item.IdentidadeTalhao)).Value.Registro;
+        Assert.Equal(Quadra, salvo.Contorno);
+
+        lista.TalhaoSelecionado = item;
+        host.Executar(lista.ComandoEditar);
+        var edicao = Topo<ModeloApresentacaoCadastroTalhao>(host);
+        Assert.Equal(("Editar Talhão", "Talhão Sede"), (edicao.TituloCadastro, edicao.RegistroTalhao.Nome));
+        Assert.Equal("Fazenda Norte", edicao.FazendaSelecionada.Nome);
+        edicao.RegistroTalhao.Nome = "Talhão Sede Nova";
+        edicao.GeoPoligonos = [Quadra];
+        host.Executar(edicao.ComandoCarregarArquivos);
+        host.Executar(edicao.ComandoSalvar);
+        Assert.Equal("Alteração realizada com sucesso", edicao.PopupMensagem);
+        Assert.Equal(salvo.DataCriacao, Enviar(host, new ConsultarTalhao(item.IdentidadeTalhao)).Value.Registro.DataCriacao);
+        Assert.Equal("Talhão Sede Nova", Assert.Single(lista.ListaTalhoes).Nome);
+        // Editar awaits the registration screen until it pops.
+        host.Executar(edicao.ComandoVoltar);
+        Assert.Same(lista, host.Navegacao.Top);
+    }
+
+    [Fact]
+    public void NumerosLivresAvisosDeNaoEncontradoEEventosSoAposSucesso()
+    {
+        using var host = new Harness();
+        var eventos = new List<string>();
+        host.Bus.RegisterEventHandler<EventMessage>((e, _) => { eventos.Add(e.GetType().Name); return Task.CompletedTask; });
+        var cliente = new Solribex.Dominio.Mensagens.ModuloCapacidade.Dados.IdentidadeCliente(7);
+        var fazenda = new Fazenda(new IdentidadeFazenda(cliente, 0), "Fazenda X", new Hectare(1), null);
+        Assert.Equal(AvisosFazenda.DispositivoNaoEncontrado, Enviar(host, new CadastrarFazenda(new IdentidadeDispositivo(5), fazenda)));
+
+        host.Login();
+        host.Bombear();
+        eventos.Clear();
+        var eu = Dispositivo(host);
+        foreach (var _ in Enumerable.Range(0, 3)) Enviar(host, new CadastrarFazenda(eu, fazenda));
+        Assert.Equal(AvisosFazenda.Nenhum, Enviar(host, new DescadastrarFazenda(eu, new IdentidadeFazenda(cliente, 2))));
+        Enviar(host, new CadastrarFazenda(eu, fazenda));
+        Assert.Equal([1, 3, 4], Fazendas(host).Select(f => f.Identidade.Numero));
+
+        var pagina = Enviar(host, new ObterTodasFazendasPorCliente(eu, cliente, 1, 1)).Value;
+        Assert.Equal((3, 1, 3), (pagina.Itens.Single().Identidade.Numero, pagina.Inicio, pagina.Total));
+        Assert.Empty(Enviar(host, new ObterTodasFazendasPorCliente(eu, new(8), 0, 100)).Value.Itens);
+
+        var inexistente = new IdentidadeFazenda(cliente, 2);
+        Assert.Equal(AvisosFazenda.NenhumaFazendaExistente, Enviar(host, new ObterFazenda(eu, inexistente)).Error);
+        Assert.Equal(AvisosFazenda.NenhumaFazendaExistente, Enviar(host, new AlterarFazenda(eu, fazenda with { Identidade = inexistente })));
+        Assert.Equal(AvisosFazenda.NenhumaFazendaExistente, Enviar(host, new DescadastrarFazenda(eu, inexistente)));
+        var talhao = new Talhao(new IdentidadeTalhao(inexistente, 0), "T", "T", new Hectare(1), null, null);
+        Assert.Equal(AvisosTalhao.FazendaNaoEncontrada, Enviar(host, new CadastrarTalhao(eu, talhao)));
+        Assert.Equal(AvisosTalhao.TalhaoNaoEncontrado, Enviar(host, new AlterarTalhao(eu, talhao)));
+        Assert.Equal(AvisosTalhao.TalhaoNaoEncontrado, Enviar(host, new DescadastrarTalhao(eu, talhao.Identidade)));
+        Assert.Equal(AvisosTalhao.TalhaoNaoEncontrado, Enviar(host, new ObterTalhao(eu, talhao.Identidade)).Error);
+        Assert.True(Enviar(host, new ConsultarTalhao(talhao.Identidade)).IsFailure);
+
+        var consulta = Enviar(host, new ConsultarFazendas("x", new(2, 2))).Value;
+        Assert.Equal((1, 3), (consulta.Registros.Length, consulta.TotalRegistros));
+        host.Bombear();
+        Assert.Equal([nameof(FazendaCadastrada), nameof(FazendaCadastrada), nameof(FazendaCadastrada), nameof(FazendaDescadastrada), nameof(FazendaCadastrada)], eventos);
+    }
+
+    [Fact]
+    public void AreaDoContornoEmHectaresPelaProjecaoUtm()
+    {
+        // 0.01° by 0.01° on the equator and on zone 23's central meridian (45° W): 1105.7 m by
+        // 1113.2 m on the ellipsoid, times the UTM scale 0.9996 squared, is 122.99 ha.
+        GeoPoint2D[] pontos = [new(0, -45.005), new(0, -44.995), new(0.01, -44.995), new(0.01, -45.005)];
+        var utm = UtmConversions.ToUtm(new GeoPolygon2D(pontos));
+        Assert.Equal(122.99, Conversion.ToHectare(utm.Area()).Value, 1);
+        Assert.Equal(utm.Area(), UtmConversions.ToUtm(new GeoPolygon2D([.. pontos.Reverse()])).Area());
+    }
+}
