@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.ConfiguracaoAplicativo;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao;
-using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloControlador.DispositivosControlando;
-using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloControlador.DispositivosControlando.ModuloFertil;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloFertil.DispositivosControlando;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloFertil.TiposControlador;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloIrrigacaoDeMudas.DispositivosControlando;

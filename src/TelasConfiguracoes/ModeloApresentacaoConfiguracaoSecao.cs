@@ -11,7 +11,6 @@ using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Utils;
 using System.Collections.ObjectModel;
 using Solribex.Mathematics.Model.Dimensions.Length;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao;
-using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloControlador.TiposControlador;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloFertil.DispositivosControlando;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloFertil.TiposControlador;
 using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloPulverizacao.DispositivosControlando;

@@ -17,7 +17,7 @@ public class ConfigSecao : INotifyPropertyChanged
 
     public ConfigSecao(int numSecao, double larguraSecao)
     {
-        NumSecao = numSecao > 14 ? numSecao : 14;
+        NumSecao = numSecao < 14 ? numSecao : 14;
         // Values from 0 to 9 get a leading zero, so 7 shows as "07". Values 10 and above, and
         // negatives, use current-culture formatting, so 12 shows as "12" and -3 as "-3".
         NumSecaoString = numSecao is < 10 and >= 0 ? string.Concat("0", numSecao) : numSecao.ToString(System.Globalization.CultureInfo.CurrentCulture);
