@@ -17,6 +17,7 @@ namespace Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo.Dad
 {
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Aplicativos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.ConfiguracaoAplicativos.Dados;
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
 
     /// <summary>An application as installed on a device.</summary>
@@ -35,6 +36,7 @@ namespace Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo.Dad
 namespace Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo
 {
     using Solribex.Framework.Aplicacao.Messaging;
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo.Dados;
 
@@ -72,15 +74,15 @@ namespace Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Aplic
 {
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Aplicativos.Dados;
 
-    /// <summary>The identities of the work modules' applications.</summary>
+    /// <summary>The identities of the work modules' applications (the host logs in as the vehicle application, 1).</summary>
     public static class FabricaIdentidadeAplicativo
     {
-        public static IdentidadeAplicativo Fertilizacao { get; } = new(1);
-        public static IdentidadeAplicativo Pulverizacao { get; } = new(2);
-        public static IdentidadeAplicativo Silvicultura { get; } = new(3);
-        public static IdentidadeAplicativo Sprayer { get; } = new(4);
-        public static IdentidadeAplicativo Spreader { get; } = new(5);
-        public static IdentidadeAplicativo Veiculo { get; } = new(6);
+        public static IdentidadeAplicativo Veiculo { get; } = new(1);
+        public static IdentidadeAplicativo Fertilizacao { get; } = new(2);
+        public static IdentidadeAplicativo Pulverizacao { get; } = new(3);
+        public static IdentidadeAplicativo Silvicultura { get; } = new(4);
+        public static IdentidadeAplicativo Sprayer { get; } = new(5);
+        public static IdentidadeAplicativo Spreader { get; } = new(6);
         public static IdentidadeAplicativo ColheitaFlorestal { get; } = new(7);
     }
 }
@@ -91,6 +93,7 @@ namespace Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Dispo
     using Solribex.Framework.Aplicacao.Messaging;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Aplicativos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.ConfiguracaoAplicativos.Dados;
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo.Dados;
@@ -210,6 +213,7 @@ namespace Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloFertilizac
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Aplicativos;
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosAplicativo;
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloFertilizacao.Aplicativos;
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 
@@ -229,6 +233,7 @@ namespace Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloPulverizac
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Aplicativos;
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosAplicativo;
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloPulverizacao.Aplicativos;
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 
@@ -248,6 +253,7 @@ namespace Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSilvicultu
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Aplicativos;
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosAplicativo;
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSilvicultura.Aplicativos;
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 
@@ -267,6 +273,7 @@ namespace Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSprayer.Di
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Aplicativos;
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosAplicativo;
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSprayer.Aplicativos;
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 
@@ -286,6 +293,7 @@ namespace Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSpreader.D
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Aplicativos;
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosAplicativo;
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSpreader.Aplicativos;
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 
@@ -305,6 +313,7 @@ namespace Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloVeiculo.Di
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Aplicativos;
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosAplicativo;
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloVeiculo.Aplicativos;
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 
@@ -324,6 +333,7 @@ namespace Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloColheitaFl
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Aplicativos;
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosAplicativo;
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloColheitaFlorestal.Aplicativos;
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 

@@ -18,6 +18,7 @@ namespace Solribex.Maquina.Mensagens.ModuloControlador.TiposControlador.Dados
 
 namespace Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados
 {
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloControlador.TiposControlador.Dados;
     using Solribex.Maquina.Mensagens.ModuloEmbarcado.Componentes.Dados;
@@ -45,6 +46,7 @@ namespace Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.D
 namespace Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando
 {
     using Solribex.Framework.Aplicacao.Messaging;
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados;
     using Solribex.Maquina.Mensagens.ModuloControlador.TiposAplicacao.Dados;
@@ -163,6 +165,7 @@ namespace Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloFertil.Di
     using Solribex.Framework.Aplicacao.Messaging;
     using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao;
     using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloFertil.TiposControlador;
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando;
     using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados;
@@ -189,6 +192,7 @@ namespace Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.D
     using Solribex.Framework.Aplicacao.Messaging;
     using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao;
     using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.TiposControlador;
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando;
     using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados;
@@ -215,6 +219,7 @@ namespace Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloPulveriza
     using Solribex.Framework.Aplicacao.Messaging;
     using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao;
     using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloPulverizacao.TiposControlador;
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando;
     using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados;
@@ -241,6 +246,7 @@ namespace Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicult
     using Solribex.Framework.Aplicacao.Messaging;
     using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao;
     using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.TiposControlador;
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando;
     using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados;
@@ -267,6 +273,7 @@ namespace Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloIrrigacao
     using Solribex.Framework.Aplicacao.Messaging;
     using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao;
     using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloIrrigacaoDeMudas.TiposControlador;
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando;
     using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados;

@@ -38,6 +38,7 @@ namespace Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.Sensores
 {
     using Solribex.Framework.Aplicacao.Messaging;
     using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicao.Dados;
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloEmbarcado.Componentes.Dados;
 
@@ -87,6 +88,7 @@ namespace Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.Sensores
 {
     using Solribex.Framework.Aplicacao.Messaging;
     using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicaoPreciso.Dados;
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloEmbarcado.Componentes.Dados;
 
