@@ -31,6 +31,16 @@ public class EletronicaTests
         host.Bombear();
     }
 
+    /// <summary>Opens the links screen and waits for its port list, which is read off the UI thread.</summary>
+    private static ModeloApresentacaoProtocoloLocal AbrirProtocolo(Harness host)
+    {
+        var (tela, _) = host.Abrir<ModeloApresentacaoProtocoloLocal>();
+        var limite = DateTime.UtcNow + Tempo;
+        while (tela.ConsoleMessages?.StartsWith("Portas Atualizadas") != true && DateTime.UtcNow < limite)
+            host.Bombear();
+        return tela;
+    }
+
     private static T Enviar<T>(Harness host, Message<T> mensagem) => host.Ui.Run(host.Bus.Send(mensagem), Tempo);
 
     // Job 20: the serial links screen.
@@ -39,7 +49,7 @@ public class EletronicaTests
     {
         using var host = new Harness();
         var dispositivo = Entrar(host);
-        var (tela, _) = host.Abrir<ModeloApresentacaoProtocoloLocal>();
+        var tela = AbrirProtocolo(host);
         Assert.Equal(["/dev/ttyTEST0", "/dev/ttyTEST1", "/dev/ttyTEST2"], tela.Ports);
         Assert.Equal("Portas Atualizadas\n", tela.ConsoleMessages);
         Assert.Equal(115200u, tela.BaudrateSelecionado);
@@ -62,7 +72,7 @@ public class EletronicaTests
         Assert.Empty(Enviar(host, new ObterTodasTrcBotao(dispositivo)).Value);
 
         // The device record keeps the link's port, and the screen chooses it again next time.
-        var (outra, _) = host.Abrir<ModeloApresentacaoProtocoloLocal>();
+        var outra = AbrirProtocolo(host);
         Assert.Equal("/dev/ttyTEST2", outra.PortaSelecionada1);
         Assert.Equal(string.Empty, outra.PortaSelecionada2);
     }
@@ -215,7 +225,7 @@ public class EletronicaTests
     {
         using var host = new Harness();
         Entrar(host);
-        var (tela, _) = host.Abrir<ModeloApresentacaoProtocoloLocal>();
+        var tela = AbrirProtocolo(host);
         host.Executar(tela.ComandoAbrir3);
         Assert.Equal((PortaStatus.Nenhum, PortaStatus.Nenhum, PortaStatus.Fechada), (tela.PortaDispositivo, tela.PortaElectronica1, tela.PortaElectronica2));
 
