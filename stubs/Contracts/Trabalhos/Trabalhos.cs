@@ -3,6 +3,7 @@
 // date range, the command that registers a job and the event that follows it.
 using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
 using Solribex.Framework.Aplicacao.Messaging;
+using Solribex.Framework.Modelo.Consulta;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Talhoes.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos.Dados;
@@ -36,9 +37,6 @@ namespace Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos.Dados
         IdentidadeTalhao IdentidadeTalhao,
         IdentidadePlanejamento IdentidadePlanejamento,
         SolribexEpochDate Data);
-
-    /// <summary>One page of jobs.</summary>
-    public sealed record ListaTrabalhos(IReadOnlyList<Trabalho> Itens);
 }
 
 namespace Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos
@@ -46,6 +44,7 @@ namespace Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos
     public enum AvisosTrabalho
     {
         Nenhum = 0,
+        DispositivoNaoEncontrado,
         PlanejamentoInexistente,
         TalhaoInexistente,
         NomeInvalido
@@ -63,7 +62,7 @@ namespace Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos
         SolribexEpochDate dataFinal,
         int inicio,
         int quantidade,
-        bool decrescente) : Message<Result<ListaTrabalhos, AvisosTrabalho>>
+        bool decrescente) : Message<Result<ResultadoPaginado<Trabalho>, AvisosTrabalho>>
     {
         public IdentidadeDispositivo Solicitante { get; } = solicitante;
         public IdentidadePlanejamento IdentidadePlanejamento { get; } = identidadePlanejamento;
