@@ -1,3 +1,4 @@
+using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Models;
 using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfiguracoes;

@@ -1,3 +1,4 @@
+using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
 using System.ComponentModel;
 using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.ConfiguracaoAplicativo;
 using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.DependencyInversion;

@@ -82,6 +82,25 @@ namespace Solribex
     }
 }
 
+namespace Solribex.Framework.Aplicacao
+{
+    public static class CollectionExtensions
+    {
+        /// <summary>The first item that matches, if any.</summary>
+        public static bool TryGetFirst<T>(this IEnumerable<T> source, Func<T, bool> predicate, out T? item)
+        {
+            foreach (var candidate in source)
+                if (predicate(candidate))
+                {
+                    item = candidate;
+                    return true;
+                }
+            item = default;
+            return false;
+        }
+    }
+}
+
 namespace Solribex.Framework.Infraestrutura.Native
 {
     public class SerialPortFactory

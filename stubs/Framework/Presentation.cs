@@ -63,13 +63,19 @@ namespace Solribex.Presentation.View
             return await result.Task;
         }
 
-        public Task PopAsync(IPresentationModel model) => PopAsync<object?>(model, null);
+        public Task<bool> PopAsync(IPresentationModel model) => PopAsync(model, null);
 
-        public async Task PopAsync<TOutput>(IPresentationModel model, TOutput result)
+        /// <summary>Pops a screen whose output is Void, naming its input type.</summary>
+        public Task<bool> PopAsync<TInput>(PresentationModelBase<TInput, Unit> model) => PopAsync(model, null);
+
+        public Task<bool> PopAsync<TOutput>(IPresentationModel model, TOutput result) => PopAsync(model, (object?)result);
+
+        /// <summary>Ends the screen's run and completes its push with the result; false when the screen is not open.</summary>
+        public async Task<bool> PopAsync(IPresentationModel model, object? result)
         {
             int index;
             lock (stack) index = stack.FindIndex(e => ReferenceEquals(e.Model, model));
-            if (index < 0) return;
+            if (index < 0) return false;
             await model.Finish();
             TaskCompletionSource<object?> completion;
             lock (stack)
@@ -79,6 +85,7 @@ namespace Solribex.Presentation.View
             }
             model.Dispose();
             completion.TrySetResult(result);
+            return true;
         }
     }
 

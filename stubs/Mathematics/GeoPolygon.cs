@@ -3,7 +3,7 @@
 // projected polygon.
 using ProjNet.CoordinateSystems;
 using ProjNet.CoordinateSystems.Transformations;
-using Solribex.Mathematics.Model.Dimensions.Area;
+using static Solribex.Mathematics.Model.Dimensions.Area;
 
 namespace Solribex.Mathematics.Model.Geographic
 {

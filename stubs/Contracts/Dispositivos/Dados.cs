@@ -3,11 +3,19 @@
 namespace Solribex.Dominio.Mensagens.ModuloCapacidade.Dados
 {
     public sealed record IdentidadeCliente(int Valor);
+
+    public sealed record IdentidadeDispositivo(int Valor)
+    {
+        public IdentidadeDispositivo() : this(0) { }
+
+        public static IdentidadeDispositivo Nenhum { get; } = new(0);
+        public static IdentidadeDispositivo Servidor { get; } = new(1);
+    }
 }
 
 namespace Solribex.Dominio.Mensagens.ModuloOperacao
 {
-    using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Mathematics.Model.TimeDate;
 
     /// <summary>A device's session of one day.</summary>
@@ -25,14 +33,6 @@ namespace Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Aplicativos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Clientes.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Servicos;
-
-    public sealed record IdentidadeDispositivo(int Valor)
-    {
-        public IdentidadeDispositivo() : this(0) { }
-
-        public static IdentidadeDispositivo Nenhum { get; } = new(0);
-        public static IdentidadeDispositivo Servidor { get; } = new(1);
-    }
 
     /// <summary>This device's serial number and, once it is registered, its client.</summary>
     public sealed record NumeroSerieDoDispositivo(string NumeroSerie, IdentidadeCliente? IdentidadeCliente);
@@ -82,6 +82,7 @@ namespace Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados
 
 namespace Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Servicos
 {
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Framework.Aplicacao.Messaging;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;

@@ -58,6 +58,7 @@ namespace Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos
 
 namespace Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Eventos
 {
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Framework.Aplicacao.Messaging;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
 
@@ -121,6 +122,7 @@ namespace Solribex.Maquina.Mensagens.ModuloCapacidade.Clientes
 
 namespace Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDoDispositivo
 {
+    using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
     using Solribex.Dominio.Mensagens.ModuloOperacao;
     using Solribex.Framework.Aplicacao.Messaging;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;

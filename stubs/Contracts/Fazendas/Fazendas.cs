@@ -7,7 +7,7 @@ using Solribex.Framework.Modelo.Consulta;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Fazendas;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Fazendas.Dados;
-using Solribex.Mathematics.Model.Dimensions.Area;
+using static Solribex.Mathematics.Model.Dimensions.Area;
 using Solribex.Mathematics.Model.Geographic;
 
 namespace Solribex.Maquina.Mensagens.ModuloCapacidade.Fazendas.Dados

@@ -8,7 +8,7 @@ using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Fazendas.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Talhoes;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Talhoes.Dados;
-using Solribex.Mathematics.Model.Dimensions.Area;
+using static Solribex.Mathematics.Model.Dimensions.Area;
 using Solribex.Mathematics.Model.Geographic;
 
 namespace Solribex.Maquina.Mensagens.ModuloCapacidade.Talhoes.Dados
