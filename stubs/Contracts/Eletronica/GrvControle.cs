@@ -4,7 +4,6 @@
 // identity, and the events of its registration and change.
 using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
 using Solribex.Framework.Aplicacao.Messaging;
-using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
 using Solribex.Maquina.Embarcado.Microcontroladores.Mensagens.ModuloGrv.Controle.Dados;
 
 namespace Solribex.Maquina.Embarcado.Microcontroladores.Mensagens.ModuloGrv.Controle
