@@ -13,7 +13,8 @@ using Microsoft.Extensions.DependencyInjection;
 using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.ConfiguracaoAplicativo;
 using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.DependencyInversion;
 using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login;
-using Solribex.Maquina.Mensagens.ModuloCapacidade.Aplicativos.Dados;
+using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Aplicativos;
 using Solribex.Presentation.View;
 using Solribex.StandIn;
 using Solribex.Threading;
@@ -37,14 +38,18 @@ var bound = new HashSet<object>();
 navigation.Pushing += model =>
 {
     if (!bound.Add(model)) return;
-    foreach (var e in model.GetType().GetEvents(BindingFlags.Public | BindingFlags.Instance))
+    foreach (var e in model.GetType().GetEvents(BindingFlags.Public | BindingFlags.Instance).Where(e => !e.Name.StartsWith("PropertyChang")))
         e.AddEventHandler(model, EventPrinter(e));
 };
 
 services.GetRequiredService<InformacaoHeader>().StartHorario();
 var login = services.GetRequiredService<ModeloApresentacaoInitialLoginAplicativo>();
-var sessao = ui.Run(navigation.PushModelAsync(login, new IdentidadeAplicativo(1)), TimeSpan.FromSeconds(60));
+var sessao = ui.Run(navigation.PushModelAsync(login, FabricaIdentidadeAplicativo.Veiculo), TimeSpan.FromSeconds(60));
 Console.WriteLine($"[login] {Json(sessao)}");
+// After the login the host shows its home screen: the settings menu of the vehicle application.
+_ = navigation.PushModelAsync(services.GetRequiredService<ModeloApresentacaoSelecaoTelaConfiguracao>(), FabricaIdentidadeAplicativo.Veiculo);
+ui.Pump(quiet);
+Console.WriteLine($"[home] {nameof(ModeloApresentacaoSelecaoTelaConfiguracao)}");
 
 string? line;
 while ((line = Console.ReadLine()) != null)
@@ -70,7 +75,7 @@ void Execute(string commandLine)
     var verb = parts[0];
     var name = parts.Length > 1 ? parts[1] : string.Empty;
     var rest = parts.Length > 2 ? parts[2] : null;
-    var top = navigation.Top ?? throw new InvalidOperationException("no screen is open");
+    var top = navigation.Top ?? (verb == "open" ? new object() : throw new InvalidOperationException("no screen is open"));
     switch (verb)
     {
         case "open":

@@ -4,7 +4,7 @@ using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Framework.Infraestrutura.Native;
 using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.DependencyInversion;
 using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login;
-using Solribex.Maquina.Mensagens.ModuloCapacidade.Aplicativos.Dados;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Aplicativos;
 using Solribex.Presentation.View;
 using Solribex.StandIn;
 using Solribex.Threading;
@@ -40,7 +40,7 @@ public sealed class Harness : IDisposable
     public T Resolver<T>() => Services.GetRequiredService<T>();
 
     /// <summary>Logs in as the example does, so the device is registered and today's session is open.</summary>
-    public object Login() => Ui.Run(Navegacao.PushModelAsync(Resolver<ModeloApresentacaoInitialLoginAplicativo>(), new IdentidadeAplicativo(1)), TimeSpan.FromSeconds(30));
+    public object Login() => Ui.Run(Navegacao.PushModelAsync(Resolver<ModeloApresentacaoInitialLoginAplicativo>(), FabricaIdentidadeAplicativo.Veiculo), TimeSpan.FromSeconds(30));
 
     /// <summary>Pushes a registered screen with its input and pumps until it is idle; the task ends when it pops.</summary>
     public (T Tela, Task<object> Resultado) Abrir<T>(object entrada = null) where T : IPresentationModel
