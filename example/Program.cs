@@ -99,7 +99,9 @@ void Execute(string commandLine)
             var command = top.GetType().GetProperty(name)?.GetValue(top) as ICommand ?? throw new InvalidOperationException($"no command {name}");
             var parameter = Parse(rest, typeof(object), top);
             var execute = command.GetType().GetMethod("ExecuteAsync");
-            if (execute != null) ((Task)execute.Invoke(command, [parameter])!).ContinueWith(_ => { }, TaskScheduler.Default);
+            if (execute != null)
+                ((Task)execute.Invoke(command, [parameter])!).ContinueWith(r => Console.WriteLine($"[error] {r.Exception!.GetBaseException().Message}"),
+                    TaskContinuationOptions.OnlyOnFaulted);
             else command.Execute(parameter);
             break;
         case "call":

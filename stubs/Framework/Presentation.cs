@@ -59,7 +59,15 @@ namespace Solribex.Presentation.View
             var result = new TaskCompletionSource<object?>(TaskCreationOptions.RunContinuationsAsynchronously);
             lock (stack) stack.Add((model, result));
             Pushing?.Invoke(model);
-            await model.Start(input);
+            try
+            {
+                await model.Start(input);
+            }
+            catch
+            {
+                lock (stack) stack.RemoveAll(e => ReferenceEquals(e.Model, model));
+                throw;
+            }
             return await result.Task;
         }
 
