@@ -18,7 +18,6 @@ namespace Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo.Dad
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Aplicativos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.ConfiguracaoAplicativos.Dados;
     using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
-    using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
 
     /// <summary>An application as installed on a device.</summary>
     public sealed record IdentidadeDispositivoAplicativo(IdentidadeDispositivo IdentidadeDispositivo, IdentidadeAplicativo IdentidadeAplicativo);
@@ -37,7 +36,6 @@ namespace Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo
 {
     using Solribex.Framework.Aplicacao.Messaging;
     using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
-    using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo.Dados;
 
     public enum AvisosDispositivoAplicativo
@@ -94,7 +92,6 @@ namespace Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Dispo
     using Solribex.Maquina.Mensagens.ModuloCapacidade.Aplicativos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.ConfiguracaoAplicativos.Dados;
     using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
-    using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo.Dados;
 
@@ -214,7 +211,6 @@ namespace Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloFertilizac
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosAplicativo;
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloFertilizacao.Aplicativos;
     using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
-    using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 
     public static class RepositorioDispositivoAplicativoFertilizacao
@@ -234,7 +230,6 @@ namespace Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloPulverizac
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosAplicativo;
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloPulverizacao.Aplicativos;
     using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
-    using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 
     public static class RepositorioDispositivoAplicativoPulverizacao
@@ -254,7 +249,6 @@ namespace Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSilvicultu
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosAplicativo;
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSilvicultura.Aplicativos;
     using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
-    using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 
     public static class RepositorioDispositivoAplicativoSilvicultura
@@ -274,7 +268,6 @@ namespace Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSprayer.Di
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosAplicativo;
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSprayer.Aplicativos;
     using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
-    using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 
     public static class RepositorioDispositivoAplicativoSprayer
@@ -294,7 +287,6 @@ namespace Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSpreader.D
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosAplicativo;
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloSpreader.Aplicativos;
     using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
-    using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 
     public static class RepositorioDispositivoAplicativoSpreader
@@ -314,7 +306,6 @@ namespace Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloVeiculo.Di
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosAplicativo;
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloVeiculo.Aplicativos;
     using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
-    using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 
     public static class RepositorioDispositivoAplicativoVeiculo
@@ -334,7 +325,6 @@ namespace Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloColheitaFl
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.DispositivosAplicativo;
     using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloColheitaFlorestal.Aplicativos;
     using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
-    using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 
     public static class RepositorioDispositivoAplicativoColheitaFlorestal

@@ -19,7 +19,6 @@ namespace Solribex.Maquina.Mensagens.ModuloControlador.TiposControlador.Dados
 namespace Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados
 {
     using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
-    using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloControlador.TiposControlador.Dados;
     using Solribex.Maquina.Mensagens.ModuloEmbarcado.Componentes.Dados;
     using Solribex.Mathematics.Model.Dimensions.Length;
@@ -47,7 +46,6 @@ namespace Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando
 {
     using Solribex.Framework.Aplicacao.Messaging;
     using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
-    using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados;
     using Solribex.Maquina.Mensagens.ModuloControlador.TiposAplicacao.Dados;
     using Solribex.Maquina.Mensagens.ModuloControlador.TiposControlador.Dados;
@@ -166,7 +164,6 @@ namespace Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloFertil.Di
     using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao;
     using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloFertil.TiposControlador;
     using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
-    using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando;
     using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados;
     using Solribex.Mathematics.Model.Dimensions.Length;
@@ -193,7 +190,6 @@ namespace Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.D
     using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao;
     using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloVeiculo.TiposControlador;
     using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
-    using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando;
     using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados;
     using Solribex.Mathematics.Model.Dimensions.Length;
@@ -220,7 +216,6 @@ namespace Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloPulveriza
     using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao;
     using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloPulverizacao.TiposControlador;
     using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
-    using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando;
     using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados;
     using Solribex.Mathematics.Model.Dimensions.Length;
@@ -247,7 +242,6 @@ namespace Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicult
     using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao;
     using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloSilvicultura.TiposControlador;
     using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
-    using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando;
     using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados;
     using Solribex.Mathematics.Model.Dimensions.Length;
@@ -274,7 +268,6 @@ namespace Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloIrrigacao
     using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloBase.TiposAplicacao;
     using Solribex.Maquina.Cadastro.DominioControlador.Mensagens.ModuloIrrigacaoDeMudas.TiposControlador;
     using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
-    using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando;
     using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando.Dados;
     using Solribex.Mathematics.Model.Dimensions.Length;

@@ -39,7 +39,6 @@ namespace Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.Sensores
     using Solribex.Framework.Aplicacao.Messaging;
     using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicao.Dados;
     using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
-    using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloEmbarcado.Componentes.Dados;
 
     public enum AvisosSensorPosicao
@@ -89,7 +88,6 @@ namespace Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.Sensores
     using Solribex.Framework.Aplicacao.Messaging;
     using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicaoPreciso.Dados;
     using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
-    using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
     using Solribex.Maquina.Mensagens.ModuloEmbarcado.Componentes.Dados;
 
     public enum AvisosSensorPosicaoPreciso
