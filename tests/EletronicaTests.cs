@@ -90,20 +90,20 @@ public class EletronicaTests
         using var _ = host.Bus.RegisterEventHandler<TrcBotaoAlterada>((e, _) => { alteradas.Add(e); return Task.CompletedTask; });
 
         var (tela, _) = host.Abrir<ModeloApresentacaoConfiguracaoPlacaEletronica>();
-        Assert.Equal("Todos os microcontroladores foram rastreados.\n6 encontrados | Eletronica conectada", host.Dialogos[^1]);
+        Assert.Equal("Eletronica conectada | Todos os microcontroladores foram rastreados.\n6 encontrados", host.Dialogos[^1]);
         Assert.Equal("Nenhum", tela.TipoPlacaEletronicaSelecionada);
         Assert.Equal(2, tela.ListaGrvControle.Count);
 
         tela.TipoPlacaEletronicaSelecionada = "TRC Botão";
         tela.TrcBotaoSelecionadoString = "TRC Botão cabine";
         host.Executar(tela.ComandoLerConfiguracao);
-        Assert.Equal("AvisosTrcBotao: Nenhum | Leitura Configuração TrcBotao bem sucedida", host.Dialogos[^1]);
+        Assert.Equal("Leitura Configuração TrcBotao bem sucedida | AvisosTrcBotao: Nenhum", host.Dialogos[^1]);
         Assert.Equal(TipoSerial.Rs232, tela.ConfiguracaoEditavelTrcBotao.Serial1);
         Assert.Equal(TipoSerial.Nenhuma, tela.ConfiguracaoEditavelTrcBotao.Serial2);
 
         tela.TipoSerialSeleccionado2 = TipoSerial.Rs485;
         host.Executar(tela.ComandoAlterarConfiguracao);
-        Assert.Equal("AvisosTrcBotaoNenhum | Configuracao TrcBotao alterada", host.Dialogos[^1]);
+        Assert.Equal("Configuracao TrcBotao alterada | AvisosTrcBotaoNenhum", host.Dialogos[^1]);
         Assert.Equal(TipoSerial.Rs485, tela.TrcBotaoSelecionado.Configuracao.Serial2);
         Assert.NotSame(tela.ConfiguracaoEditavelTrcBotao, tela.TrcBotaoSelecionado.Configuracao);
         Assert.Equal(TipoSerial.Rs485, Assert.Single(alteradas).TrcBotao.Configuracao.Serial2);
@@ -144,7 +144,7 @@ public class EletronicaTests
         Assert.Equal(TipoSerial.Rs232, tela.ConfiguracaoEditavelGrvTransmissao.Serial3);
         host.Executar(tela.ComandoAlterarConfiguracao);
 
-        Assert.Equal("AvisosGrvControleNenhum | Configuracao GrvControle alterada", host.Dialogos[^1]);
+        Assert.Equal("Configuracao GrvControle alterada | AvisosGrvControleNenhum", host.Dialogos[^1]);
         var placa = Enviar(host, new ObterGrvControle(dispositivo, tela.GrvControleSelecionado.IdentidadeMicrocontrolador, true)).Value;
         Assert.Equal("GRV Controle direita", placa.Nome);
         Assert.Equal(IdentidadeGrvControle.Tipo.Placa3, placa.IdentidadeGrvControle.Valor);
@@ -160,10 +160,10 @@ public class EletronicaTests
         // The VRP boards answer at 57600 only.
         Conectar(host, dispositivo, RedeDispositivo.Tipo.Eletronica2);
         var (tela, _) = host.Abrir<ModeloApresentacaoConfiguracaoPlacaEletronica>();
-        Assert.Equal("Nenhum micro controlador encontrado | Eletronica desconectada", host.Dialogos[^1]);
+        Assert.Equal("Eletronica desconectada | Nenhum micro controlador encontrado", host.Dialogos[^1]);
 
         host.Executar(tela.ComandoLerConfiguracao);
-        Assert.Equal("Selecione um tipo de placa | Erro", host.Dialogos[^1]);
+        Assert.Equal("Erro | Selecione um tipo de placa", host.Dialogos[^1]);
         tela.TipoPlacaEletronicaSelecionada = "VRP Controle";
         host.Executar(tela.ComandoLerConfiguracao);
         Assert.Equal(" | Selecione VrpControle", host.Dialogos[^1]);
@@ -172,16 +172,16 @@ public class EletronicaTests
 
         Conectar(host, dispositivo, RedeDispositivo.Tipo.Eletronica2, 57600);
         host.Executar(tela.ComandoObterMicrocontroladores);
-        Assert.Equal("Todos os microcontroladores foram rastreados.\n2 encontrados | Eletronica conectada", host.Dialogos[^1]);
+        Assert.Equal("Eletronica conectada | Todos os microcontroladores foram rastreados.\n2 encontrados", host.Dialogos[^1]);
         tela.VrpControleSelecionadoString = "VRP Controle";
         // Sent before any read: the new configuration has no identity, and the board refuses it.
         host.Executar(tela.ComandoAlterarConfiguracao);
-        Assert.Equal("AvisosVrpControleConfiguracaoInvalida | Erro em Alterar Configuracao VrpControle", host.Dialogos[^1]);
+        Assert.Equal("Erro em Alterar Configuracao VrpControle | AvisosVrpControleConfiguracaoInvalida", host.Dialogos[^1]);
 
         // Once the link is closed the board is no longer registered.
         Assert.Equal(AvisosSessaoDoDispositivo.Nenhum, Enviar(host, new DesconectarRedeEletronica(dispositivo, new RedeDispositivo(RedeDispositivo.Tipo.Eletronica2))));
         host.Executar(tela.ComandoLerConfiguracao);
-        Assert.Equal("AvisosVrpControle: MicrocontroladorNaoEncontrado | Erro Leitura Configuração VrpControle", host.Dialogos[^1]);
+        Assert.Equal("Erro Leitura Configuração VrpControle | AvisosVrpControle: MicrocontroladorNaoEncontrado", host.Dialogos[^1]);
         Assert.Empty(Enviar(host, new ObterTodosVrpControle(dispositivo)).Value);
     }
 
@@ -206,13 +206,13 @@ public class EletronicaTests
     {
         using var host = new Harness();
         var (placas, _) = host.Abrir<ModeloApresentacaoConfiguracaoPlacaEletronica>();
-        Assert.Equal(["Sessao do Dispositivo fechada | SessaoNaoEncontrada"], host.Dialogos);
+        Assert.Equal(["SessaoNaoEncontrada | Sessao do Dispositivo fechada"], host.Dialogos);
         placas.TipoPlacaEletronicaSelecionada = "TRC Botão";
         host.Executar(placas.ComandoLerConfiguracao);
         Assert.Single(host.Dialogos);
 
         var (protocolo, _) = host.Abrir<ModeloApresentacaoProtocoloLocal>();
-        Assert.Equal("Sessao do Dispositivo fechada | SessaoNaoEncontrada", host.Dialogos[^1]);
+        Assert.Equal("SessaoNaoEncontrada | Sessao do Dispositivo fechada", host.Dialogos[^1]);
         Assert.Empty(protocolo.Ports);
         protocolo.PortaSelecionada1 = "/dev/ttyTEST0";
         host.Executar(protocolo.ComandoAbrir1);

@@ -109,9 +109,9 @@ namespace Solribex.Presentation.View
     {
         public event Action<string, string, EventLevel>? Shown;
 
-        public Task ShowAsync(string message) => ShowAsync(string.Empty, message);
+        public Task ShowAsync(string message) => ShowAsync(message, string.Empty);
 
-        public Task ShowAsync(string title, string message, EventLevel level = EventLevel.Information)
+        public Task ShowAsync(string message, string title, EventLevel level = EventLevel.Information)
         {
             Shown?.Invoke(title, message, level);
             return Task.CompletedTask;
