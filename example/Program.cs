@@ -138,7 +138,9 @@ object? Parse(string? text, Type type, object screen)
     if (target.IsEnum) return Enum.Parse(target, text);
     if (target == typeof(string)) return text;
     if (target == typeof(object))
-        return bool.TryParse(text, out var b) ? b : int.TryParse(text, out var i) ? i : double.TryParse(text, CultureInfo.InvariantCulture, out var d) ? d : text;
+        return bool.TryParse(text, out var b) ? b : int.TryParse(text, out var i) ? i
+            : text.EndsWith('f') && float.TryParse(text[..^1], CultureInfo.InvariantCulture, out var f) ? f
+            : double.TryParse(text, CultureInfo.InvariantCulture, out var d) ? d : text;
     if (target.IsPrimitive || target == typeof(decimal)) return Convert.ChangeType(text, target, CultureInfo.InvariantCulture);
     return JsonSerializer.Deserialize(text, target, json);
 }

@@ -50,7 +50,7 @@ public class AjustesTests
         var (tela, resultado) = Abrir<ModeloApresentacaoConfiguracaoAplicativoVeiculo>(h, sessao.IdentidadeDispositivo);
         Assert.False(tela.IsGuia2DChecked || tela.IsGuia3DChecked);
         h.Executar(tela.ComandoSalvar);
-        Assert.Equal("Dispositivo Aplicativo Nao Alterado | DispositivoAplicativoNaoEncontrado", Assert.Single(h.Dialogos));
+        Assert.Equal("DispositivoAplicativoNaoEncontrado | Dispositivo Aplicativo Nao Alterado", Assert.Single(h.Dialogos));
         Assert.False(resultado.IsCompleted);
         h.Executar(tela.ComandoVoltar);
 
@@ -89,7 +89,7 @@ public class AjustesTests
         h.Executar(tela.ComandoSalvar);
         Assert.Equal(1, alteracoes);
         Assert.False(resultado.IsCompleted);
-        Assert.Equal("Dispositivo Aplicativo Nao Alterado | DispositivoAplicativoNaoEncontrado", h.Dialogos[^1]);
+        Assert.Equal("DispositivoAplicativoNaoEncontrado | Dispositivo Aplicativo Nao Alterado", h.Dialogos[^1]);
     }
 
     [Fact]
