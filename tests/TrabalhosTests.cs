@@ -3,7 +3,6 @@ using Solribex.Dominio.Mensagens.ModuloOperacao;
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.GerenciarTrabalho;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Aplicativos.Dados;
-using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Fazendas;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Fazendas.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Talhoes;
