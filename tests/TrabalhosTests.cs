@@ -54,7 +54,7 @@ public class TrabalhosTests
     }
 
     [Fact]
-    public void GerenciamentoDeTrabalhosAbertoDoMenuListaOPrimeiroPlanejamentoEAbreOTrabalho()
+    public async Task GerenciamentoDeTrabalhosAbertoDoMenuListaOPrimeiroPlanejamentoEAbreOTrabalho()
     {
         using var host = new Harness();
         var dispositivo = Preparar(host);
@@ -81,7 +81,8 @@ public class TrabalhosTests
 
         tela.TrabalhoSelecionado = tela.TodosOsTrabalhos[1];
         host.Executar(tela.ComandoAbrirTrabalho);
-        Assert.Equal(new IdentidadeTrabalho(Cliente, 1), resultado.Result);
+        Assert.True(resultado.IsCompleted);
+        Assert.Equal(new IdentidadeTrabalho(Cliente, 1), await resultado);
         Assert.Same(menu, host.Navegacao.Top);
     }
 
@@ -118,7 +119,7 @@ public class TrabalhosTests
     }
 
     [Fact]
-    public void CriacaoConfereONomeAntesDeSalvarEVoltaComOPlanejamentoEmUso()
+    public async Task CriacaoConfereONomeAntesDeSalvarEVoltaComOPlanejamentoEmUso()
     {
         using var host = new Harness();
         var dispositivo = Preparar(host);
@@ -135,7 +136,8 @@ public class TrabalhosTests
 
         criacao.PlanejamentoSelecionado = criacao.Planejamentos[7];
         host.Executar(criacao.ComandoVoltar);
-        Assert.Equal(7, resultado.Result);
+        Assert.True(resultado.IsCompleted);
+        Assert.Equal(7, await resultado);
         Assert.Empty(Enviar(host, new ObterTodosTrabalhosPorPlanejamento(dispositivo, new IdentidadePlanejamento(Planejamento.Planejamento8),
             SolribexEpochDate.Today, SolribexEpochDate.Today, 0, 10, false)).Value.Itens);
     }
