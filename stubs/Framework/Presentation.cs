@@ -59,7 +59,15 @@ namespace Solribex.Presentation.View
             var result = new TaskCompletionSource<object?>(TaskCreationOptions.RunContinuationsAsynchronously);
             lock (stack) stack.Add((model, result));
             Pushing?.Invoke(model);
-            await model.Start(input);
+            try
+            {
+                await model.Start(input);
+            }
+            catch
+            {
+                lock (stack) stack.RemoveAll(e => ReferenceEquals(e.Model, model));
+                throw;
+            }
             return await result.Task;
         }
 
@@ -101,9 +109,9 @@ namespace Solribex.Presentation.View
     {
         public event Action<string, string, EventLevel>? Shown;
 
-        public Task ShowAsync(string message) => ShowAsync(string.Empty, message);
+        public Task ShowAsync(string message) => ShowAsync(message, string.Empty);
 
-        public Task ShowAsync(string title, string message, EventLevel level = EventLevel.Information)
+        public Task ShowAsync(string message, string title, EventLevel level = EventLevel.Information)
         {
             Shown?.Invoke(title, message, level);
             return Task.CompletedTask;
