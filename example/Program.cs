@@ -20,10 +20,12 @@ using Solribex.StandIn;
 using Solribex.Threading;
 
 CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+Console.OutputEncoding = System.Text.Encoding.UTF8;
 var json = new JsonSerializerOptions
 {
     PropertyNameCaseInsensitive = true,
     ReferenceHandler = ReferenceHandler.IgnoreCycles,
+    Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping,
     Converters = { new JsonStringEnumConverter() },
 };
 var quiet = TimeSpan.FromMilliseconds(250);

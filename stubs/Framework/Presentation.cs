@@ -78,7 +78,10 @@ namespace Solribex.Presentation.View
 
         public Task<bool> PopAsync<TOutput>(IPresentationModel model, TOutput result) => PopAsync(model, (object?)result);
 
-        /// <summary>Ends the screen's run and completes its push with the result; false when the screen is not open.</summary>
+        /// <summary>
+        /// Ends the screen's run and completes its push with the result; false when the screen is not open.
+        /// The model is not disposed: a caller may keep its presenter and run it again, and the container disposes it.
+        /// </summary>
         public async Task<bool> PopAsync(IPresentationModel model, object? result)
         {
             int index;
@@ -91,7 +94,6 @@ namespace Solribex.Presentation.View
                 completion = stack[index].Result;
                 stack.RemoveAt(index);
             }
-            model.Dispose();
             completion.TrySetResult(result);
             return true;
         }
