@@ -13,16 +13,19 @@ using Microsoft.Extensions.DependencyInjection;
 using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.ConfiguracaoAplicativo;
 using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.DependencyInversion;
 using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login;
-using Solribex.Maquina.Mensagens.ModuloCapacidade.Aplicativos.Dados;
+using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos;
+using Solribex.Maquina.Cadastro.DominioCapacidade.Mensagens.ModuloBase.Aplicativos;
 using Solribex.Presentation.View;
 using Solribex.StandIn;
 using Solribex.Threading;
 
 CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+Console.OutputEncoding = System.Text.Encoding.UTF8;
 var json = new JsonSerializerOptions
 {
     PropertyNameCaseInsensitive = true,
     ReferenceHandler = ReferenceHandler.IgnoreCycles,
+    Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping,
     Converters = { new JsonStringEnumConverter() },
 };
 var quiet = TimeSpan.FromMilliseconds(250);
@@ -37,14 +40,18 @@ var bound = new HashSet<object>();
 navigation.Pushing += model =>
 {
     if (!bound.Add(model)) return;
-    foreach (var e in model.GetType().GetEvents(BindingFlags.Public | BindingFlags.Instance))
+    foreach (var e in model.GetType().GetEvents(BindingFlags.Public | BindingFlags.Instance).Where(e => !e.Name.StartsWith("PropertyChang")))
         e.AddEventHandler(model, EventPrinter(e));
 };
 
 services.GetRequiredService<InformacaoHeader>().StartHorario();
 var login = services.GetRequiredService<ModeloApresentacaoInitialLoginAplicativo>();
-var sessao = ui.Run(navigation.PushModelAsync(login, new IdentidadeAplicativo(1)), TimeSpan.FromSeconds(60));
+var sessao = ui.Run(navigation.PushModelAsync(login, FabricaIdentidadeAplicativo.Veiculo), TimeSpan.FromSeconds(60));
 Console.WriteLine($"[login] {Json(sessao)}");
+// After the login the host shows its home screen: the settings menu of the vehicle application.
+_ = navigation.PushModelAsync(services.GetRequiredService<ModeloApresentacaoSelecaoTelaConfiguracao>(), FabricaIdentidadeAplicativo.Veiculo);
+ui.Pump(quiet);
+Console.WriteLine($"[home] {nameof(ModeloApresentacaoSelecaoTelaConfiguracao)}");
 
 string? line;
 while ((line = Console.ReadLine()) != null)
@@ -70,7 +77,7 @@ void Execute(string commandLine)
     var verb = parts[0];
     var name = parts.Length > 1 ? parts[1] : string.Empty;
     var rest = parts.Length > 2 ? parts[2] : null;
-    var top = navigation.Top ?? throw new InvalidOperationException("no screen is open");
+    var top = navigation.Top ?? (verb == "open" ? new object() : throw new InvalidOperationException("no screen is open"));
     switch (verb)
     {
         case "open":
@@ -94,7 +101,9 @@ void Execute(string commandLine)
             var command = top.GetType().GetProperty(name)?.GetValue(top) as ICommand ?? throw new InvalidOperationException($"no command {name}");
             var parameter = Parse(rest, typeof(object), top);
             var execute = command.GetType().GetMethod("ExecuteAsync");
-            if (execute != null) ((Task)execute.Invoke(command, [parameter])!).ContinueWith(_ => { }, TaskScheduler.Default);
+            if (execute != null)
+                ((Task)execute.Invoke(command, [parameter])!).ContinueWith(r => Console.WriteLine($"[error] {r.Exception!.GetBaseException().Message}"),
+                    TaskContinuationOptions.OnlyOnFaulted);
             else command.Execute(parameter);
             break;
         case "call":
@@ -131,7 +140,9 @@ object? Parse(string? text, Type type, object screen)
     if (target.IsEnum) return Enum.Parse(target, text);
     if (target == typeof(string)) return text;
     if (target == typeof(object))
-        return bool.TryParse(text, out var b) ? b : int.TryParse(text, out var i) ? i : double.TryParse(text, CultureInfo.InvariantCulture, out var d) ? d : text;
+        return bool.TryParse(text, out var b) ? b : int.TryParse(text, out var i) ? i
+            : text.EndsWith('f') && float.TryParse(text[..^1], CultureInfo.InvariantCulture, out var f) ? f
+            : double.TryParse(text, CultureInfo.InvariantCulture, out var d) ? d : text;
     if (target.IsPrimitive || target == typeof(decimal)) return Convert.ChangeType(text, target, CultureInfo.InvariantCulture);
     return JsonSerializer.Deserialize(text, target, json);
 }

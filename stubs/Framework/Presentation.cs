@@ -59,17 +59,34 @@ namespace Solribex.Presentation.View
             var result = new TaskCompletionSource<object?>(TaskCreationOptions.RunContinuationsAsynchronously);
             lock (stack) stack.Add((model, result));
             Pushing?.Invoke(model);
-            await model.Start(input);
+            try
+            {
+                await model.Start(input);
+            }
+            catch
+            {
+                lock (stack) stack.RemoveAll(e => ReferenceEquals(e.Model, model));
+                throw;
+            }
             return await result.Task;
         }
 
-        public Task PopAsync(IPresentationModel model) => PopAsync<object?>(model, null);
+        public Task<bool> PopAsync(IPresentationModel model) => PopAsync(model, null);
 
-        public async Task PopAsync<TOutput>(IPresentationModel model, TOutput result)
+        /// <summary>Pops a screen whose output is Void, naming its input type.</summary>
+        public Task<bool> PopAsync<TInput>(PresentationModelBase<TInput, Unit> model) => PopAsync(model, null);
+
+        public Task<bool> PopAsync<TOutput>(IPresentationModel model, TOutput result) => PopAsync(model, (object?)result);
+
+        /// <summary>
+        /// Ends the screen's run and completes its push with the result; false when the screen is not open.
+        /// The model is not disposed: a caller may keep its presenter and run it again, and the container disposes it.
+        /// </summary>
+        public async Task<bool> PopAsync(IPresentationModel model, object? result)
         {
             int index;
             lock (stack) index = stack.FindIndex(e => ReferenceEquals(e.Model, model));
-            if (index < 0) return;
+            if (index < 0) return false;
             await model.Finish();
             TaskCompletionSource<object?> completion;
             lock (stack)
@@ -77,8 +94,8 @@ namespace Solribex.Presentation.View
                 completion = stack[index].Result;
                 stack.RemoveAt(index);
             }
-            model.Dispose();
             completion.TrySetResult(result);
+            return true;
         }
     }
 
@@ -94,9 +111,9 @@ namespace Solribex.Presentation.View
     {
         public event Action<string, string, EventLevel>? Shown;
 
-        public Task ShowAsync(string message) => ShowAsync(string.Empty, message);
+        public Task ShowAsync(string message) => ShowAsync(message, string.Empty);
 
-        public Task ShowAsync(string title, string message, EventLevel level = EventLevel.Information)
+        public Task ShowAsync(string message, string title, EventLevel level = EventLevel.Information)
         {
             Shown?.Invoke(title, message, level);
             return Task.CompletedTask;
