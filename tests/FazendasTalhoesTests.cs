@@ -1,14 +1,14 @@
 using System.Globalization;
+using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.GerenciarFazenda;
 using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.GerenciarTalhao;
-using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Fazendas;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Fazendas.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Fazendas.Eventos;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Talhoes;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Talhoes.Dados;
-using Solribex.Mathematics.Model.Dimensions.Area;
+using static Solribex.Mathematics.Model.Dimensions.Area;
 using Solribex.Mathematics.Model.Geographic;
 
 namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Tests;
@@ -229,7 +229,7 @@ public class FazendasTalhoesTests
         using var host = new Harness();
         var eventos = new List<string>();
         host.Bus.RegisterEventHandler<EventMessage>((e, _) => { eventos.Add(e.GetType().Name); return Task.CompletedTask; });
-        var cliente = new Solribex.Dominio.Mensagens.ModuloCapacidade.Dados.IdentidadeCliente(7);
+        var cliente = new IdentidadeCliente(7);
         var fazenda = new Fazenda(new IdentidadeFazenda(cliente, 0), "Fazenda X", new Hectare(1), null);
         Assert.Equal(AvisosFazenda.DispositivoNaoEncontrado, Enviar(host, new CadastrarFazenda(new IdentidadeDispositivo(5), fazenda)));
 
