@@ -4,7 +4,6 @@
 using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Framework.Modelo.Consulta;
-using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Fazendas.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Talhoes;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Talhoes.Dados;
