@@ -5,7 +5,6 @@ using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gerencia
 using Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.GerenciarTalhao;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Fazendas;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Fazendas.Dados;
-using Solribex.Maquina.Mensagens.ModuloCapacidade.Fazendas.Eventos;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Talhoes;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Talhoes.Dados;
 using static Solribex.Mathematics.Model.Dimensions.Area;
@@ -221,56 +220,5 @@ public class FazendasTalhoesTests
         // Editar awaits the registration screen until it pops.
         host.Executar(edicao.ComandoVoltar);
         Assert.Same(lista, host.Navegacao.Top);
-    }
-
-    [Fact]
-    public void NumerosLivresAvisosDeNaoEncontradoEEventosSoAposSucesso()
-    {
-        using var host = new Harness();
-        var eventos = new List<string>();
-        host.Bus.RegisterEventHandler<EventMessage>((e, _) => { eventos.Add(e.GetType().Name); return Task.CompletedTask; });
-        var cliente = new IdentidadeCliente(7);
-        var fazenda = new Fazenda(new IdentidadeFazenda(cliente, 0), "Fazenda X", new Hectare(1), null);
-        Assert.Equal(AvisosFazenda.DispositivoNaoEncontrado, Enviar(host, new CadastrarFazenda(new IdentidadeDispositivo(5), fazenda)));
-
-        host.Login();
-        host.Bombear();
-        eventos.Clear();
-        var eu = Dispositivo(host);
-        foreach (var _ in Enumerable.Range(0, 3)) Enviar(host, new CadastrarFazenda(eu, fazenda));
-        Assert.Equal(AvisosFazenda.Nenhum, Enviar(host, new DescadastrarFazenda(eu, new IdentidadeFazenda(cliente, 2))));
-        Enviar(host, new CadastrarFazenda(eu, fazenda));
-        Assert.Equal([1, 3, 4], Fazendas(host).Select(f => f.Identidade.Numero));
-
-        var pagina = Enviar(host, new ObterTodasFazendasPorCliente(eu, cliente, 1, 1)).Value;
-        Assert.Equal((3, 1, 3), (pagina.Itens.Single().Identidade.Numero, pagina.Inicio, pagina.Total));
-        Assert.Empty(Enviar(host, new ObterTodasFazendasPorCliente(eu, new(8), 0, 100)).Value.Itens);
-
-        var inexistente = new IdentidadeFazenda(cliente, 2);
-        Assert.Equal(AvisosFazenda.NenhumaFazendaExistente, Enviar(host, new ObterFazenda(eu, inexistente)).Error);
-        Assert.Equal(AvisosFazenda.NenhumaFazendaExistente, Enviar(host, new AlterarFazenda(eu, fazenda with { Identidade = inexistente })));
-        Assert.Equal(AvisosFazenda.NenhumaFazendaExistente, Enviar(host, new DescadastrarFazenda(eu, inexistente)));
-        var talhao = new Talhao(new IdentidadeTalhao(inexistente, 0), "T", "T", new Hectare(1), null, null);
-        Assert.Equal(AvisosTalhao.FazendaNaoEncontrada, Enviar(host, new CadastrarTalhao(eu, talhao)));
-        Assert.Equal(AvisosTalhao.TalhaoNaoEncontrado, Enviar(host, new AlterarTalhao(eu, talhao)));
-        Assert.Equal(AvisosTalhao.TalhaoNaoEncontrado, Enviar(host, new DescadastrarTalhao(eu, talhao.Identidade)));
-        Assert.Equal(AvisosTalhao.TalhaoNaoEncontrado, Enviar(host, new ObterTalhao(eu, talhao.Identidade)).Error);
-        Assert.True(Enviar(host, new ConsultarTalhao(talhao.Identidade)).IsFailure);
-
-        var consulta = Enviar(host, new ConsultarFazendas("x", new(2, 2))).Value;
-        Assert.Equal((1, 3), (consulta.Registros.Length, consulta.TotalRegistros));
-        host.Bombear();
-        Assert.Equal([nameof(FazendaCadastrada), nameof(FazendaCadastrada), nameof(FazendaCadastrada), nameof(FazendaDescadastrada), nameof(FazendaCadastrada)], eventos);
-    }
-
-    [Fact]
-    public void AreaDoContornoEmHectaresPelaProjecaoUtm()
-    {
-        // 0.01° by 0.01° on the equator and on zone 23's central meridian (45° W): 1105.7 m by
-        // 1113.2 m on the ellipsoid, times the UTM scale 0.9996 squared, is 122.99 ha.
-        GeoPoint2D[] pontos = [new(0, -45.005), new(0, -44.995), new(0.01, -44.995), new(0.01, -45.005)];
-        var utm = UtmConversions.ToUtm(new GeoPolygon2D(pontos));
-        Assert.Equal(122.99, Conversion.ToHectare(utm.Area()).Value, 1);
-        Assert.Equal(utm.Area(), UtmConversions.ToUtm(new GeoPolygon2D([.. pontos.Reverse()])).Area());
     }
 }

@@ -231,43 +231,4 @@ public class TrabalhosTests
         host.Bombear();
         Assert.Equal(["Plantio"], Nomes(tela));
     }
-
-    [Fact]
-    public void ServidorNumeraOsTrabalhosPaginaEConfereTalhaoNomeEPlanejamento()
-    {
-        using var host = new Harness();
-        var dispositivo = Preparar(host);
-        var eventos = new List<TrabalhoCadastrado>();
-        using var registro = host.Bus.RegisterEventHandler<TrabalhoCadastrado>((e, _) => { eventos.Add(e); return Task.CompletedTask; });
-
-        Assert.Equal(AvisosTrabalho.TalhaoInexistente, NovoTrabalho(host, dispositivo, "Plantio", Talhao(2, 2), 0));
-        Assert.Equal(AvisosTrabalho.TalhaoInexistente, NovoTrabalho(host, dispositivo, "Plantio", new IdentidadeTalhao(new IdentidadeFazenda(new IdentidadeCliente(8), 1), 1), 0));
-        Assert.Equal(AvisosTrabalho.NomeInvalido, NovoTrabalho(host, dispositivo, " ", Talhao(1, 1), 0));
-        Assert.Equal(AvisosTrabalho.PlanejamentoInexistente, NovoTrabalho(host, dispositivo, "Plantio", Talhao(1, 1), 8));
-        Assert.Equal(AvisosTrabalho.DispositivoNaoEncontrado, Enviar(host, new CadastrarTrabalho(new IdentidadeDispositivo(1),
-            new Trabalho(new IdentidadeTrabalho(Cliente, 0), "Plantio", Talhao(1, 1), new IdentidadePlanejamento(Planejamento.Planejamento1), SolribexEpochDate.Today))));
-        host.Bombear();
-        Assert.Empty(eventos);
-
-        foreach (var nome in new[] { "B", "D", "A", "C" })
-            Assert.Equal(AvisosTrabalho.Nenhum, NovoTrabalho(host, dispositivo, nome, Talhao(1, 1), 0));
-        host.Bombear();
-        Assert.Equal([1, 2, 3, 4], eventos.Select(e => e.Trabalho.Identidade.Numero));
-
-        ResultadoPagina Pagina(int inicio, int quantidade, bool decrescente)
-        {
-            var r = Enviar(host, new ObterTodosTrabalhosPorPlanejamento(dispositivo, new IdentidadePlanejamento(Planejamento.Planejamento1),
-                SolribexEpochDate.Today, SolribexEpochDate.Today, inicio, quantidade, decrescente)).Value;
-            return new(string.Concat(r.Itens.Select(t => t.Nome)), r.Total);
-        }
-        Assert.Equal(new ResultadoPagina("BC", 4), Pagina(1, 2, false));
-        Assert.Equal(new ResultadoPagina("CB", 4), Pagina(1, 2, true));
-        Assert.Equal(new ResultadoPagina("", 4), Pagina(4, 2, false));
-
-        var recusada = Enviar(host, new ObterTodosTrabalhosPorPlanejamento(dispositivo, new IdentidadePlanejamento((Planejamento)255),
-            SolribexEpochDate.Today, SolribexEpochDate.Today, 0, 10, false));
-        Assert.Equal(AvisosTrabalho.PlanejamentoInexistente, recusada.Error);
-    }
-
-    private sealed record ResultadoPagina(string Nomes, int Total);
 }

@@ -102,7 +102,7 @@ namespace Solribex.StandIn
         }
 
         /// <summary>The device's information as registered; its company type is the device's own, not the client's.</summary>
-        private InformacoesDispositivo Informacoes(Dispositivo d) => new(d.Identidade, d.IdentidadeCliente, d.NumeroSerie, d.Nome, TipoEmpresa.Nenhum);
+        private InformacoesDispositivo Informacoes(Dispositivo d) => new(d.Identidade, d.IdentidadeCliente, d.NumeroSerie, TipoEmpresa.Nenhum);
 
         /// <summary>Keeps the port name of one of the device's three electronics links (0, 1 or 2).</summary>
         private void GuardarNomeRedeEletronica(int rede, string porta)

@@ -43,7 +43,7 @@ namespace Solribex.StandIn
                     .OrderBy(f => f.Nome, StringComparer.CurrentCulture)
                     .ToList();
                 var registros = encontradas.Skip((m.Pagina.Numero - 1) * m.Pagina.Tamanho).Take(m.Pagina.Tamanho).ToArray();
-                return Result<ResultadoConsulta<Fazenda>, AvisosFazenda>.Success(new ResultadoConsulta<Fazenda>(registros, encontradas.Count, m.Pagina));
+                return Result<ResultadoConsulta<Fazenda>, AvisosFazenda>.Success(new ResultadoConsulta<Fazenda>(registros, encontradas.Count));
             });
             Handle<CadastrarFazenda, AvisosFazenda>(m =>
             {

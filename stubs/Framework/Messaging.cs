@@ -39,8 +39,6 @@ namespace Solribex.Framework.Aplicacao.Messaging
             error = Error;
             return IsSuccess;
         }
-
-        public override string ToString() => IsSuccess ? $"{Value}" : $"{Error}";
     }
 
     public interface IEventMessageHandler<in TEvent> where TEvent : EventMessage

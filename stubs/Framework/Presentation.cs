@@ -6,10 +6,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 namespace Solribex.Framework.Aplicacao.Modelo
 {
     /// <summary>The input or output of a screen that takes or gives nothing.</summary>
-    public readonly record struct Void
-    {
-        public static readonly Void Value = default;
-    }
+    public readonly record struct Void;
 }
 
 namespace Solribex.Presentation.View
@@ -102,7 +99,6 @@ namespace Solribex.Presentation.View
     public enum EventLevel
     {
         Information,
-        Warning,
         Error
     }
 

@@ -25,8 +25,6 @@ namespace Solribex.Threading
 
         public override void Post(SendOrPostCallback d, object? state) => queue.Add((d, state));
 
-        public override void Send(SendOrPostCallback d, object? state) => d(state);
-
         /// <summary>Runs queued work until nothing new arrives for <paramref name="quiet"/>.</summary>
         public void Pump(TimeSpan quiet)
         {

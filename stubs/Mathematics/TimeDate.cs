@@ -10,10 +10,6 @@ namespace Solribex.Mathematics.Model.TimeDate
         public static SolribexEpochDate Today => FromDateTime(DateTime.Today);
 
         public static SolribexEpochDate FromDateTime(DateTime date) => new((int)(date.Date - Epoch).TotalDays);
-
-        public DateTime ToDateTime() => Epoch.AddDays(Dias);
-
-        public override string ToString() => ToDateTime().ToString("yyyy-MM-dd");
     }
 }
 

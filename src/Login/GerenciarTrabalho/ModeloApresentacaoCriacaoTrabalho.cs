@@ -113,10 +113,7 @@ public sealed class ModeloApresentacaoCriacaoTrabalho :
         Planejamentos.Add(cliente.NomeDosPlanejamentos.Planejamento7);
         Planejamentos.Add(cliente.NomeDosPlanejamentos.Planejamento8);
 
-        // An index outside the eight plannings selects the first one.
-        PlanejamentoSelecionado = planejamentoIndex >= 0 && planejamentoIndex < Planejamentos.Count
-            ? Planejamentos[planejamentoIndex]
-            : Planejamentos[0];
+        PlanejamentoSelecionado = Planejamentos[planejamentoIndex];
 
         // At most 100 farms and 100 fields are requested, as on the job list screen. On failure or
         // a warning, the list stays empty.
@@ -161,13 +158,12 @@ public sealed class ModeloApresentacaoCriacaoTrabalho :
 
     private int PlanejamentoIndex()
     {
-        var index = Planejamentos.IndexOf(PlanejamentoSelecionado!);
-        return index < 0 ? 0 : index;
+        return Planejamentos.IndexOf(PlanejamentoSelecionado!);
     }
 
     private async Task Salvar()
     {
-        if (InformacaoDispositivo is null || cliente is null) return;
+        if (InformacaoDispositivo is null) return;
 
         // The name is checked before anything is sent.
         if (string.IsNullOrWhiteSpace(Nome))

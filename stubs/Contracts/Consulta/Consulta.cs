@@ -6,7 +6,7 @@ namespace Solribex.Framework.Modelo.Consulta
     public sealed record PaginaSolicitada(int Numero, int Tamanho);
 
     /// <summary>The records of the page asked for, and how many records there are in all.</summary>
-    public sealed record ResultadoConsulta<TRegistro>(TRegistro[] Registros, int TotalRegistros, PaginaSolicitada Pagina);
+    public sealed record ResultadoConsulta<TRegistro>(TRegistro[] Registros, int TotalRegistros);
 
     /// <summary>Items from an offset (Inicio) on, at most the count asked for, and how many there are in all.</summary>
     public sealed record ResultadoPaginado<TItem>(TItem[] Itens, int Inicio, int Total);

@@ -37,12 +37,11 @@ namespace Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados
     /// <summary>This device's serial number and, once it is registered, its client.</summary>
     public sealed record NumeroSerieDoDispositivo(string NumeroSerie, IdentidadeCliente? IdentidadeCliente);
 
-    public sealed class InformacoesDispositivo(IdentidadeDispositivo identidade, IdentidadeCliente identidadeCliente, string numeroSerie, string nome, TipoEmpresa tipoEmpresa)
+    public sealed class InformacoesDispositivo(IdentidadeDispositivo identidade, IdentidadeCliente identidadeCliente, string numeroSerie, TipoEmpresa tipoEmpresa)
     {
         public IdentidadeDispositivo Identidade { get; } = identidade;
         public IdentidadeCliente IdentidadeCliente { get; } = identidadeCliente;
         public string NumeroSerie { get; } = numeroSerie;
-        public string Nome { get; } = nome;
         public TipoEmpresa TipoEmpresa { get; set; } = tipoEmpresa;
     }
 

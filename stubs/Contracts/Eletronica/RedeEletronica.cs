@@ -1,7 +1,6 @@
 // Stand-in for the commands that open and close the device's electronics links
 // (Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDoDispositivo) and for the name of a link
-// (Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados.RedeDispositivo). The lead's files
-// hold the rest of these namespaces.
+// (Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados.RedeDispositivo).
 using Solribex.Dominio.Mensagens.ModuloCapacidade.Dados;
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
