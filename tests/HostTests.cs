@@ -26,7 +26,7 @@ public class HostTests
             var presenter = typeof(PresenterBase<,,>).MakeGenericType([tipo, .. modelo.GetGenericArguments()]);
             var fabrica = host.Services.GetService(typeof(Factory<>).MakeGenericType(presenter));
             var criado = fabrica.GetType().GetMethod("Create").Invoke(fabrica, null);
-            Assert.IsType(tipo, presenter.GetProperty("Model").GetValue(criado));
+            Assert.IsType(tipo, presenter.GetMethod("CreateModel").Invoke(criado, null));
         }
     }
 

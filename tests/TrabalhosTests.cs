@@ -63,9 +63,14 @@ public class TrabalhosTests
         NovoTrabalho(host, dispositivo, "Adubação", Talhao(2, 1), 0);
 
         var (menu, _) = host.Abrir<ModeloApresentacaoSelecaoTelaConfiguracao>(new IdentidadeAplicativo(1));
-        host.Executar(menu.ComandoTelaGerenciarTrabalho);
-        var doMenu = Topo<ModeloApresentacaoGerenciamentoTrabalho>(host);
-        host.Executar(doMenu.ComandoVoltar);
+        // The menu keeps its presenter; each open runs a fresh screen that lists every planning once.
+        for (var vez = 0; vez < 2; vez++)
+        {
+            host.Executar(menu.ComandoTelaGerenciarTrabalho);
+            var doMenu = Topo<ModeloApresentacaoGerenciamentoTrabalho>(host);
+            Assert.Equal((8, 3, 4), (doMenu.Planejamentos.Count, doMenu.Fazendas.Count, doMenu.Talhoes.Count));
+            host.Executar(doMenu.ComandoVoltar);
+        }
         Assert.Same(menu, host.Navegacao.Top);
 
         var (tela, resultado) = host.Abrir<ModeloApresentacaoGerenciamentoTrabalho>();

@@ -36,7 +36,7 @@ namespace Solribex.Presentation.View
 
         public async Task<TOutput> PushAsync<TModel, TInput, TOutput>(PresenterBase<TModel, TInput, TOutput> presenter, TInput input)
             where TModel : PresentationModelBase<TInput, TOutput>
-            => (TOutput)(await PushModelAsync(presenter.Model, input) ?? default(TOutput))!;
+            => (TOutput)(await PushModelAsync(presenter.CreateModel(), input) ?? default(TOutput))!;
 
         public Task<Unit> PushAsync<TModel, TInput>(PresenterBase<TModel, TInput, Unit> presenter, TInput input)
             where TModel : PresentationModelBase<TInput, Unit>
@@ -77,7 +77,7 @@ namespace Solribex.Presentation.View
 
         /// <summary>
         /// Ends the screen's run and completes its push with the result; false when the screen is not open.
-        /// The model is not disposed: a caller may keep its presenter and run it again, and the container disposes it.
+        /// The model is not disposed: the container disposes it.
         /// </summary>
         public async Task<bool> PopAsync(IPresentationModel model, object? result)
         {
@@ -193,12 +193,17 @@ namespace Solribex.Presentation.View.UseCase
         }
     }
 
-    /// <summary>Binds a view to its screen model; here it only carries the model to navigation.</summary>
+    /// <summary>
+    /// Binds a view to its screen model; here it only hands navigation a new model from the container
+    /// for each push, so a presenter kept and pushed again runs a fresh instance.
+    /// </summary>
     public class PresenterBase<TModel, TInput, TOutput> where TModel : PresentationModelBase<TInput, TOutput>
     {
-        public PresenterBase(TModel model) => Model = model;
+        private readonly Factory<TModel> models;
 
-        public TModel Model { get; }
+        public PresenterBase(Factory<TModel> models) => this.models = models;
+
+        public TModel CreateModel() => models.Create();
     }
 }
 
