@@ -137,12 +137,19 @@ public class FazendasTalhoesTests
         NovoTalhao(host, norte, "Talhão A");
         NovoTalhao(host, sul, "Talhão B");
         NovoTalhao(host, norte, "Talhão C");
+        foreach (var nome in new[] { "D", "E", "F", "G" })
+            NovoTalhao(host, sul, "Talhão " + nome);
         host.Executar(fazendas.ComandoVoltar);
 
         var (todos, _) = host.Abrir<ModeloApresentacaoGerenciamentoTalhao>();
-        Assert.Equal(["Talhão A", "Talhão B", "Talhão C"], todos.ListaTalhoes.Select(t => t.Nome));
-        Assert.Equal(["Fazenda Norte", "Fazenda Sul", "Fazenda Norte"], todos.ListaTalhoes.Select(t => t.Fazenda));
+        Assert.Equal(["Talhão A", "Talhão B", "Talhão C", "Talhão D", "Talhão E", "Talhão F"], todos.ListaTalhoes.Select(t => t.Nome));
+        Assert.Equal(["Fazenda Norte", "Fazenda Sul", "Fazenda Norte"], todos.ListaTalhoes.Take(3).Select(t => t.Fazenda));
         Assert.Equal(["Selecione a Fazenda", "Fazenda Norte", "Fazenda Sul"], todos.Fazendas.Select(f => f.Nome));
+        // A search counts the pages of the matching fields and leaves a page past them.
+        host.Executar(todos.ComandoUltimaPage);
+        todos.TextoBusca = "talhão c";
+        host.Bombear();
+        Assert.Equal(("Página 01 de 01", "Talhão C"), (todos.TextoPaginacao, Assert.Single(todos.ListaTalhoes).Nome));
         host.Executar(todos.ComandoVoltar);
 
         var (lista, resultado) = host.Abrir<ModeloApresentacaoGerenciamentoTalhao>(norte);
@@ -154,7 +161,7 @@ public class FazendasTalhoesTests
         _ = lista.ExcluirTalhao(lista.ListaTalhoes[0]);
         host.Bombear();
         Assert.Equal("Talhão excluído com sucesso.", lista.PopupMensagem);
-        Assert.Equal(2, Enviar(host, new ObterTodosTalhoes(Dispositivo(host), 0, 100)).Value.Total);
+        Assert.Equal(6, Enviar(host, new ObterTodosTalhoes(Dispositivo(host), 0, 100)).Value.Total);
 
         lista.TalhaoSelecionado = Assert.Single(lista.ListaTalhoes);
         host.Executar(lista.ComandoSelecionar);
@@ -210,15 +217,35 @@ public class FazendasTalhoesTests
         var edicao = Topo<ModeloApresentacaoCadastroTalhao>(host);
         Assert.Equal(("Editar Talhão", "Talhão Sede"), (edicao.TituloCadastro, edicao.RegistroTalhao.Nome));
         Assert.Equal("Fazenda Norte", edicao.FazendaSelecionada.Nome);
+        // Saving a renamed field keeps its crop, contour and area.
         edicao.RegistroTalhao.Nome = "Talhão Sede Nova";
-        edicao.GeoPoligonos = [Quadra];
-        host.Executar(edicao.ComandoCarregarArquivos);
         host.Executar(edicao.ComandoSalvar);
         Assert.Equal("Alteração realizada com sucesso", edicao.PopupMensagem);
-        Assert.Equal(salvo.DataCriacao, Enviar(host, new ConsultarTalhao(item.IdentidadeTalhao)).Value.Registro.DataCriacao);
+        var alterado = Enviar(host, new ConsultarTalhao(item.IdentidadeTalhao)).Value.Registro;
+        Assert.Equal((salvo.DataCriacao, "Soja", Quadra, salvo.Tamanho), (alterado.DataCriacao, alterado.Descricao, alterado.Contorno, alterado.Tamanho));
         Assert.Equal("Talhão Sede Nova", Assert.Single(lista.ListaTalhoes).Nome);
         // Editar awaits the registration screen until it pops.
         host.Executar(edicao.ComandoVoltar);
         Assert.Same(lista, host.Navegacao.Top);
+
+        // A field whose farm was removed still opens for editing, with no farm chosen.
+        Assert.Equal(AvisosFazenda.Nenhum, Enviar(host, new DescadastrarFazenda(Dispositivo(host), edicao.FazendaSelecionada.Identidade)));
+        host.Executar(lista.ComandoEditar);
+        var semFazenda = Topo<ModeloApresentacaoCadastroTalhao>(host);
+        Assert.Null(semFazenda.FazendaSelecionada);
+        host.Executar(semFazenda.ComandoVoltar);
+    }
+
+    [Fact]
+    public void SemInformacoesDoDispositivoAsListasAvisamEVoltam()
+    {
+        using var host = new Harness();
+        var (fazendas, _) = host.Abrir<ModeloApresentacaoGerenciamentoFazenda>();
+        Assert.Equal(("Erro ao obter informações do dispositivo.", true), (fazendas.PopupMensagem, fazendas.PopupGoBack));
+        fazendas.TextoBusca = "Norte";
+        Assert.False(fazendas.HasFazendas);
+
+        var (talhoes, _) = host.Abrir<ModeloApresentacaoGerenciamentoTalhao>();
+        Assert.Equal(("Erro na base de dados", true, false), (talhoes.PopupMensagem, talhoes.PopupExecuteGoBack, talhoes.Processando));
     }
 }

@@ -197,14 +197,17 @@ public class TrabalhosTests
         tela.FazendaSelecionada = tela.Fazendas[1];
         tela.FiltrarTrabalhosPorFazenda();
         Assert.Equal(["Colheita", "Plantio"], Nomes(tela));
-        tela.TalhaoSelecionado = tela.Talhoes[0];
-        tela.FiltrarTrabalhosPorTalhao();
-        Assert.Equal(["Colheita", "Plantio"], Nomes(tela));
+        // Each filter starts again from the loaded jobs, so another farm or field, or "all", widens the list.
+        tela.FazendaSelecionada = tela.Fazendas[2];
+        tela.FiltrarTrabalhosPorFazenda();
+        Assert.Equal(["Adubação"], Nomes(tela));
         tela.TalhaoSelecionado = tela.Talhoes[1];
         tela.FiltrarTrabalhosPorTalhao();
         Assert.Equal(["Plantio"], Nomes(tela));
+        tela.TalhaoSelecionado = tela.Talhoes[0];
+        tela.FiltrarTrabalhosPorTalhao();
+        Assert.Equal(["Adubação", "Colheita", "Plantio"], Nomes(tela));
 
-        // Filters only narrow: a reload brings the whole planning back.
         Recarregar(host, tela);
         tela.TrabalhoSelecionado = tela.TodosOsTrabalhos[0];
         host.Executar(tela.ComandoOrdenar);

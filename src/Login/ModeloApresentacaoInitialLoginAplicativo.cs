@@ -116,7 +116,7 @@ public class ModeloApresentacaoInitialLoginAplicativo : PresentationModelBase<Id
     {
         System.Diagnostics.Debug.WriteLine($"Mensagem recebida: de {notification.Solicitante.Valor} para {notification.Destinatario.Valor} com a mensagem - {notification.Mensagem}");
         await ContextSwitcher.SwitchTo(synchronizationContext);
-        EstadoEventos = "Syncronização Inicializada";
+        EstadoEventos = "Mensagem Dispositivo Recebida";
 
     }
     private async Task CapturarStatusSincronizacaoAtualizado(StatusSincronizacaoAtualizado notification, CancellationToken cancellationtoken)
@@ -124,7 +124,7 @@ public class ModeloApresentacaoInitialLoginAplicativo : PresentationModelBase<Id
         System.Diagnostics.Debug.WriteLine($"Status Sincronizacao {notification.StatusSincronizacao}");
         await ContextSwitcher.SwitchTo(synchronizationContext);
         StatusSincronizacao = notification.StatusSincronizacao;
-        EstadoEventos = "Mensagem Dispositivo Recebida";
+        EstadoEventos = "Status Sincronizacao Atualizado";
     }
     private async Task CapturarTesteSincronismoRecebido(TesteSincronismoRecebido notification, CancellationToken cancellationToken)
     {
@@ -153,10 +153,7 @@ public class ModeloApresentacaoInitialLoginAplicativo : PresentationModelBase<Id
         var avisoConexao = await bus.Send(new InicializarSincronizacao(true), cancellationToken).NoSync();
         var resultadoNumeroSerie = await bus.Send(new ObterNumeroSerieDoDispositivo(), cancellationToken).NoSync();
         if (!resultadoNumeroSerie.TryGetValue(out var numeroSerie, out var aviso))
-        {
-            Console.WriteLine("Erro no cadastro");
-            return;
-        }
+            throw new InvalidOperationException(aviso.ToString());
         bool cadastrarNovoDispovitivo = numeroSerie.IdentidadeCliente == null;
         if (cadastrarNovoDispovitivo)
         {

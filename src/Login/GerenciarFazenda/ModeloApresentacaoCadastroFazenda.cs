@@ -10,12 +10,15 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
         private readonly Framework.Aplicacao.Messaging.Bus bus;
 
         private readonly Presentation.View.NavigationController navigationController;
+        private readonly System.Threading.SynchronizationContext synchronizationContext;
         private System.Threading.Timer timer;
 
-        public ModeloApresentacaoCadastroFazenda(Framework.Aplicacao.Messaging.Bus bus, Presentation.View.NavigationController navigationController)
+        public ModeloApresentacaoCadastroFazenda(Framework.Aplicacao.Messaging.Bus bus, Presentation.View.NavigationController navigationController,
+            System.Threading.SynchronizationContext synchronizationContext)
         {
             this.bus = bus;
             this.navigationController = navigationController;
+            this.synchronizationContext = synchronizationContext;
 
             TituloCadastro = "Nova Fazenda";
             PopupMensagem = string.Empty;
@@ -201,11 +204,11 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
         #region Disposable
 
         /// <summary>
-        /// Only stops the clock timer. Popup listeners are released by Destroi.
+        /// Runs Destroi, so popup listeners and the clock timer are released.
         /// </summary>
         public void Dispose()
         {
-            timer?.Dispose();
+            Destroi();
         }
 
         #endregion
@@ -325,7 +328,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
         private void TimerElapsed(object state)
         {
-            CurrentTime = DateTime.Now;
+            synchronizationContext.Post(_ => CurrentTime = DateTime.Now, null);
         }
 
         private async Task Salvar()

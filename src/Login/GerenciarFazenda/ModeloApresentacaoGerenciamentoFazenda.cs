@@ -84,8 +84,8 @@ public sealed class ModeloApresentacaoGerenciamentoFazenda : PresentationModelBa
     public double AnguloRotacionIcono => OrdenAscendente ? 0 : 180;
 
     /// <summary>
-    /// Ordenar needs todasFazendas already loaded by CarregarFazendas. Ordenar already calls
-    /// RealizarBusca, so a change here filters and pages the list again.
+    /// Ordenar works on todasFazendas, which stays empty until CarregarFazendas loads it. Ordenar
+    /// already calls RealizarBusca, so a change here filters and pages the list again.
     /// </summary>
     public string TextoBusca { get => textoBusca; set { if (textoBusca != value) { textoBusca = value; Ordenar(); RealizarBusca(); OnPropertyChanged(nameof(TextoBusca)); } } }
 
@@ -146,7 +146,7 @@ public sealed class ModeloApresentacaoGerenciamentoFazenda : PresentationModelBa
     private readonly DisposableContainer disposable = new();
     private readonly int itensPorPagina = 6;
 
-    private ObservableCollection<FazendaItem>? todasFazendas;
+    private ObservableCollection<FazendaItem>? todasFazendas = [];
     private IEnumerable<FazendaItem>? fazendasFiltradas;
 
     private System.Threading.Timer? timer;
@@ -285,7 +285,7 @@ public sealed class ModeloApresentacaoGerenciamentoFazenda : PresentationModelBa
     protected override async Task OnRunStarting(Void input)
     {
         // The first tick runs at once and then every second on a thread-pool thread. Each tick
-        // replaces CurrentTime with the current local time.
+        // replaces CurrentTime with the current local time on the stored synchronization context.
         timer = new System.Threading.Timer(TimerElapsed, null, TimeSpan.Zero, TimeSpan.FromSeconds(1));
 
         await InicializarAplicacao().WithSync();
@@ -351,7 +351,7 @@ public sealed class ModeloApresentacaoGerenciamentoFazenda : PresentationModelBa
 
     private void TimerElapsed(object? state)
     {
-        CurrentTime = DateTime.Now; 
+        synchronizationContext.Post(_ => CurrentTime = DateTime.Now, null);
     }
 
     private async Task InicializarAplicacao()

@@ -390,12 +390,11 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
         #region Disposable
 
         /// <summary>
-        /// Only stops the clock timer. Popup listeners and bus subscriptions are released by
-        /// Destroi.
+        /// Runs Destroi, so popup listeners, bus subscriptions and the clock timer are released.
         /// </summary>
         public void Dispose()
         {
-            timer?.Dispose();
+            Destroi();
         }
 
         #endregion
@@ -514,10 +513,14 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
                     var registro = resultadoBuscaTalhao.Value.Registro;
                     TituloCadastro = "Editar Talhão";
                     RegistroTalhao.Nome = registro.Nome;
+                    RegistroTalhao.Descricao = registro.Descricao;
+                    RegistroTalhao.LinhaAB = registro.LinhaAB;
                     RegistroTalhao.DataCriacao = registro.DataCriacao;
+                    Contorno = registro.Contorno;
+                    Hectares = registro.Tamanho.Value.ToString(System.Globalization.CultureInfo.DefaultThreadCurrentCulture);
                     // Matches the field's farm identity against the loaded list. If it is not
-                    // found, no farm is selected.
-                    FazendaSelecionada = ListaFazenda.FirstOrDefault(f => f.Identidade == registro.Identidade.IdentidadeFazenda);
+                    // found, or no farm was loaded, no farm is selected.
+                    FazendaSelecionada = ListaFazenda?.FirstOrDefault(f => f.Identidade == registro.Identidade.IdentidadeFazenda);
                 }
             }
 
@@ -537,7 +540,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
             ComandoSalvar = Presentation.View.Commands.ComandoSimples.Executar(async () => await Salvar());
 
             // The first tick fires at once (due time 0), then every 5000 ms. The callback runs on
-            // a thread-pool thread, not on the captured synchronization context.
+            // a thread-pool thread and posts the new time to the captured synchronization context.
             timer = new(TimerElapsed, null, 0, 5000);
             GC.SuppressFinalize(this);
             disposable = new();
@@ -569,7 +572,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
         private void TimerElapsed(object state)
         {
-            CurrentTime = DateTime.Now;
+            synchronizationContext.Post(_ => CurrentTime = DateTime.Now, null);
         }
 
         /// <summary>

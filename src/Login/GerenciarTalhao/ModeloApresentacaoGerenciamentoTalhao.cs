@@ -474,8 +474,9 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
                 }
                 
                 // The list is replaced, not cleared, before the request. If the request fails, the
-                // list stays empty.
-                todosTalhoes = new List<TalhaoItem>();
+                // list stays empty. Items go into this load's own list, so a reload started by a
+                // later keystroke never mixes its fields into it.
+                var talhoes = todosTalhoes = new List<TalhaoItem>();
                 // Only the first request window is read (offset 0, size 100). Fields beyond it
                 // never reach the list, the search or the paging.
                 var resultadoBuscaTalhoes = await bus.Send(new ObterTodosTalhoes(InformacaoDispositivo.Identidade, 0, 100)).WithSync();
@@ -509,7 +510,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
                                     // Sorting is skipped on this load so the new field stays at
                                     // index 0 instead of moving to its alphabetical place.
                                     isOrdering = false;
-                                    todosTalhoes.Insert(0, talhaoitem);
+                                    talhoes.Insert(0, talhaoitem);
                                     PaginaAtual = 1;
                                     // Cleared so that only the refresh caused by the registration
                                     // puts this field first. Later loads sort it normally.
@@ -517,11 +518,12 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
                                 }
                                 else
                                 {
-                                    todosTalhoes.Add(talhaoitem); 
+                                    talhoes.Add(talhaoitem); 
                                 }
                             }
                         }
                     }
+                    todosTalhoes = talhoes;
                     if(isOrdering) await Ordenar().WithSync();
                     await BuscaPaginacao().WithSync();
                 }
@@ -541,13 +543,16 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
             paginaAtual = todosTalhoes
                 .Where(t => string.IsNullOrEmpty(textoBusca) || t.Nome.Contains(textoBusca, StringComparison.OrdinalIgnoreCase))
                 .ToList();
+            var total = paginaAtual.Count;
+            // Example: 13 matching items give ceil(13 / 6) = 3 pages. With no items the count is
+            // kept at 1, so the label reads "Página 01 de 01" and not "de 00".
+            TotalPaginas = total == 0 ? 1 : (int)Math.Ceiling(total / (double)itensPorPagina);
+            // A narrower search can leave the current page past the end, so it moves to the last
+            // page.
+            if (PaginaAtual > TotalPaginas) PaginaAtual = TotalPaginas;
             // Takes one page from the filtered list. For example, page 3 skips 2 × 6 = 12 items
             // and takes items 13 to 18.
             paginaAtual = paginaAtual.Skip((PaginaAtual - 1) * itensPorPagina).Take(itensPorPagina).ToList();
-            var total = todosTalhoes.Count;
-            // Example: 13 items gives ceil(13 / 6) = 3 pages. With no items the count is kept at
-            // 1, so the label reads "Página 01 de 01" and not "de 00".
-            TotalPaginas = total == 0 ? 1 : (int)Math.Ceiling(total / (double)itensPorPagina);
             ListaTalhoes = new ReadOnlyCollection<TalhaoItem>(paginaAtual);
             return Task.CompletedTask;
         }
@@ -592,8 +597,13 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
             idFazenda = input;
             ButtonsUnactive = true;
             InformacaoDispositivo ??= await modeloApresentacaoConfig.InformacoesDispositivo().WithSync();
-            // Returns with Processando still true and with no commands, handlers or timer created.
-            if (InformacaoDispositivo == null) return;
+            // Returns with no commands, handlers or timer created; the popup clears Processando
+            // and takes the user back.
+            if (InformacaoDispositivo == null)
+            {
+                await ShowMessage("Erro na base de dados", goBack: true).WithSync();
+                return;
+            }
 
             var resultadoObterFazendas = await bus.Send(new ObterTodasFazendas(InformacaoDispositivo.Identidade, 0, 100)).WithSync();
             if (resultadoObterFazendas.TryGetValue(out var paginaResultado, out var avisoFazenda) &&
@@ -610,7 +620,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
             await ObterTalhoes().WithSync();
             
             ComandoBuscar = new SynchronizedCommand(Buscar, SynchronizationBehavior.Asynchronous);
-            ComandoOrdenar = new SynchronizedCommand(Ordenar, SynchronizationBehavior.Asynchronous);
+            ComandoOrdenar = new SynchronizedCommand(async () => { await Ordenar(); await BuscaPaginacao(); }, SynchronizationBehavior.Asynchronous);
             ComandoNovo = new SynchronizedCommand(Novo, SynchronizationBehavior.Asynchronous);
             ComandoVoltar = new SynchronizedCommand(Voltar, SynchronizationBehavior.Asynchronous);
             ComandoEditar = new SynchronizedCommand(Editar, SynchronizationBehavior.Asynchronous);
@@ -630,7 +640,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
             // ShowMessage.
             InicializarDados();
             // Due time zero makes the first tick fire at once, then once per second on a timer
-            // thread. CurrentTime is set from that thread.
+            // thread. CurrentTime is set on the captured synchronization context.
             timer = new Timer(TimerElapsed, null, TimeSpan.Zero, TimeSpan.FromSeconds(1));
             Processando = false;
         }
@@ -651,7 +661,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
         private void TimerElapsed(object state)
         {
-            CurrentTime = DateTime.Now;
+            synchronizationContext.Post(_ => CurrentTime = DateTime.Now, null);
         }
 
         private async Task<string> ObtemFazenda(IdentidadeFazenda identidadeFazenda)
@@ -790,6 +800,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
         /// </summary>
         private async Task OnCapturarCadastro(TalhaoCadastrado notification, CancellationToken cancellationToken)
         {
+            await ContextSwitcher.SwitchTo(synchronizationContext);
             talhaoCadastrado = notification.Talhao;
             await ObterTalhoes().WithSync();
         }
@@ -799,6 +810,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
         /// </summary>
         private async Task OnCapturaAlterado(TalhaoAlterado notification, CancellationToken cancellationToken)
         {
+            await ContextSwitcher.SwitchTo(synchronizationContext);
             talhaoAlterado = notification.Talhao;
             await ObterTalhoes().WithSync();
         }

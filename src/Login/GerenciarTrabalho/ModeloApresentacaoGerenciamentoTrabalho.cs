@@ -41,6 +41,7 @@ public sealed class ModeloApresentacaoGerenciamentoTrabalho :
     private PresenterBase<ModeloApresentacaoCriacaoTrabalho, int, int>? apresentacaoCriacaoTrabalho;
     private int planejamentoIndexSelecionada;
     private bool telaInicializada;
+    private Trabalho[] trabalhosCarregados = [];
 
     public ObservableCollection<Fazenda> Fazendas { get; } = [];
     public ObservableCollection<Talhao> Talhoes { get; } = [];
@@ -119,6 +120,7 @@ public sealed class ModeloApresentacaoGerenciamentoTrabalho :
             if (error == AvisosTrabalho.Nenhum)
             {
                 this.TodosOsTrabalhos.Clear();
+                trabalhosCarregados = trabalhosConsulta.Itens;
 
                 foreach (var trabalhosConsultaIten in trabalhosConsulta.Itens)
                 {
@@ -133,41 +135,37 @@ public sealed class ModeloApresentacaoGerenciamentoTrabalho :
     {
         if (InformacaoDispositivo is null || !telaInicializada) return;
 
-        // Fazendas[0] is always the synthetic "all farms" entry, so choosing it leaves the list
-        // unchanged. Any other farm narrows the jobs already listed, so a reload is needed to
-        // widen the list again.
-        if (FazendaSelecionada!.Identidade == Fazendas[0].Identidade) { }
-        else
+        // Fazendas[0] is always the synthetic "all farms" entry, so choosing it lists every
+        // loaded job again. Any other farm lists the loaded jobs of that farm, whatever an
+        // earlier filter left.
+        var auxiliarTrabalhos = (from x in trabalhosCarregados
+                                 where FazendaSelecionada!.Identidade == Fazendas[0].Identidade
+                                       || x.IdentidadeTalhao.IdentidadeFazenda == FazendaSelecionada!.Identidade
+                                 select x).ToArray();
+        TodosOsTrabalhos.Clear();
+        foreach (var item in auxiliarTrabalhos)
         {
-            var auxiliarTrabalhos = (from x in TodosOsTrabalhos
-                                     where x.IdentidadeTalhao.IdentidadeFazenda == FazendaSelecionada!.Identidade
-                                     select x).ToArray();
-            TodosOsTrabalhos.Clear();
-            foreach (var item in auxiliarTrabalhos)
-            {
-                TodosOsTrabalhos.Add(item);
-            }
+            TodosOsTrabalhos.Add(item);
         }
+        Ordenar();
     }
 
     public void FiltrarTrabalhosPorTalhao()
     {
         if (InformacaoDispositivo is null || !telaInicializada) return;
 
-        // Talhoes[0] is always the synthetic "all fields" entry, so choosing it leaves the list
-        // unchanged. Any other field narrows the jobs already listed.
-        if (TalhaoSelecionado!.Identidade == Talhoes[0].Identidade) { }
-        else
+        // Talhoes[0] is always the synthetic "all fields" entry, so choosing it lists every
+        // loaded job again. Any other field lists the loaded jobs of that field.
+        var auxiliarTrabalhos = (from x in trabalhosCarregados
+                                 where TalhaoSelecionado!.Identidade == Talhoes[0].Identidade
+                                       || x.IdentidadeTalhao == TalhaoSelecionado!.Identidade
+                                 select x).ToArray();
+        TodosOsTrabalhos.Clear();
+        foreach (var item in auxiliarTrabalhos)
         {
-            var auxiliarTrabalhos = (from x in TodosOsTrabalhos
-                                     where x.IdentidadeTalhao == TalhaoSelecionado!.Identidade
-                                     select x).ToArray();
-            TodosOsTrabalhos.Clear();
-            foreach (var item in auxiliarTrabalhos)
-            {
-                TodosOsTrabalhos.Add(item);
-            }
+            TodosOsTrabalhos.Add(item);
         }
+        Ordenar();
     }
 
     public void Ordenar(bool changeCheckedButton = false)
@@ -328,7 +326,7 @@ public sealed class ModeloApresentacaoGerenciamentoTrabalho :
         TalhaoSelecionado = Talhoes[0];
         this.telaInicializada = true;
 
-        CarregarTrabalhos();
+        await CarregarTrabalhos();
     }
 
     private async Task OnCapturarTrabalhoCadastrado(TrabalhoCadastrado notification, CancellationToken cancellationToken)
