@@ -11,6 +11,7 @@ using Solribex.Maquina.Embarcado.Microcontroladores.Mensagens.ModuloTrc.Botao.Ev
 using Solribex.Maquina.Embarcado.Microcontroladores.Mensagens.ModuloVrp.Controle;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDoDispositivo;
+using Solribex.Presentation.View;
 
 namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Tests;
 
@@ -205,11 +206,16 @@ public class EletronicaTests
     public void SemSessaoAsTelasAvisamENaoFazemNada()
     {
         using var host = new Harness();
-        var (placas, _) = host.Abrir<ModeloApresentacaoConfiguracaoPlacaEletronica>();
+        var (placas, fechada) = host.Abrir<ModeloApresentacaoConfiguracaoPlacaEletronica>();
         Assert.Equal(["SessaoNaoEncontrada | Sessao do Dispositivo fechada"], host.Dialogos);
         placas.TipoPlacaEletronicaSelecionada = "TRC Botão";
         host.Executar(placas.ComandoLerConfiguracao);
+        var busca = ((SynchronizedCommand)placas.ComandoObterMicrocontroladores).ExecuteAsync(null);
+        host.Bombear();
+        Assert.True(busca.IsCompletedSuccessfully);
         Assert.Single(host.Dialogos);
+        host.Executar(placas.ComandoVoltar);
+        Assert.True(fechada.IsCompleted);
 
         var (protocolo, _) = host.Abrir<ModeloApresentacaoProtocoloLocal>();
         Assert.Equal("SessaoNaoEncontrada | Sessao do Dispositivo fechada", host.Dialogos[^1]);

@@ -61,7 +61,7 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
 
     /// <summary>
     /// Set only once the session is obtained. It stays null if the session query fails, and the
-    /// read command then does nothing.
+    /// read and discovery commands then do nothing.
     /// </summary>
     private IdentidadeDispositivo? _identidadeDispositivo;
     private DisposableContainer _disposableContainer = null!;
@@ -1095,7 +1095,7 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
             return;
         }
 
-        // Cached for the read command, which returns early while this is null.
+        // Cached for the read and discovery commands, which return early while this is null.
         _identidadeDispositivo = _sessaoDoDispositivo.Identidade.IdentidadeDispositivo;
 
         // Handlers are gathered in one container so that OnRunFinishing removes all seven
@@ -1118,8 +1118,8 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
 
     protected override Task OnRunFinishing()
     {
-        // Assumes OnRunStarting reached the point where the container is created.
-        _disposableContainer.Dispose();
+        // Null when OnRunStarting stopped before the container was created (no session).
+        _disposableContainer?.Dispose();
         return Task.CompletedTask;
     }
 
@@ -1129,6 +1129,11 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
     /// </summary>
     private async Task TaskObterTodosMicrocontroladores()
     {
+        if (_identidadeDispositivo is null)
+        {
+            return;
+        }
+
         // Becomes false as soon as any query returns at least one board.
         bool nenhumMicrocontroladorEncontrado = true;
 
