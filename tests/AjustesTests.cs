@@ -358,6 +358,13 @@ public class AjustesTests
         Assert.Equal([0.5, 0.5, 0.5], tela.ListSecoes.Select(s => s.LarguraSecao));
         Assert.Equal(1.5, tela.LarguraAplicacao, 6);
         Assert.False(tela.IsSalvarEnabled);
+
+        // No sections saved: the screen opens again with none.
+        tela.QuantidadeSecoes = 0;
+        h.Executar(tela.ComandoSalvar);
+        (tela, var resultado) = Abrir<ModeloApresentacaoConfiguracaoSecao>(h, new[] { ControladorPulverizacao });
+        Assert.False(resultado.IsFaulted);
+        Assert.Empty(tela.ListSecoes);
     }
 
     [Fact]

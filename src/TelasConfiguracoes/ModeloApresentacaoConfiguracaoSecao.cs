@@ -265,10 +265,9 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                         // those setters below the loop would overwrite the loaded widths with
                         // copies of the first one.
                         QuantidadeSecoes = _dispositivoAplicacao.Secoes.Count;
-                        // Reading the first section requires the stored device to have at least
-                        // one section; with none, indexing throws instead of falling back to the
-                        // defaults.
-                        LarguraSecoes = (float)_dispositivoAplicacao.Secoes[0].Largura.Value;
+                        // A stored device with no sections loads as an empty list, and the
+                        // uniform width for sections added later falls back to one metre.
+                        LarguraSecoes = (float)(_dispositivoAplicacao.Secoes.FirstOrDefault()?.Largura.Value ?? 1);
                         VisualizarCampoQuantidadeBicos = false;
                         VisualizarSemQuantidadeBicos = true;
                         ListSecoes.Clear();
@@ -294,7 +293,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                     if (_resultado.TryGetValue(out var _dispositivoAplicacao, out var _avisos))
                     {
                         QuantidadeSecoes = _dispositivoAplicacao.Secoes.Count;
-                        LarguraSecoes = (float)_dispositivoAplicacao.Secoes[0].Largura.Value;
+                        LarguraSecoes = (float)(_dispositivoAplicacao.Secoes.FirstOrDefault()?.Largura.Value ?? 1);
                         VisualizarCampoQuantidadeBicos = false;
                         VisualizarSemQuantidadeBicos = true;
                         ListSecoes.Clear();
@@ -318,7 +317,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                     if (_resultado.TryGetValue(out var _dispositivoAplicacao, out var _avisos))
                     {
                         QuantidadeSecoes = _dispositivoAplicacao.Secoes.Count;
-                        LarguraSecoes = (float)_dispositivoAplicacao.Secoes[0].Largura.Value;
+                        LarguraSecoes = (float)(_dispositivoAplicacao.Secoes.FirstOrDefault()?.Largura.Value ?? 1);
                         // Spraying shows the nozzle count field and hides the alternative layout;
                         // Fertil, Veiculo and Silvicultura show the opposite pair.
                         VisualizarCampoQuantidadeBicos = true;
@@ -344,7 +343,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                     if (_resultado.TryGetValue(out var _dispositivoAplicacao, out var _avisos))
                     {
                         QuantidadeSecoes = _dispositivoAplicacao.Secoes.Count;
-                        LarguraSecoes = (float)_dispositivoAplicacao.Secoes[0].Largura.Value;
+                        LarguraSecoes = (float)(_dispositivoAplicacao.Secoes.FirstOrDefault()?.Largura.Value ?? 1);
                         VisualizarCampoQuantidadeBicos = false;
                         VisualizarSemQuantidadeBicos = true;
                         ListSecoes.Clear();
@@ -368,7 +367,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                     if (_resultado.TryGetValue(out var _dispositivoAplicacao, out var _avisos))
                     {
                         QuantidadeSecoes = _dispositivoAplicacao.Secoes.Count;
-                        LarguraSecoes = (float)_dispositivoAplicacao.Secoes[0].Largura.Value;
+                        LarguraSecoes = (float)(_dispositivoAplicacao.Secoes.FirstOrDefault()?.Largura.Value ?? 1);
                         VisualizarCampoQuantidadeBicos = true;
                         VisualizarSemQuantidadeBicos = false;
                         ListSecoes.Clear();
