@@ -314,6 +314,11 @@ public class AjustesTests
     public void DeslocamentoYDoImplementoCarregaEGravaSoOY()
     {
         using var h = new Harness();
+        // Opened on the UI thread before the login (no device): the failure ends the open, not the UI loop.
+        Task<object> semDispositivo = null;
+        h.Ui.Post(_ => semDispositivo = h.Navegacao.PushModelAsync(h.Resolver<ModeloApresentacaoConfiguracaoDeslocamentoImplementoY>(), new[] { ControladorVeiculo }), null);
+        h.Bombear();
+        Assert.True(semDispositivo.IsFaulted);
         Entrar(h);
         AbrirAntena(h, ControladorVeiculo);
         var (x, _) = Abrir<ModeloApresentacaoConfiguracaoDeslocamentoImplementoX>(h, new[] { ControladorVeiculo }, t => t.InicializarDeslocamento += _ => { });

@@ -201,7 +201,7 @@ public class ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps : PresentationM
     /// The device information is fetched once per instance and reused by later inputs. The
     /// controller type is replaced every time.
     /// </summary>
-    public async void InicializarConfiguracaoDeslocamentoAntenaGps(IdentidadeTipoControlador input)
+    public async Task InicializarConfiguracaoDeslocamentoAntenaGps(IdentidadeTipoControlador input)
     {
         identidadeTipoDeControlador = input;
         informacaoDispositivo ??= await modeloApresentacaoConfig.InformacoesDispositivo().NoSync();
@@ -439,11 +439,10 @@ public class ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps : PresentationM
         return Task.CompletedTask;
     }
 
-    protected override Task OnRunStarting(IdentidadeTipoControlador input)
+    protected override async Task OnRunStarting(IdentidadeTipoControlador input)
     {
-        // This call is not awaited, so the device information may still be loading when the run
-        // starts. The readiness checks in the load and save methods cover that window.
-        InicializarConfiguracaoDeslocamentoAntenaGps(input);
-        return Task.CompletedTask;
+        // Awaited, so the run starts once the device information has loaded, and a failure
+        // reaches the caller.
+        await InicializarConfiguracaoDeslocamentoAntenaGps(input).WithSync();
     }
 }

@@ -71,10 +71,9 @@ public class ModeloApresentacaoConfiguracaoDeslocamentoImplementoGps : Presentat
     }
 
     /// <summary>
-    /// Async void, so OnRunStarting returns before the device details arrive and any exception here
-    /// is not observed by the caller.
+    /// OnRunStarting awaits this, so an exception here reaches the caller.
     /// </summary>
-    public async void InicializarConfiguracaoDeslocamentoImplemento(IdentidadeSessaoDeTrabalho input)
+    public async Task InicializarConfiguracaoDeslocamentoImplemento(IdentidadeSessaoDeTrabalho input)
     {
         identidadeSessaoDeTrabalho = input;
 
@@ -86,11 +85,10 @@ public class ModeloApresentacaoConfiguracaoDeslocamentoImplementoGps : Presentat
     protected override Task OnRunFinishing() => Task.CompletedTask;
 
     /// <summary>
-    /// Stores the session and starts loading without waiting for it.
+    /// Stores the session and waits for the device details to load.
     /// </summary>
-    protected override Task OnRunStarting(IdentidadeSessaoDeTrabalho input)
+    protected override async Task OnRunStarting(IdentidadeSessaoDeTrabalho input)
     {
-        InicializarConfiguracaoDeslocamentoImplemento(input);
-        return Task.CompletedTask;
+        await InicializarConfiguracaoDeslocamentoImplemento(input).WithSync();
     }
 }

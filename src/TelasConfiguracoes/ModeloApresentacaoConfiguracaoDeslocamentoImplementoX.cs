@@ -121,7 +121,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
             }
         }
 
-        public async void InicializarConfiguracaoImplemento(IdentidadeTipoControlador[] input)
+        public async Task InicializarConfiguracaoImplemento(IdentidadeTipoControlador[] input)
         {
             // With an empty array the method returns before any fetch, so no offset is published
             // and the earlier identities stay as they were.
@@ -269,13 +269,12 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
         /// The identities given to the run are the same array handled by
         /// InicializarConfiguracaoImplemento.
         /// </summary>
-        protected override Task OnRunStarting(IdentidadeTipoControlador[] input)
+        protected override async Task OnRunStarting(IdentidadeTipoControlador[] input)
         {
-            // This call is not awaited, so OnRunStarting completes before the device info and
-            // offset have loaded. The offset reaches the view later, through
+            // Awaited, so OnRunStarting completes once the device info and offset have loaded, and
+            // a failure reaches the caller. The offset reaches the view through
             // InicializarDeslocamento.
-            InicializarConfiguracaoImplemento(input);
-            return Task.CompletedTask;
+            await InicializarConfiguracaoImplemento(input).WithSync();
         }
 
         /// <summary>

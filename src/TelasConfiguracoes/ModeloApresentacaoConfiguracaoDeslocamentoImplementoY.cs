@@ -114,12 +114,11 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
         }
 
         /// <summary>
-        /// This is async void because OnRunStarting does not await it. An exception thrown after
-        /// the first await therefore never reaches the caller, and the run can start before the
-        /// offset has loaded. With an empty array it returns at once, so informacaoDispositivo may
+        /// OnRunStarting awaits this, so the run starts once the offset has loaded and an exception
+        /// reaches the caller. With an empty array it returns at once, so informacaoDispositivo may
         /// stay null, and a later save then returns false.
         /// </summary>
-        public async void InicializarConfiguracaoImplemento(IdentidadeTipoControlador[] input)
+        public async Task InicializarConfiguracaoImplemento(IdentidadeTipoControlador[] input)
         {
             // With an empty input the identities from any earlier run are kept.
             if (input.Length == 0) return;
@@ -329,12 +328,9 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
 
         protected override Task OnRunFinishing() => Task.CompletedTask;
 
-        protected override Task OnRunStarting(IdentidadeTipoControlador[] input)
+        protected override async Task OnRunStarting(IdentidadeTipoControlador[] input)
         {
-            // The call is not awaited, so the run reports that it has started while loading is
-            // still going on.
-            InicializarConfiguracaoImplemento(input);
-            return Task.CompletedTask;
+            await InicializarConfiguracaoImplemento(input).WithSync();
         }
         
         

@@ -212,7 +212,7 @@ public class ModeloApresentacaoConfiguracoesGps : PresentationModelBase<Identida
     /// serial port list and applies the stored GPS settings for that module. The port refresh is
     /// posted to the context, and the stored settings are read afterwards.
     /// </summary>
-    public async void InicializarConfiguracoesGps(IdentidadeAplicativo input)
+    public async Task InicializarConfiguracoesGps(IdentidadeAplicativo input)
     {
         identidadeAplicativo = input;
         // Device information is fetched only when it is still null. Later runs of the screen reuse
@@ -224,13 +224,11 @@ public class ModeloApresentacaoConfiguracoesGps : PresentationModelBase<Identida
         await ObterOuInicializarDispositivoAplicativo().NoSync();
     }
 
-    protected override Task OnRunStarting(IdentidadeAplicativo input)
+    protected override async Task OnRunStarting(IdentidadeAplicativo input)
     {
-        // The call is not awaited. OnRunStarting completes before the port list and the stored
-        // settings are loaded, so the screen first shows the constructor defaults and updates when
-        // loading finishes.
-        InicializarConfiguracoesGps(input);
-        return Task.CompletedTask;
+        // Awaited, so OnRunStarting completes once the port list and the stored settings are
+        // loaded, and a failure reaches the caller.
+        await InicializarConfiguracoesGps(input).WithSync();
     }
 
     protected override Task OnRunFinishing()
