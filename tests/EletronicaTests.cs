@@ -254,5 +254,15 @@ public class EletronicaTests
         host.Executar(tela.ComandoFechar2);
         Assert.Equal((PortaStatus.Nenhum, PortaStatus.Nenhum, PortaStatus.Nenhum), (tela.PortaDispositivo, tela.PortaElectronica1, tela.PortaElectronica2));
         Assert.True(tela.ButtonsEnabled);
+
+        // A link the back end fails to connect is not shown as open.
+        host.Bus.Handle<ConectarRedeEletronica, AvisosSessaoDoDispositivo>(_ => AvisosSessaoDoDispositivo.SessaoNaoEncontrada);
+        tela.PortaSelecionada1 = "/dev/ttyTEST0";
+        foreach (var abrir in new[] { tela.ComandoAbrir1, tela.ComandoAbrir2, tela.ComandoAbrir3 })
+        {
+            host.Executar(abrir);
+            Assert.Equal(" | SessaoNaoEncontrada", host.Dialogos[^1]);
+            Assert.Equal((PortaStatus.Nenhum, PortaStatus.Nenhum, PortaStatus.Nenhum), (tela.PortaDispositivo, tela.PortaElectronica1, tela.PortaElectronica2));
+        }
     }
 }

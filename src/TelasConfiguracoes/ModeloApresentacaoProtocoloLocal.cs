@@ -215,6 +215,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
             {
                 await messageDialog.ShowAsync(resultConexao.ToString());
                 ButtonsEnabled = true;
+                return;
             }
 
             // The three status fields are set together, so at most one link shows Aberta and the
@@ -275,6 +276,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
             {
                 await messageDialog.ShowAsync(resultConexao.ToString());
                 ButtonsEnabled = true;
+                return;
             }
 
             // Opening this link marks only PortaElectronica1 as Aberta and clears the other two.
@@ -330,6 +332,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
             {
                 await messageDialog.ShowAsync(resultConexao.ToString());
                 ButtonsEnabled = true;
+                return;
             }
 
             PortaDispositivo = PortaStatus.Nenhum;
