@@ -12,6 +12,7 @@ using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosi
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Aplicativos.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo.Dados;
+using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando;
 using Solribex.Maquina.Mensagens.ModuloControlador.TiposAplicacao.Dados;
 using Solribex.Maquina.Mensagens.ModuloControlador.TiposControlador.Dados;
 using Solribex.Mathematics.Model.Dimensions.Length;
@@ -308,6 +309,11 @@ public class AjustesTests
 
         Rodar(h, tela.ObterDeslocamentoAtual().ContinueWith(_ => 0));
         Assert.Equal(0.8, lidos[^1], 6);
+
+        // A write the back end refuses asks for no restart.
+        h.Bus.Handle<AlterarDispositivoControlando, AvisosDispositivoControlando>(_ => AvisosDispositivoControlando.DispositivoControlandoNaoEncontrado);
+        h.Executar(tela.ComandoSalvar, 0.5f);
+        Assert.Equal(1, reinicios);
     }
 
     [Fact]
@@ -341,6 +347,11 @@ public class AjustesTests
         x.InicializarDeslocamento += xLidos.Add;
         Rodar(h, x.ObterDeslocamentoAtual().ContinueWith(_ => 0));
         Assert.Equal(1.2, xLidos[^1], 6);
+
+        // A write the back end refuses is no save: false and no restart.
+        h.Bus.Handle<AlterarDispositivoControlando, AvisosDispositivoControlando>(_ => AvisosDispositivoControlando.DispositivoControlandoNaoEncontrado);
+        Assert.False(Rodar(h, tela.TaskSalvarDeslocamentoImplemento(0.7f)));
+        Assert.Equal(1, reinicios);
     }
 
     [Fact]

@@ -312,11 +312,11 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                             // (0.8, 1.2). The device is re-read first so the write starts from the
                             // current Y rather than a cached one.
                             dispositivo.Deslocamento = new PositionUtm2D(new Metre(value), dispositivo.Deslocamento.Y);
-                            await RepositorioDispositivoControlandoFertil.Alterar(
+                            if (await RepositorioDispositivoControlandoFertil.Alterar(
                                 bus,
                                 informacaoDispositivo.Identidade,
                                 dispositivo)
-                                .WithSync();
+                                .WithSync() != AvisosDispositivoControlando.NenhumaFalha) return;
                         }
                     }
                     else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Veiculo)
@@ -331,11 +331,11 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                         if (result.TryGetValue(out var dispositivo, out var mensagem) && mensagem == AvisosDispositivoControlando.NenhumaFalha)
                         {
                             dispositivo.Deslocamento = new PositionUtm2D(new Metre(value), dispositivo.Deslocamento.Y);
-                            await RepositorioDispositivoControlandoVeiculo.Alterar(
+                            if (await RepositorioDispositivoControlandoVeiculo.Alterar(
                                 bus,
                                 informacaoDispositivo.Identidade,
                                 dispositivo)
-                                .WithSync();
+                                .WithSync() != AvisosDispositivoControlando.NenhumaFalha) return;
                         }
                     }
                     else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Pulverizacao)
@@ -350,11 +350,11 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                         if (result.TryGetValue(out var dispositivo, out var mensagem) && mensagem == AvisosDispositivoControlando.NenhumaFalha)
                         {
                             dispositivo.Deslocamento = new PositionUtm2D(new Metre(value), dispositivo.Deslocamento.Y);
-                            await RepositorioDispositivoControlandoPulverizacao.Alterar(
+                            if (await RepositorioDispositivoControlandoPulverizacao.Alterar(
                                 bus,
                                 informacaoDispositivo.Identidade,
                                 dispositivo)
-                                .WithSync();
+                                .WithSync() != AvisosDispositivoControlando.NenhumaFalha) return;
                         }
                     }
                     else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Silvicultura)
@@ -369,11 +369,11 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                         if (result.TryGetValue(out var dispositivo, out var mensagem) && mensagem == AvisosDispositivoControlando.NenhumaFalha)
                         {
                             dispositivo.Deslocamento = new PositionUtm2D(new Metre(value), dispositivo.Deslocamento.Y);
-                            await RepositorioDispositivoControlandoSilvicultura.Alterar(
+                            if (await RepositorioDispositivoControlandoSilvicultura.Alterar(
                                 bus,
                                 informacaoDispositivo.Identidade,
                                 dispositivo)
-                                .WithSync();
+                                .WithSync() != AvisosDispositivoControlando.NenhumaFalha) return;
                         }
                     }
                     else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.IrrigacaoDeMudas)
@@ -388,16 +388,16 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                         if (result.TryGetValue(out var dispositivo, out var mensagem) && mensagem == AvisosDispositivoControlando.NenhumaFalha)
                         {
                             dispositivo.Deslocamento = new PositionUtm2D(new Metre(value), dispositivo.Deslocamento.Y);
-                            await RepositorioDispositivoControlandoIrrigacaoDeMudas.Alterar(
+                            if (await RepositorioDispositivoControlandoIrrigacaoDeMudas.Alterar(
                                 bus,
                                 informacaoDispositivo.Identidade,
                                 dispositivo)
-                                .WithSync();
+                                .WithSync() != AvisosDispositivoControlando.NenhumaFalha) return;
                         }
                     }
-                    // This is raised whenever device info and the first identity are present,
-                    // whatever the branch outcome. That includes an application type matching none
-                    // of the five branches or a read that failed.
+                    // A write the repository refuses returns above, without this. It is raised
+                    // otherwise, including for an application type matching none of the five
+                    // branches or a read that failed.
                     ReiniciarControlador?.Invoke();
                 }
             }

@@ -243,8 +243,8 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
 
         /// <summary>
         /// This method saves a new lateral (Y) offset for the current controller and returns true
-        /// when a write was attempted. It returns false for a parameter that is not a float, for
-        /// missing state, or for a failed read.
+        /// when the write succeeded. It returns false for a parameter that is not a float, for
+        /// missing state, or for a failed read or write.
         /// </summary>
         public async Task<bool> TaskSalvarDeslocamentoImplemento(object number)
         {
@@ -269,9 +269,9 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                         // example, if the stored offset is (1.2, 0.0) and the user enters 0.5, the
                         // saved offset is (1.2, 0.5) metres.
                         controlador.Deslocamento = new PositionUtm2D(controlador.Deslocamento.X, new Metre(f));
-                        // The result of Alterar is not checked. After a successful read the method
-                        // goes on to request a restart and return true even if the write failed.
-                        await RepositorioDispositivoControlandoFertil.Alterar(bus, informacaoDispositivo.Identidade, controlador).WithSync();
+                        // A write the repository refuses returns false, without the restart
+                        // request.
+                        if (await RepositorioDispositivoControlandoFertil.Alterar(bus, informacaoDispositivo.Identidade, controlador).WithSync() != AvisosDispositivoControlando.RealizadoComSucesso) return false;
                     }
                     else return false;
                 }
@@ -281,7 +281,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                     if (resultControlador.TryGetValue(out var controlador, out var error) && error == AvisosDispositivoControlando.RealizadoComSucesso)
                     {
                         controlador.Deslocamento = new PositionUtm2D(controlador.Deslocamento.X, new Metre(f));
-                        await RepositorioDispositivoControlandoVeiculo.Alterar(bus, informacaoDispositivo.Identidade, controlador).WithSync();
+                        if (await RepositorioDispositivoControlandoVeiculo.Alterar(bus, informacaoDispositivo.Identidade, controlador).WithSync() != AvisosDispositivoControlando.RealizadoComSucesso) return false;
                     }
                     else return false;
                 }
@@ -291,7 +291,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                     if (resultControlador.TryGetValue(out var controlador, out var error) && error == AvisosDispositivoControlando.RealizadoComSucesso)
                     {
                         controlador.Deslocamento = new PositionUtm2D(controlador.Deslocamento.X, new Metre(f));
-                        await RepositorioDispositivoControlandoPulverizacao.Alterar(bus, informacaoDispositivo.Identidade, controlador).WithSync();
+                        if (await RepositorioDispositivoControlandoPulverizacao.Alterar(bus, informacaoDispositivo.Identidade, controlador).WithSync() != AvisosDispositivoControlando.RealizadoComSucesso) return false;
                     }
                     else return false;
                 }
@@ -301,7 +301,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                     if (resultControlador.TryGetValue(out var controlador, out var error) && error == AvisosDispositivoControlando.RealizadoComSucesso)
                     {
                         controlador.Deslocamento = new PositionUtm2D(controlador.Deslocamento.X, new Metre(f));
-                        await RepositorioDispositivoControlandoSilvicultura.Alterar(bus, informacaoDispositivo.Identidade, controlador).WithSync();
+                        if (await RepositorioDispositivoControlandoSilvicultura.Alterar(bus, informacaoDispositivo.Identidade, controlador).WithSync() != AvisosDispositivoControlando.RealizadoComSucesso) return false;
                     }
                     else return false;
                 }
@@ -311,12 +311,12 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                     if (resultControlador.TryGetValue(out var controlador, out var error) && error == AvisosDispositivoControlando.RealizadoComSucesso)
                     {
                         controlador.Deslocamento = new PositionUtm2D(controlador.Deslocamento.X, new Metre(f));
-                        await RepositorioDispositivoControlandoIrrigacaoDeMudas.Alterar(bus, informacaoDispositivo.Identidade, controlador).WithSync();
+                        if (await RepositorioDispositivoControlandoIrrigacaoDeMudas.Alterar(bus, informacaoDispositivo.Identidade, controlador).WithSync() != AvisosDispositivoControlando.RealizadoComSucesso) return false;
                     }
                     else return false;
                 }
 
-                // A restart is requested only after a write that was attempted. It is also
+                // A restart is requested only after a successful write. It is also
                 // requested when the application type matched no branch, because that path writes
                 // nothing and still falls through to here.
                 ReiniciarControlador?.Invoke();
