@@ -384,6 +384,20 @@ public class AjustesTests
     }
 
     [Fact]
+    public void SecoesRodadaDeNovoGravaSoOsControladoresDaEntrada()
+    {
+        using var h = new Harness();
+        Entrar(h);
+        var reinicios = 0;
+        var (tela, _) = Abrir<ModeloApresentacaoConfiguracaoSecao>(h, new[] { ControladorPulverizacao, ControladorVeiculo }, t => t.ReiniciarControlador += () => reinicios++);
+        h.Executar(tela.ComandoVoltar);
+        _ = h.Navegacao.PushModelAsync(tela, new[] { ControladorPulverizacao });
+        h.Bombear();
+        h.Executar(tela.ComandoSalvar);
+        Assert.Equal(1, reinicios);
+    }
+
+    [Fact]
     public void ListaDeSecoesSeRefazNumeradaEComLarguraUniforme()
     {
         using var h = new Harness();

@@ -238,10 +238,10 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
         public async Task InicializarConfiguracaoSecao(
             IdentidadeTipoControlador[] input)
         {
-            if (input.Length >= 1) identidadeTipoDeControlador = input[0];
-            if (input.Length >= 2) identidadeTipoDeControlador2 = input[1];
-            if (input.Length >= 3) identidadeTipoDeControlador3 = input[2];
-            if (input.Length >= 4) identidadeTipoDeControlador4 = input[3];
+            identidadeTipoDeControlador = input.Length >= 1 ? input[0] : null;
+            identidadeTipoDeControlador2 = input.Length >= 2 ? input[1] : null;
+            identidadeTipoDeControlador3 = input.Length >= 3 ? input[2] : null;
+            identidadeTipoDeControlador4 = input.Length >= 4 ? input[3] : null;
 
             // The device information is fetched only on the first run and reused after that,
             // because every repository call below needs its identity.
