@@ -97,10 +97,11 @@ public class EletronicaTests
 
         tela.TipoPlacaEletronicaSelecionada = "TRC Botão";
         tela.TrcBotaoSelecionadoString = "TRC Botão cabine";
+        tela.TipoSerialSeleccionado2 = TipoSerial.Rs485; // before the read: the selector then shows the board's value
         host.Executar(tela.ComandoLerConfiguracao);
         Assert.Equal("Leitura Configuração TrcBotao bem sucedida | AvisosTrcBotao: Nenhum", host.Dialogos[^1]);
         Assert.Equal(TipoSerial.Rs232, tela.ConfiguracaoEditavelTrcBotao.Serial1);
-        Assert.Equal(TipoSerial.Nenhuma, tela.ConfiguracaoEditavelTrcBotao.Serial2);
+        Assert.Equal((TipoSerial.Nenhuma, TipoSerial.Nenhuma), (tela.ConfiguracaoEditavelTrcBotao.Serial2, tela.TipoSerialSeleccionado2));
 
         tela.TipoSerialSeleccionado2 = TipoSerial.Rs485;
         host.Executar(tela.ComandoAlterarConfiguracao);

@@ -1278,11 +1278,15 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
             Result<TrcBotao, AvisosTrcBotao> obterResultado
                 = await _bus.Send(comando).WithSync();
             // On success both the selection and the editable configuration are replaced by what
-            // the board returned. Edits made before the read are lost.
+            // the board returned, and the serial and identity selectors show its values. Edits
+            // made before the read are lost.
             if (obterResultado.TryGetValue(out TrcBotao? trcBotao, out AvisosTrcBotao avisos))
             {
                 TrcBotaoSelecionado = trcBotao;
                 ConfiguracaoEditavelTrcBotao = trcBotao.Configuracao;
+                TipoSerialSeleccionado1 = trcBotao.Configuracao.Serial1;
+                TipoSerialSeleccionado2 = trcBotao.Configuracao.Serial2;
+                TipoIdentidadeTrcBotaoSelecionada = trcBotao.Configuracao.Identidade.Valor;
                 titulo = "Leitura Configuração TrcBotao bem sucedida";
             }
 
@@ -1308,6 +1312,9 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
             {
                 TrcControleSelecionado = trcControle;
                 ConfiguracaoEditavelTrcControle = trcControle.Configuracao;
+                TipoSerialSeleccionado1 = trcControle.Configuracao.Serial1;
+                TipoSerialSeleccionado2 = trcControle.Configuracao.Serial2;
+                TipoIdentidadeTrcControleSelecionada = trcControle.Configuracao.Identidade.Valor;
                 titulo = "Leitura Configuração TrcControle bem sucedida";
             }
 
@@ -1330,6 +1337,9 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
             {
                 CecControleSelecionado = cecControle;
                 ConfiguracaoEditavelCecControle = cecControle.Configuracao;
+                TipoSerialSeleccionado1 = cecControle.Configuracao.Serial1;
+                TipoSerialSeleccionado2 = cecControle.Configuracao.Serial2;
+                TipoIdentidadeCecControleSelecionada = cecControle.Configuracao.Identidade.Valor;
                 titulo = "Leitura Configuração CecControle bem sucedida";
             }
 
@@ -1352,6 +1362,10 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
             {
                 GrvTransmissaoSelecionado = grvTransmissao;
                 ConfiguracaoEditavelGrvTransmissao = grvTransmissao.Configuracao;
+                TipoSerialSeleccionado1 = grvTransmissao.Configuracao.Serial1;
+                TipoSerialSeleccionado2 = grvTransmissao.Configuracao.Serial2;
+                TipoSerialSeleccionado3 = grvTransmissao.Configuracao.Serial3;
+                TipoIdentidadeGrvTransmissaoSelecionada = grvTransmissao.Configuracao.Identidade.Valor;
                 titulo = "Leitura Configuração GrvTransmissao bem sucedida";
             }
 
@@ -1374,6 +1388,10 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
             {
                 GrvControleSelecionado = grvControle;
                 ConfiguracaoEditavelGrvControle = grvControle.Configuracao;
+                TipoSerialSeleccionado1 = grvControle.Configuracao.Serial1;
+                TipoSerialSeleccionado2 = grvControle.Configuracao.Serial2;
+                TipoSerialSeleccionado3 = grvControle.Configuracao.Serial3;
+                TipoIdentidadeGrvControleSelecionada = grvControle.Configuracao.Identidade.Valor;
                 titulo = "Leitura Configuração GrvControle bem sucedida";
             }
 
@@ -1396,6 +1414,9 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
             {
                 VrpTransmissaoSelecionado = vrpTransmissao;
                 ConfiguracaoEditavelVrpTransmissao = vrpTransmissao.Configuracao;
+                TipoSerialSeleccionado1 = vrpTransmissao.Configuracao.Serial1;
+                TipoSerialSeleccionado2 = vrpTransmissao.Configuracao.Serial2;
+                TipoIdentidadeVrpTransmissaoSelecionada = vrpTransmissao.Configuracao.Identidade.Valor;
                 titulo = "Leitura Configuração VrpTransmissao bem sucedida";
             }
 
@@ -1418,6 +1439,9 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
             {
                 VrpControleSelecionado = vrpControle;
                 ConfiguracaoEditavelVrpControle = vrpControle.Configuracao;
+                TipoSerialSeleccionado1 = vrpControle.Configuracao.Serial1;
+                TipoSerialSeleccionado2 = vrpControle.Configuracao.Serial2;
+                TipoIdentidadeVrpControleSelecionada = vrpControle.Configuracao.Identidade.Valor;
                 titulo = "Leitura Configuração VrpControle bem sucedida";
             }
 
