@@ -20,14 +20,17 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Configurac
 
         public void StartHorario()
         {
-            // If the timer is already running, return before attaching another Elapsed handler.
+            // If the timer is already running, return. The Elapsed handler is attached once, when
+            // the timer is made, so a start after a stop does not attach another.
             if (timer != null && timer.Enabled)
                 return;
 
             if (timer == null)
+            {
                 timer = new Timer(interval: 1000);
+                timer.Elapsed += Timer_Elapsed;
+            }
 
-            timer.Elapsed += Timer_Elapsed;
             timer.Start();
         }
 
