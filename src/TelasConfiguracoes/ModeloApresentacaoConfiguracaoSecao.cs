@@ -506,7 +506,8 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
 
         /// <summary>
         /// Stores the sections for one controller through the repository for its application type.
-        /// An unknown type writes nothing, yet the restart event is still raised.
+        /// A failed write raises no restart and turns saving back on. An unknown type writes
+        /// nothing, yet the restart event is still raised.
         /// </summary>
         private async Task SalvarMultiIdControlador(Metre[] newList, IdentidadeTipoControlador identidadeTc)
         {
@@ -514,31 +515,31 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
             {
                 var _resultado = await RepositorioDispositivoControlandoFertil.ObterOuInicializar(
                     bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorFertil)(int)identidadeTc.Valor, newList).WithSync();
-                _ = _resultado;
+                if (_resultado.IsFailure) { IsSalvarEnabled = true; return; }
             }
             else if (identidadeTc.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Veiculo)
             {
                 var _resultado = await RepositorioDispositivoControlandoVeiculo.ObterOuInicializar(
                     bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorVeiculo)(int)identidadeTc.Valor, newList).WithSync();
-                _ = _resultado;
+                if (_resultado.IsFailure) { IsSalvarEnabled = true; return; }
             }
             else if (identidadeTc.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Pulverizacao)
             {
                 var _resultado = await RepositorioDispositivoControlandoPulverizacao.ObterOuInicializar(
                     bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorPulverizacao)(int)identidadeTc.Valor, newList).WithSync();
-                _ = _resultado;
+                if (_resultado.IsFailure) { IsSalvarEnabled = true; return; }
             }
             else if (identidadeTc.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Silvicultura)
             {
                 var _resultado = await RepositorioDispositivoControlandoSilvicultura.ObterOuInicializar(
                     bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorSilvicultura)(int)identidadeTc.Valor, newList).WithSync();
-                _ = _resultado;
+                if (_resultado.IsFailure) { IsSalvarEnabled = true; return; }
             }
             else if (identidadeTc.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.IrrigacaoDeMudas)
             {
                 var _resultado = await RepositorioDispositivoControlandoIrrigacaoDeMudas.ObterOuInicializar(
                     bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorIrrigacaoDeMudas)(int)identidadeTc.Valor, newList).WithSync();
-                _ = _resultado;
+                if (_resultado.IsFailure) { IsSalvarEnabled = true; return; }
             }
 
             // This is raised once per saved controller, so one save with four identities raises it
