@@ -1709,10 +1709,10 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
     {
         if (TrcBotaoSelecionado is null)
         {
-            // First throws when nothing matches, for example when the event arrives before
-            // discovery has filled the list.
+            // With no match, for example when the event arrives before discovery has filled the
+            // list, the selection stays empty.
             TrcBotaoSelecionado
-                = ListaTrcBotao.First(x => x.IdentidadeMicrocontrolador == notification.TrcBotao.IdentidadeMicrocontrolador &&
+                = ListaTrcBotao.FirstOrDefault(x => x.IdentidadeMicrocontrolador == notification.TrcBotao.IdentidadeMicrocontrolador &&
                                            x.IdentidadeTrcBotao == notification.TrcBotao.IdentidadeTrcBotao);
         }
 
@@ -1727,7 +1727,7 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
         if (TrcControleSelecionado is null)
         {
             TrcControleSelecionado
-                = ListaTrcControle.First(x => x.IdentidadeMicrocontrolador == notification.TrcControle.IdentidadeMicrocontrolador &&
+                = ListaTrcControle.FirstOrDefault(x => x.IdentidadeMicrocontrolador == notification.TrcControle.IdentidadeMicrocontrolador &&
                                               x.IdentidadeTrcControle == notification.TrcControle.IdentidadeTrcControle);
         }
 
@@ -1742,7 +1742,7 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
         if (CecControleSelecionado is null)
         {
             CecControleSelecionado
-                = ListaCecControle.First(x => x.IdentidadeMicrocontrolador == notification.CecControle.IdentidadeMicrocontrolador &&
+                = ListaCecControle.FirstOrDefault(x => x.IdentidadeMicrocontrolador == notification.CecControle.IdentidadeMicrocontrolador &&
                                               x.IdentidadeCecControle == notification.CecControle.IdentidadeCecControle);
         }
 
@@ -1757,7 +1757,7 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
         if (GrvTransmissaoSelecionado is null)
         {
             GrvTransmissaoSelecionado
-                = ListaGrvTransmissao.First(x => x.IdentidadeMicrocontrolador == notification.GrvTransmissao.IdentidadeMicrocontrolador &&
+                = ListaGrvTransmissao.FirstOrDefault(x => x.IdentidadeMicrocontrolador == notification.GrvTransmissao.IdentidadeMicrocontrolador &&
                                                  x.IdentidadeGrvTransmissao == notification.GrvTransmissao.IdentidadeGrvTransmissao);
         }
 
@@ -1772,7 +1772,7 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
         if (GrvControleSelecionado is null)
         {
             GrvControleSelecionado
-                = ListaGrvControle.First(x => x.IdentidadeMicrocontrolador == notification.GrvControle.IdentidadeMicrocontrolador &&
+                = ListaGrvControle.FirstOrDefault(x => x.IdentidadeMicrocontrolador == notification.GrvControle.IdentidadeMicrocontrolador &&
                                               x.IdentidadeGrvControle == notification.GrvControle.IdentidadeGrvControle);
         }
 
@@ -1787,7 +1787,7 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
         if (VrpTransmissaoSelecionado is null)
         {
             VrpTransmissaoSelecionado
-                = ListaVrpTransmissao.First(x => x.IdentidadeMicrocontrolador == notification.VrpTransmissao.IdentidadeMicrocontrolador &&
+                = ListaVrpTransmissao.FirstOrDefault(x => x.IdentidadeMicrocontrolador == notification.VrpTransmissao.IdentidadeMicrocontrolador &&
                                                  x.IdentidadeVrpTransmissao == notification.VrpTransmissao.IdentidadeVrpTransmissao);
         }
 
@@ -1802,7 +1802,7 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
         if (VrpControleSelecionado is null)
         {
             VrpControleSelecionado
-                = ListaVrpControle.First(x => x.IdentidadeMicrocontrolador == notification.VrpControle.IdentidadeMicrocontrolador &&
+                = ListaVrpControle.FirstOrDefault(x => x.IdentidadeMicrocontrolador == notification.VrpControle.IdentidadeMicrocontrolador &&
                                               x.IdentidadeVrpControle == notification.VrpControle.IdentidadeVrpControle);
         }
 
