@@ -370,14 +370,13 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
         /// Handles every board-registration event type listed in OnRunStarting; they all share this
         /// one handler.
         /// </summary>
-        private Task CapturarPlacaCadastrada(EventMessage notification, CancellationToken cancellationtoken)
+        private async Task CapturarPlacaCadastrada(EventMessage notification, CancellationToken cancellationtoken)
         {
-            ContextSwitcher.SwitchTo(synchronizationContext);
+            await ContextSwitcher.SwitchTo(synchronizationContext);
             ButtonsEnabled = true;
-            return Task.CompletedTask;
         }
 
-        private Task CapturaTodosEventos(EventMessage notification, CancellationToken cancellationtoken)
+        private async Task CapturaTodosEventos(EventMessage notification, CancellationToken cancellationtoken)
         {
             // Keeps only the text after the last dot of the event's ToString(). For example,
             // "A.B.Evento" becomes "Evento". A string with no dot is kept whole.
@@ -385,9 +384,10 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
             string message = partes[partes.Length - 1];
             // Sync-status updates are left out of the live log; every other event name is
             // prepended.
-            if (message == "StatusSincronizacaoAtualizado") return Task.CompletedTask;
+            if (message == "StatusSincronizacaoAtualizado") return;
+            // The log is bound, so it is read and written on the UI context.
+            await ContextSwitcher.SwitchTo(synchronizationContext);
             ConsoleMessages = message + "\n" + ConsoleMessages;
-            return Task.CompletedTask;
         }
 
 
