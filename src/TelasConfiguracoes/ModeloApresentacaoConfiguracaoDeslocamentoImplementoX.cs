@@ -31,7 +31,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
     public class ModeloApresentacaoConfiguracaoDeslocamentoImplementoX: PresentationModelBase<IdentidadeTipoControlador[], Void>
     {
         /// <summary>
-        /// Raised after a save attempt, so the controller can restart and pick up the new offset.
+        /// Raised after a save, so the controller can restart and pick up the new offset.
         /// </summary>
         public event Action ReiniciarControlador;
 
@@ -303,8 +303,8 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                               informacaoDispositivo.Identidade,
                               (IdentidadeTipoControladorFertil)identidadeTipoDeControlador.Valor).WithSync();
                         // The write happens only when the read succeeds and reports NenhumaFalha.
-                        // Otherwise nothing is written, but the restart request below is still
-                        // raised.
+                        // Otherwise nothing is written and the save returns without the restart
+                        // request below.
                         if (result.TryGetValue(out var dispositivo, out var mensagem) && mensagem == AvisosDispositivoControlando.NenhumaFalha)
                         {
                             // Only X is replaced, and Y is kept from the device just read. For
@@ -318,6 +318,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                                 dispositivo)
                                 .WithSync() != AvisosDispositivoControlando.NenhumaFalha) return;
                         }
+                        else return;
                     }
                     else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Veiculo)
                     {
@@ -337,6 +338,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                                 dispositivo)
                                 .WithSync() != AvisosDispositivoControlando.NenhumaFalha) return;
                         }
+                        else return;
                     }
                     else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Pulverizacao)
                     {
@@ -356,6 +358,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                                 dispositivo)
                                 .WithSync() != AvisosDispositivoControlando.NenhumaFalha) return;
                         }
+                        else return;
                     }
                     else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Silvicultura)
                     {
@@ -375,6 +378,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                                 dispositivo)
                                 .WithSync() != AvisosDispositivoControlando.NenhumaFalha) return;
                         }
+                        else return;
                     }
                     else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.IrrigacaoDeMudas)
                     {
@@ -394,10 +398,11 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                                 dispositivo)
                                 .WithSync() != AvisosDispositivoControlando.NenhumaFalha) return;
                         }
+                        else return;
                     }
-                    // A write the repository refuses returns above, without this. It is raised
-                    // otherwise, including for an application type matching none of the five
-                    // branches or a read that failed.
+                    // A failed read or a write the repository refuses returns above, without
+                    // this. It is still raised for an application type matching none of the five
+                    // branches.
                     ReiniciarControlador?.Invoke();
                 }
             }
