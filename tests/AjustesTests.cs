@@ -12,6 +12,7 @@ using Solribex.Maquina.Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosi
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Aplicativos.Dados;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.DispositivosAplicativo.Dados;
+using Solribex.Maquina.Mensagens.ModuloControlador.DispositivosControlando;
 using Solribex.Maquina.Mensagens.ModuloControlador.TiposAplicacao.Dados;
 using Solribex.Maquina.Mensagens.ModuloControlador.TiposControlador.Dados;
 using Solribex.Mathematics.Model.Dimensions.Length;
@@ -308,12 +309,22 @@ public class AjustesTests
 
         Rodar(h, tela.ObterDeslocamentoAtual().ContinueWith(_ => 0));
         Assert.Equal(0.8, lidos[^1], 6);
+
+        // A write the back end refuses asks for no restart.
+        h.Bus.Handle<AlterarDispositivoControlando, AvisosDispositivoControlando>(_ => AvisosDispositivoControlando.DispositivoControlandoNaoEncontrado);
+        h.Executar(tela.ComandoSalvar, 0.5f);
+        Assert.Equal(1, reinicios);
     }
 
     [Fact]
     public void DeslocamentoYDoImplementoCarregaEGravaSoOY()
     {
         using var h = new Harness();
+        // Opened on the UI thread before the login (no device): the failure ends the open, not the UI loop.
+        Task<object> semDispositivo = null;
+        h.Ui.Post(_ => semDispositivo = h.Navegacao.PushModelAsync(h.Resolver<ModeloApresentacaoConfiguracaoDeslocamentoImplementoY>(), new[] { ControladorVeiculo }), null);
+        h.Bombear();
+        Assert.True(semDispositivo.IsFaulted);
         Entrar(h);
         AbrirAntena(h, ControladorVeiculo);
         var (x, _) = Abrir<ModeloApresentacaoConfiguracaoDeslocamentoImplementoX>(h, new[] { ControladorVeiculo }, t => t.InicializarDeslocamento += _ => { });
@@ -336,6 +347,11 @@ public class AjustesTests
         x.InicializarDeslocamento += xLidos.Add;
         Rodar(h, x.ObterDeslocamentoAtual().ContinueWith(_ => 0));
         Assert.Equal(1.2, xLidos[^1], 6);
+
+        // A write the back end refuses is no save: false and no restart.
+        h.Bus.Handle<AlterarDispositivoControlando, AvisosDispositivoControlando>(_ => AvisosDispositivoControlando.DispositivoControlandoNaoEncontrado);
+        Assert.False(Rodar(h, tela.TaskSalvarDeslocamentoImplemento(0.7f)));
+        Assert.Equal(1, reinicios);
     }
 
     [Fact]
@@ -358,6 +374,27 @@ public class AjustesTests
         Assert.Equal([0.5, 0.5, 0.5], tela.ListSecoes.Select(s => s.LarguraSecao));
         Assert.Equal(1.5, tela.LarguraAplicacao, 6);
         Assert.False(tela.IsSalvarEnabled);
+
+        // No sections saved: the screen opens again with none.
+        tela.QuantidadeSecoes = 0;
+        h.Executar(tela.ComandoSalvar);
+        (tela, var resultado) = Abrir<ModeloApresentacaoConfiguracaoSecao>(h, new[] { ControladorPulverizacao });
+        Assert.False(resultado.IsFaulted);
+        Assert.Empty(tela.ListSecoes);
+    }
+
+    [Fact]
+    public void SecoesRodadaDeNovoGravaSoOsControladoresDaEntrada()
+    {
+        using var h = new Harness();
+        Entrar(h);
+        var reinicios = 0;
+        var (tela, _) = Abrir<ModeloApresentacaoConfiguracaoSecao>(h, new[] { ControladorPulverizacao, ControladorVeiculo }, t => t.ReiniciarControlador += () => reinicios++);
+        h.Executar(tela.ComandoVoltar);
+        _ = h.Navegacao.PushModelAsync(tela, new[] { ControladorPulverizacao });
+        h.Bombear();
+        h.Executar(tela.ComandoSalvar);
+        Assert.Equal(1, reinicios);
     }
 
     [Fact]

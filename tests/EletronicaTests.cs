@@ -11,6 +11,7 @@ using Solribex.Maquina.Embarcado.Microcontroladores.Mensagens.ModuloTrc.Botao.Ev
 using Solribex.Maquina.Embarcado.Microcontroladores.Mensagens.ModuloVrp.Controle;
 using Solribex.Maquina.Mensagens.ModuloCapacidade.Dispositivos.Dados;
 using Solribex.Maquina.Mensagens.ModuloOperacao.SessoesDoDispositivo;
+using Solribex.Presentation.View;
 
 namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Tests;
 
@@ -96,10 +97,11 @@ public class EletronicaTests
 
         tela.TipoPlacaEletronicaSelecionada = "TRC Botão";
         tela.TrcBotaoSelecionadoString = "TRC Botão cabine";
+        tela.TipoSerialSeleccionado2 = TipoSerial.Rs485; // before the read: the selector then shows the board's value
         host.Executar(tela.ComandoLerConfiguracao);
         Assert.Equal("Leitura Configuração TrcBotao bem sucedida | AvisosTrcBotao: Nenhum", host.Dialogos[^1]);
         Assert.Equal(TipoSerial.Rs232, tela.ConfiguracaoEditavelTrcBotao.Serial1);
-        Assert.Equal(TipoSerial.Nenhuma, tela.ConfiguracaoEditavelTrcBotao.Serial2);
+        Assert.Equal((TipoSerial.Nenhuma, TipoSerial.Nenhuma), (tela.ConfiguracaoEditavelTrcBotao.Serial2, tela.TipoSerialSeleccionado2));
 
         tela.TipoSerialSeleccionado2 = TipoSerial.Rs485;
         host.Executar(tela.ComandoAlterarConfiguracao);
@@ -205,11 +207,16 @@ public class EletronicaTests
     public void SemSessaoAsTelasAvisamENaoFazemNada()
     {
         using var host = new Harness();
-        var (placas, _) = host.Abrir<ModeloApresentacaoConfiguracaoPlacaEletronica>();
+        var (placas, fechada) = host.Abrir<ModeloApresentacaoConfiguracaoPlacaEletronica>();
         Assert.Equal(["SessaoNaoEncontrada | Sessao do Dispositivo fechada"], host.Dialogos);
         placas.TipoPlacaEletronicaSelecionada = "TRC Botão";
         host.Executar(placas.ComandoLerConfiguracao);
+        var busca = ((SynchronizedCommand)placas.ComandoObterMicrocontroladores).ExecuteAsync(null);
+        host.Bombear();
+        Assert.True(busca.IsCompletedSuccessfully);
         Assert.Single(host.Dialogos);
+        host.Executar(placas.ComandoVoltar);
+        Assert.True(fechada.IsCompleted);
 
         var (protocolo, _) = host.Abrir<ModeloApresentacaoProtocoloLocal>();
         Assert.Equal("SessaoNaoEncontrada | Sessao do Dispositivo fechada", host.Dialogos[^1]);
@@ -248,5 +255,15 @@ public class EletronicaTests
         host.Executar(tela.ComandoFechar2);
         Assert.Equal((PortaStatus.Nenhum, PortaStatus.Nenhum, PortaStatus.Nenhum), (tela.PortaDispositivo, tela.PortaElectronica1, tela.PortaElectronica2));
         Assert.True(tela.ButtonsEnabled);
+
+        // A link the back end fails to connect is not shown as open.
+        host.Bus.Handle<ConectarRedeEletronica, AvisosSessaoDoDispositivo>(_ => AvisosSessaoDoDispositivo.SessaoNaoEncontrada);
+        tela.PortaSelecionada1 = "/dev/ttyTEST0";
+        foreach (var abrir in new[] { tela.ComandoAbrir1, tela.ComandoAbrir2, tela.ComandoAbrir3 })
+        {
+            host.Executar(abrir);
+            Assert.Equal(" | SessaoNaoEncontrada", host.Dialogos[^1]);
+            Assert.Equal((PortaStatus.Nenhum, PortaStatus.Nenhum, PortaStatus.Nenhum), (tela.PortaDispositivo, tela.PortaElectronica1, tela.PortaElectronica2));
+        }
     }
 }

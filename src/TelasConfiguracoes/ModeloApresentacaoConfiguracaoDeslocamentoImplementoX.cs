@@ -31,7 +31,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
     public class ModeloApresentacaoConfiguracaoDeslocamentoImplementoX: PresentationModelBase<IdentidadeTipoControlador[], Void>
     {
         /// <summary>
-        /// Raised after a save attempt, so the controller can restart and pick up the new offset.
+        /// Raised after a save, so the controller can restart and pick up the new offset.
         /// </summary>
         public event Action ReiniciarControlador;
 
@@ -121,7 +121,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
             }
         }
 
-        public async void InicializarConfiguracaoImplemento(IdentidadeTipoControlador[] input)
+        public async Task InicializarConfiguracaoImplemento(IdentidadeTipoControlador[] input)
         {
             // With an empty array the method returns before any fetch, so no offset is published
             // and the earlier identities stay as they were.
@@ -269,13 +269,12 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
         /// The identities given to the run are the same array handled by
         /// InicializarConfiguracaoImplemento.
         /// </summary>
-        protected override Task OnRunStarting(IdentidadeTipoControlador[] input)
+        protected override async Task OnRunStarting(IdentidadeTipoControlador[] input)
         {
-            // This call is not awaited, so OnRunStarting completes before the device info and
-            // offset have loaded. The offset reaches the view later, through
+            // Awaited, so OnRunStarting completes once the device info and offset have loaded, and
+            // a failure reaches the caller. The offset reaches the view through
             // InicializarDeslocamento.
-            InicializarConfiguracaoImplemento(input);
-            return Task.CompletedTask;
+            await InicializarConfiguracaoImplemento(input).WithSync();
         }
 
         /// <summary>
@@ -304,8 +303,8 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                               informacaoDispositivo.Identidade,
                               (IdentidadeTipoControladorFertil)identidadeTipoDeControlador.Valor).WithSync();
                         // The write happens only when the read succeeds and reports NenhumaFalha.
-                        // Otherwise nothing is written, but the restart request below is still
-                        // raised.
+                        // Otherwise nothing is written and the save returns without the restart
+                        // request below.
                         if (result.TryGetValue(out var dispositivo, out var mensagem) && mensagem == AvisosDispositivoControlando.NenhumaFalha)
                         {
                             // Only X is replaced, and Y is kept from the device just read. For
@@ -313,12 +312,13 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                             // (0.8, 1.2). The device is re-read first so the write starts from the
                             // current Y rather than a cached one.
                             dispositivo.Deslocamento = new PositionUtm2D(new Metre(value), dispositivo.Deslocamento.Y);
-                            await RepositorioDispositivoControlandoFertil.Alterar(
+                            if (await RepositorioDispositivoControlandoFertil.Alterar(
                                 bus,
                                 informacaoDispositivo.Identidade,
                                 dispositivo)
-                                .WithSync();
+                                .WithSync() != AvisosDispositivoControlando.NenhumaFalha) return;
                         }
+                        else return;
                     }
                     else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Veiculo)
                     {
@@ -332,12 +332,13 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                         if (result.TryGetValue(out var dispositivo, out var mensagem) && mensagem == AvisosDispositivoControlando.NenhumaFalha)
                         {
                             dispositivo.Deslocamento = new PositionUtm2D(new Metre(value), dispositivo.Deslocamento.Y);
-                            await RepositorioDispositivoControlandoVeiculo.Alterar(
+                            if (await RepositorioDispositivoControlandoVeiculo.Alterar(
                                 bus,
                                 informacaoDispositivo.Identidade,
                                 dispositivo)
-                                .WithSync();
+                                .WithSync() != AvisosDispositivoControlando.NenhumaFalha) return;
                         }
+                        else return;
                     }
                     else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Pulverizacao)
                     {
@@ -351,12 +352,13 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                         if (result.TryGetValue(out var dispositivo, out var mensagem) && mensagem == AvisosDispositivoControlando.NenhumaFalha)
                         {
                             dispositivo.Deslocamento = new PositionUtm2D(new Metre(value), dispositivo.Deslocamento.Y);
-                            await RepositorioDispositivoControlandoPulverizacao.Alterar(
+                            if (await RepositorioDispositivoControlandoPulverizacao.Alterar(
                                 bus,
                                 informacaoDispositivo.Identidade,
                                 dispositivo)
-                                .WithSync();
+                                .WithSync() != AvisosDispositivoControlando.NenhumaFalha) return;
                         }
+                        else return;
                     }
                     else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Silvicultura)
                     {
@@ -370,12 +372,13 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                         if (result.TryGetValue(out var dispositivo, out var mensagem) && mensagem == AvisosDispositivoControlando.NenhumaFalha)
                         {
                             dispositivo.Deslocamento = new PositionUtm2D(new Metre(value), dispositivo.Deslocamento.Y);
-                            await RepositorioDispositivoControlandoSilvicultura.Alterar(
+                            if (await RepositorioDispositivoControlandoSilvicultura.Alterar(
                                 bus,
                                 informacaoDispositivo.Identidade,
                                 dispositivo)
-                                .WithSync();
+                                .WithSync() != AvisosDispositivoControlando.NenhumaFalha) return;
                         }
+                        else return;
                     }
                     else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.IrrigacaoDeMudas)
                     {
@@ -389,16 +392,17 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                         if (result.TryGetValue(out var dispositivo, out var mensagem) && mensagem == AvisosDispositivoControlando.NenhumaFalha)
                         {
                             dispositivo.Deslocamento = new PositionUtm2D(new Metre(value), dispositivo.Deslocamento.Y);
-                            await RepositorioDispositivoControlandoIrrigacaoDeMudas.Alterar(
+                            if (await RepositorioDispositivoControlandoIrrigacaoDeMudas.Alterar(
                                 bus,
                                 informacaoDispositivo.Identidade,
                                 dispositivo)
-                                .WithSync();
+                                .WithSync() != AvisosDispositivoControlando.NenhumaFalha) return;
                         }
+                        else return;
                     }
-                    // This is raised whenever device info and the first identity are present,
-                    // whatever the branch outcome. That includes an application type matching none
-                    // of the five branches or a read that failed.
+                    // A failed read or a write the repository refuses returns above, without
+                    // this. It is still raised for an application type matching none of the five
+                    // branches.
                     ReiniciarControlador?.Invoke();
                 }
             }

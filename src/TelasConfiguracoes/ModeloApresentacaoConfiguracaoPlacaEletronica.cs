@@ -61,7 +61,7 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
 
     /// <summary>
     /// Set only once the session is obtained. It stays null if the session query fails, and the
-    /// read command then does nothing.
+    /// read and discovery commands then do nothing.
     /// </summary>
     private IdentidadeDispositivo? _identidadeDispositivo;
     private DisposableContainer _disposableContainer = null!;
@@ -1095,7 +1095,7 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
             return;
         }
 
-        // Cached for the read command, which returns early while this is null.
+        // Cached for the read and discovery commands, which return early while this is null.
         _identidadeDispositivo = _sessaoDoDispositivo.Identidade.IdentidadeDispositivo;
 
         // Handlers are gathered in one container so that OnRunFinishing removes all seven
@@ -1118,8 +1118,8 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
 
     protected override Task OnRunFinishing()
     {
-        // Assumes OnRunStarting reached the point where the container is created.
-        _disposableContainer.Dispose();
+        // Null when OnRunStarting stopped before the container was created (no session).
+        _disposableContainer?.Dispose();
         return Task.CompletedTask;
     }
 
@@ -1129,6 +1129,11 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
     /// </summary>
     private async Task TaskObterTodosMicrocontroladores()
     {
+        if (_identidadeDispositivo is null)
+        {
+            return;
+        }
+
         // Becomes false as soon as any query returns at least one board.
         bool nenhumMicrocontroladorEncontrado = true;
 
@@ -1273,11 +1278,15 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
             Result<TrcBotao, AvisosTrcBotao> obterResultado
                 = await _bus.Send(comando).WithSync();
             // On success both the selection and the editable configuration are replaced by what
-            // the board returned. Edits made before the read are lost.
+            // the board returned, and the serial and identity selectors show its values. Edits
+            // made before the read are lost.
             if (obterResultado.TryGetValue(out TrcBotao? trcBotao, out AvisosTrcBotao avisos))
             {
                 TrcBotaoSelecionado = trcBotao;
                 ConfiguracaoEditavelTrcBotao = trcBotao.Configuracao;
+                TipoSerialSeleccionado1 = trcBotao.Configuracao.Serial1;
+                TipoSerialSeleccionado2 = trcBotao.Configuracao.Serial2;
+                TipoIdentidadeTrcBotaoSelecionada = trcBotao.Configuracao.Identidade.Valor;
                 titulo = "Leitura Configuração TrcBotao bem sucedida";
             }
 
@@ -1303,6 +1312,9 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
             {
                 TrcControleSelecionado = trcControle;
                 ConfiguracaoEditavelTrcControle = trcControle.Configuracao;
+                TipoSerialSeleccionado1 = trcControle.Configuracao.Serial1;
+                TipoSerialSeleccionado2 = trcControle.Configuracao.Serial2;
+                TipoIdentidadeTrcControleSelecionada = trcControle.Configuracao.Identidade.Valor;
                 titulo = "Leitura Configuração TrcControle bem sucedida";
             }
 
@@ -1325,6 +1337,9 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
             {
                 CecControleSelecionado = cecControle;
                 ConfiguracaoEditavelCecControle = cecControle.Configuracao;
+                TipoSerialSeleccionado1 = cecControle.Configuracao.Serial1;
+                TipoSerialSeleccionado2 = cecControle.Configuracao.Serial2;
+                TipoIdentidadeCecControleSelecionada = cecControle.Configuracao.Identidade.Valor;
                 titulo = "Leitura Configuração CecControle bem sucedida";
             }
 
@@ -1347,6 +1362,10 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
             {
                 GrvTransmissaoSelecionado = grvTransmissao;
                 ConfiguracaoEditavelGrvTransmissao = grvTransmissao.Configuracao;
+                TipoSerialSeleccionado1 = grvTransmissao.Configuracao.Serial1;
+                TipoSerialSeleccionado2 = grvTransmissao.Configuracao.Serial2;
+                TipoSerialSeleccionado3 = grvTransmissao.Configuracao.Serial3;
+                TipoIdentidadeGrvTransmissaoSelecionada = grvTransmissao.Configuracao.Identidade.Valor;
                 titulo = "Leitura Configuração GrvTransmissao bem sucedida";
             }
 
@@ -1369,6 +1388,10 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
             {
                 GrvControleSelecionado = grvControle;
                 ConfiguracaoEditavelGrvControle = grvControle.Configuracao;
+                TipoSerialSeleccionado1 = grvControle.Configuracao.Serial1;
+                TipoSerialSeleccionado2 = grvControle.Configuracao.Serial2;
+                TipoSerialSeleccionado3 = grvControle.Configuracao.Serial3;
+                TipoIdentidadeGrvControleSelecionada = grvControle.Configuracao.Identidade.Valor;
                 titulo = "Leitura Configuração GrvControle bem sucedida";
             }
 
@@ -1391,6 +1414,9 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
             {
                 VrpTransmissaoSelecionado = vrpTransmissao;
                 ConfiguracaoEditavelVrpTransmissao = vrpTransmissao.Configuracao;
+                TipoSerialSeleccionado1 = vrpTransmissao.Configuracao.Serial1;
+                TipoSerialSeleccionado2 = vrpTransmissao.Configuracao.Serial2;
+                TipoIdentidadeVrpTransmissaoSelecionada = vrpTransmissao.Configuracao.Identidade.Valor;
                 titulo = "Leitura Configuração VrpTransmissao bem sucedida";
             }
 
@@ -1413,6 +1439,9 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
             {
                 VrpControleSelecionado = vrpControle;
                 ConfiguracaoEditavelVrpControle = vrpControle.Configuracao;
+                TipoSerialSeleccionado1 = vrpControle.Configuracao.Serial1;
+                TipoSerialSeleccionado2 = vrpControle.Configuracao.Serial2;
+                TipoIdentidadeVrpControleSelecionada = vrpControle.Configuracao.Identidade.Valor;
                 titulo = "Leitura Configuração VrpControle bem sucedida";
             }
 
@@ -1680,10 +1709,10 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
     {
         if (TrcBotaoSelecionado is null)
         {
-            // First throws when nothing matches, for example when the event arrives before
-            // discovery has filled the list.
+            // With no match, for example when the event arrives before discovery has filled the
+            // list, the selection stays empty.
             TrcBotaoSelecionado
-                = ListaTrcBotao.First(x => x.IdentidadeMicrocontrolador == notification.TrcBotao.IdentidadeMicrocontrolador &&
+                = ListaTrcBotao.FirstOrDefault(x => x.IdentidadeMicrocontrolador == notification.TrcBotao.IdentidadeMicrocontrolador &&
                                            x.IdentidadeTrcBotao == notification.TrcBotao.IdentidadeTrcBotao);
         }
 
@@ -1698,7 +1727,7 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
         if (TrcControleSelecionado is null)
         {
             TrcControleSelecionado
-                = ListaTrcControle.First(x => x.IdentidadeMicrocontrolador == notification.TrcControle.IdentidadeMicrocontrolador &&
+                = ListaTrcControle.FirstOrDefault(x => x.IdentidadeMicrocontrolador == notification.TrcControle.IdentidadeMicrocontrolador &&
                                               x.IdentidadeTrcControle == notification.TrcControle.IdentidadeTrcControle);
         }
 
@@ -1713,7 +1742,7 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
         if (CecControleSelecionado is null)
         {
             CecControleSelecionado
-                = ListaCecControle.First(x => x.IdentidadeMicrocontrolador == notification.CecControle.IdentidadeMicrocontrolador &&
+                = ListaCecControle.FirstOrDefault(x => x.IdentidadeMicrocontrolador == notification.CecControle.IdentidadeMicrocontrolador &&
                                               x.IdentidadeCecControle == notification.CecControle.IdentidadeCecControle);
         }
 
@@ -1728,7 +1757,7 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
         if (GrvTransmissaoSelecionado is null)
         {
             GrvTransmissaoSelecionado
-                = ListaGrvTransmissao.First(x => x.IdentidadeMicrocontrolador == notification.GrvTransmissao.IdentidadeMicrocontrolador &&
+                = ListaGrvTransmissao.FirstOrDefault(x => x.IdentidadeMicrocontrolador == notification.GrvTransmissao.IdentidadeMicrocontrolador &&
                                                  x.IdentidadeGrvTransmissao == notification.GrvTransmissao.IdentidadeGrvTransmissao);
         }
 
@@ -1743,7 +1772,7 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
         if (GrvControleSelecionado is null)
         {
             GrvControleSelecionado
-                = ListaGrvControle.First(x => x.IdentidadeMicrocontrolador == notification.GrvControle.IdentidadeMicrocontrolador &&
+                = ListaGrvControle.FirstOrDefault(x => x.IdentidadeMicrocontrolador == notification.GrvControle.IdentidadeMicrocontrolador &&
                                               x.IdentidadeGrvControle == notification.GrvControle.IdentidadeGrvControle);
         }
 
@@ -1758,7 +1787,7 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
         if (VrpTransmissaoSelecionado is null)
         {
             VrpTransmissaoSelecionado
-                = ListaVrpTransmissao.First(x => x.IdentidadeMicrocontrolador == notification.VrpTransmissao.IdentidadeMicrocontrolador &&
+                = ListaVrpTransmissao.FirstOrDefault(x => x.IdentidadeMicrocontrolador == notification.VrpTransmissao.IdentidadeMicrocontrolador &&
                                                  x.IdentidadeVrpTransmissao == notification.VrpTransmissao.IdentidadeVrpTransmissao);
         }
 
@@ -1773,7 +1802,7 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
         if (VrpControleSelecionado is null)
         {
             VrpControleSelecionado
-                = ListaVrpControle.First(x => x.IdentidadeMicrocontrolador == notification.VrpControle.IdentidadeMicrocontrolador &&
+                = ListaVrpControle.FirstOrDefault(x => x.IdentidadeMicrocontrolador == notification.VrpControle.IdentidadeMicrocontrolador &&
                                               x.IdentidadeVrpControle == notification.VrpControle.IdentidadeVrpControle);
         }
 

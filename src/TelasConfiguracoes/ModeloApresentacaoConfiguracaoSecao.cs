@@ -238,10 +238,10 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
         public async Task InicializarConfiguracaoSecao(
             IdentidadeTipoControlador[] input)
         {
-            if (input.Length >= 1) identidadeTipoDeControlador = input[0];
-            if (input.Length >= 2) identidadeTipoDeControlador2 = input[1];
-            if (input.Length >= 3) identidadeTipoDeControlador3 = input[2];
-            if (input.Length >= 4) identidadeTipoDeControlador4 = input[3];
+            identidadeTipoDeControlador = input.Length >= 1 ? input[0] : null;
+            identidadeTipoDeControlador2 = input.Length >= 2 ? input[1] : null;
+            identidadeTipoDeControlador3 = input.Length >= 3 ? input[2] : null;
+            identidadeTipoDeControlador4 = input.Length >= 4 ? input[3] : null;
 
             // The device information is fetched only on the first run and reused after that,
             // because every repository call below needs its identity.
@@ -265,10 +265,9 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                         // those setters below the loop would overwrite the loaded widths with
                         // copies of the first one.
                         QuantidadeSecoes = _dispositivoAplicacao.Secoes.Count;
-                        // Reading the first section requires the stored device to have at least
-                        // one section; with none, indexing throws instead of falling back to the
-                        // defaults.
-                        LarguraSecoes = (float)_dispositivoAplicacao.Secoes[0].Largura.Value;
+                        // A stored device with no sections loads as an empty list, and the
+                        // uniform width for sections added later falls back to one metre.
+                        LarguraSecoes = (float)(_dispositivoAplicacao.Secoes.FirstOrDefault()?.Largura.Value ?? 1);
                         VisualizarCampoQuantidadeBicos = false;
                         VisualizarSemQuantidadeBicos = true;
                         ListSecoes.Clear();
@@ -294,7 +293,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                     if (_resultado.TryGetValue(out var _dispositivoAplicacao, out var _avisos))
                     {
                         QuantidadeSecoes = _dispositivoAplicacao.Secoes.Count;
-                        LarguraSecoes = (float)_dispositivoAplicacao.Secoes[0].Largura.Value;
+                        LarguraSecoes = (float)(_dispositivoAplicacao.Secoes.FirstOrDefault()?.Largura.Value ?? 1);
                         VisualizarCampoQuantidadeBicos = false;
                         VisualizarSemQuantidadeBicos = true;
                         ListSecoes.Clear();
@@ -318,7 +317,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                     if (_resultado.TryGetValue(out var _dispositivoAplicacao, out var _avisos))
                     {
                         QuantidadeSecoes = _dispositivoAplicacao.Secoes.Count;
-                        LarguraSecoes = (float)_dispositivoAplicacao.Secoes[0].Largura.Value;
+                        LarguraSecoes = (float)(_dispositivoAplicacao.Secoes.FirstOrDefault()?.Largura.Value ?? 1);
                         // Spraying shows the nozzle count field and hides the alternative layout;
                         // Fertil, Veiculo and Silvicultura show the opposite pair.
                         VisualizarCampoQuantidadeBicos = true;
@@ -344,7 +343,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                     if (_resultado.TryGetValue(out var _dispositivoAplicacao, out var _avisos))
                     {
                         QuantidadeSecoes = _dispositivoAplicacao.Secoes.Count;
-                        LarguraSecoes = (float)_dispositivoAplicacao.Secoes[0].Largura.Value;
+                        LarguraSecoes = (float)(_dispositivoAplicacao.Secoes.FirstOrDefault()?.Largura.Value ?? 1);
                         VisualizarCampoQuantidadeBicos = false;
                         VisualizarSemQuantidadeBicos = true;
                         ListSecoes.Clear();
@@ -368,7 +367,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                     if (_resultado.TryGetValue(out var _dispositivoAplicacao, out var _avisos))
                     {
                         QuantidadeSecoes = _dispositivoAplicacao.Secoes.Count;
-                        LarguraSecoes = (float)_dispositivoAplicacao.Secoes[0].Largura.Value;
+                        LarguraSecoes = (float)(_dispositivoAplicacao.Secoes.FirstOrDefault()?.Largura.Value ?? 1);
                         VisualizarCampoQuantidadeBicos = true;
                         VisualizarSemQuantidadeBicos = false;
                         ListSecoes.Clear();
@@ -507,7 +506,8 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
 
         /// <summary>
         /// Stores the sections for one controller through the repository for its application type.
-        /// An unknown type writes nothing, yet the restart event is still raised.
+        /// A failed write raises no restart and turns saving back on. An unknown type writes
+        /// nothing, yet the restart event is still raised.
         /// </summary>
         private async Task SalvarMultiIdControlador(Metre[] newList, IdentidadeTipoControlador identidadeTc)
         {
@@ -515,31 +515,31 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
             {
                 var _resultado = await RepositorioDispositivoControlandoFertil.ObterOuInicializar(
                     bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorFertil)(int)identidadeTc.Valor, newList).WithSync();
-                _ = _resultado;
+                if (_resultado.IsFailure) { IsSalvarEnabled = true; return; }
             }
             else if (identidadeTc.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Veiculo)
             {
                 var _resultado = await RepositorioDispositivoControlandoVeiculo.ObterOuInicializar(
                     bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorVeiculo)(int)identidadeTc.Valor, newList).WithSync();
-                _ = _resultado;
+                if (_resultado.IsFailure) { IsSalvarEnabled = true; return; }
             }
             else if (identidadeTc.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Pulverizacao)
             {
                 var _resultado = await RepositorioDispositivoControlandoPulverizacao.ObterOuInicializar(
                     bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorPulverizacao)(int)identidadeTc.Valor, newList).WithSync();
-                _ = _resultado;
+                if (_resultado.IsFailure) { IsSalvarEnabled = true; return; }
             }
             else if (identidadeTc.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Silvicultura)
             {
                 var _resultado = await RepositorioDispositivoControlandoSilvicultura.ObterOuInicializar(
                     bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorSilvicultura)(int)identidadeTc.Valor, newList).WithSync();
-                _ = _resultado;
+                if (_resultado.IsFailure) { IsSalvarEnabled = true; return; }
             }
             else if (identidadeTc.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.IrrigacaoDeMudas)
             {
                 var _resultado = await RepositorioDispositivoControlandoIrrigacaoDeMudas.ObterOuInicializar(
                     bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorIrrigacaoDeMudas)(int)identidadeTc.Valor, newList).WithSync();
-                _ = _resultado;
+                if (_resultado.IsFailure) { IsSalvarEnabled = true; return; }
             }
 
             // This is raised once per saved controller, so one save with four identities raises it

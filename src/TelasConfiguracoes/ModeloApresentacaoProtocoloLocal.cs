@@ -215,6 +215,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
             {
                 await messageDialog.ShowAsync(resultConexao.ToString());
                 ButtonsEnabled = true;
+                return;
             }
 
             // The three status fields are set together, so at most one link shows Aberta and the
@@ -275,6 +276,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
             {
                 await messageDialog.ShowAsync(resultConexao.ToString());
                 ButtonsEnabled = true;
+                return;
             }
 
             // Opening this link marks only PortaElectronica1 as Aberta and clears the other two.
@@ -330,6 +332,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
             {
                 await messageDialog.ShowAsync(resultConexao.ToString());
                 ButtonsEnabled = true;
+                return;
             }
 
             PortaDispositivo = PortaStatus.Nenhum;
@@ -367,14 +370,13 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
         /// Handles every board-registration event type listed in OnRunStarting; they all share this
         /// one handler.
         /// </summary>
-        private Task CapturarPlacaCadastrada(EventMessage notification, CancellationToken cancellationtoken)
+        private async Task CapturarPlacaCadastrada(EventMessage notification, CancellationToken cancellationtoken)
         {
-            ContextSwitcher.SwitchTo(synchronizationContext);
+            await ContextSwitcher.SwitchTo(synchronizationContext);
             ButtonsEnabled = true;
-            return Task.CompletedTask;
         }
 
-        private Task CapturaTodosEventos(EventMessage notification, CancellationToken cancellationtoken)
+        private async Task CapturaTodosEventos(EventMessage notification, CancellationToken cancellationtoken)
         {
             // Keeps only the text after the last dot of the event's ToString(). For example,
             // "A.B.Evento" becomes "Evento". A string with no dot is kept whole.
@@ -382,9 +384,10 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
             string message = partes[partes.Length - 1];
             // Sync-status updates are left out of the live log; every other event name is
             // prepended.
-            if (message == "StatusSincronizacaoAtualizado") return Task.CompletedTask;
+            if (message == "StatusSincronizacaoAtualizado") return;
+            // The log is bound, so it is read and written on the UI context.
+            await ContextSwitcher.SwitchTo(synchronizationContext);
             ConsoleMessages = message + "\n" + ConsoleMessages;
-            return Task.CompletedTask;
         }
 
 
