@@ -45,7 +45,7 @@ public class EletronicaTests
 
     private static T Enviar<T>(Harness host, Message<T> mensagem) => host.Ui.Run(host.Bus.Send(mensagem), Tempo);
 
-    // Job 20: the serial links screen.
+    // The serial links screen.
     [Fact]
     public void ProtocoloLocalAbreUmaRedeRegistraAsPlacasEFecha()
     {
@@ -79,7 +79,7 @@ public class EletronicaTests
         Assert.Equal(string.Empty, outra.PortaSelecionada2);
     }
 
-    // Job 19: the boards screen.
+    // The boards screen.
     [Fact]
     public void PlacaEletronicaAchaLeAlteraELeDeVoltaUmaPlaca()
     {
