@@ -27,7 +27,6 @@ using Solribex.Mathematics.Model.Dimensions.Speed;
 using Solribex.Mathematics.Model.Geographic;
 using Solribex.Presentation.View;
 using Solribex.Presentation.View.UseCase;
-using NumeroFloat = System.Single;
 
 namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfiguracoes;
 
@@ -51,13 +50,13 @@ public class ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps : PresentationM
     /// The filter defaults of 0.01 lie outside the one-decimal grid the setters use. They show only
     /// until a sensor value is loaded.
     /// </summary>
-    private NumeroFloat valorFiltroF = 0.01f;
-    private NumeroFloat valorFiltroK = 0.01f;
+    private float valorFiltroF = 0.01f;
+    private float valorFiltroK = 0.01f;
 
     private bool showVoltar = true;
     private bool isSalvarEnabled;
     private bool sensorDePosicaoNaoEncontrado;
-    private NumeroFloat valorVelocidadeMinima = 1.0f;
+    private float valorVelocidadeMinima = 1.0f;
     private PositionUtm2D realinhamentoAtual = PositionUtm2D.Zero;
 
     public event Action ReiniciarControlador;
@@ -89,7 +88,7 @@ public class ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps : PresentationM
         }
     }
 
-    public NumeroFloat ValorVelocidadeMinima
+    public float ValorVelocidadeMinima
     {
         get => valorVelocidadeMinima;
         set
@@ -104,7 +103,7 @@ public class ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps : PresentationM
         }
     }
 
-    public NumeroFloat ValorFiltroK
+    public float ValorFiltroK
     {
         get => valorFiltroK;
         set
@@ -124,7 +123,7 @@ public class ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps : PresentationM
                     valorFiltroK = 0;
                     break;
                 default:
-                    valorFiltroK = (NumeroFloat)Math.Round(value, 1);
+                    valorFiltroK = (float)Math.Round(value, 1);
                     break;
             }
 
@@ -133,7 +132,7 @@ public class ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps : PresentationM
         }
     }
 
-    public NumeroFloat ValorFiltroF
+    public float ValorFiltroF
     {
         get => valorFiltroF;
         set
@@ -150,7 +149,7 @@ public class ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps : PresentationM
                     valorFiltroF = 0;
                     break;
                 default:
-                    valorFiltroF = (NumeroFloat)Math.Round(value, 1);
+                    valorFiltroF = (float)Math.Round(value, 1);
                     break;
             }
 
@@ -325,7 +324,7 @@ public class ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps : PresentationM
         // re-enables saving on the next edit.
         sensorDePosicaoNaoEncontrado = false;
     }
-    public async Task<bool> TaskSalvarDeslocamentoAntenaX(NumeroFloat number)
+    public async Task<bool> TaskSalvarDeslocamentoAntenaX(float number)
     {
         // Without the device information and controller type there is nothing to address, so the
         // save reports failure.
