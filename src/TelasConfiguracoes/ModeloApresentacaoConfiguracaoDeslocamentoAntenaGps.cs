@@ -216,63 +216,63 @@ public class ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps : PresentationM
         if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Fertil)
         {
             var result = await RepositorioDispositivoControlandoFertil.Obter(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorFertil)identidadeTipoDeControlador.Valor).WithSync();
-            if (result.TryGetValue(out var result2, out var avisos) && avisos == AvisosDispositivoControlando.Ok)
-                identificador = result2.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
+            if (result.TryGetValue(out var dispositivo, out var avisos) && avisos == AvisosDispositivoControlando.Ok)
+                identificador = dispositivo.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
             else
             {
                 // If the plain lookup fails or warns, the device is fetched or initialized so the
                 // screen can still find its sensor. Saving does not take this fallback.
-                var result3 = await RepositorioDispositivoControlandoFertil.ObterOuInicializar(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorFertil)identidadeTipoDeControlador.Valor).WithSync();
-                if (result3.TryGetValue(out var result4, out var avisos2) && avisos2 == AvisosDispositivoControlando.Ok)
-                    identificador = result4.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
+                var resultadoInicializado = await RepositorioDispositivoControlandoFertil.ObterOuInicializar(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorFertil)identidadeTipoDeControlador.Valor).WithSync();
+                if (resultadoInicializado.TryGetValue(out var dispositivoInicializado, out var avisosInicializado) && avisosInicializado == AvisosDispositivoControlando.Ok)
+                    identificador = dispositivoInicializado.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
             }
         }
         else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Veiculo)
         {
             var result = await RepositorioDispositivoControlandoVeiculo.Obter(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorVeiculo)identidadeTipoDeControlador.Valor).WithSync();
-            if (result.TryGetValue(out var result2, out var avisos) && avisos == AvisosDispositivoControlando.Ok)
-                identificador = result2.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
+            if (result.TryGetValue(out var dispositivo, out var avisos) && avisos == AvisosDispositivoControlando.Ok)
+                identificador = dispositivo.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
             else
             {
-                var result3 = await RepositorioDispositivoControlandoVeiculo.ObterOuInicializar(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorVeiculo)identidadeTipoDeControlador.Valor).WithSync();
-                if (result3.TryGetValue(out var result4, out var avisos2) && avisos2 == AvisosDispositivoControlando.Ok)
-                    identificador = result4.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
+                var resultadoInicializado = await RepositorioDispositivoControlandoVeiculo.ObterOuInicializar(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorVeiculo)identidadeTipoDeControlador.Valor).WithSync();
+                if (resultadoInicializado.TryGetValue(out var dispositivoInicializado, out var avisosInicializado) && avisosInicializado == AvisosDispositivoControlando.Ok)
+                    identificador = dispositivoInicializado.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
             }
         }
         else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Pulverizacao)
         {
             var result = await RepositorioDispositivoControlandoPulverizacao.Obter(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorPulverizacao)identidadeTipoDeControlador.Valor).WithSync();
-            if (result.TryGetValue(out var result2, out var avisos) && avisos == AvisosDispositivoControlando.Ok)
-                identificador = result2.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
+            if (result.TryGetValue(out var dispositivo, out var avisos) && avisos == AvisosDispositivoControlando.Ok)
+                identificador = dispositivo.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
             else
             {
-                var result3 = await RepositorioDispositivoControlandoPulverizacao.ObterOuInicializar(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorPulverizacao)identidadeTipoDeControlador.Valor).WithSync();
-                if (result3.TryGetValue(out var result4, out var avisos2) && avisos2 == AvisosDispositivoControlando.Ok)
-                    identificador = result4.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
+                var resultadoInicializado = await RepositorioDispositivoControlandoPulverizacao.ObterOuInicializar(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorPulverizacao)identidadeTipoDeControlador.Valor).WithSync();
+                if (resultadoInicializado.TryGetValue(out var dispositivoInicializado, out var avisosInicializado) && avisosInicializado == AvisosDispositivoControlando.Ok)
+                    identificador = dispositivoInicializado.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
             }
         }
         else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Silvicultura)
         {
             var result = await RepositorioDispositivoControlandoSilvicultura.Obter(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorSilvicultura)identidadeTipoDeControlador.Valor).WithSync();
-            if (result.TryGetValue(out var result2, out var avisos) && avisos == AvisosDispositivoControlando.Ok)
-                identificador = result2.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
+            if (result.TryGetValue(out var dispositivo, out var avisos) && avisos == AvisosDispositivoControlando.Ok)
+                identificador = dispositivo.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
             else
             {
-                var result3 = await RepositorioDispositivoControlandoSilvicultura.ObterOuInicializar(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorSilvicultura)identidadeTipoDeControlador.Valor).WithSync();
-                if (result3.TryGetValue(out var result4, out var avisos2) && avisos2 == AvisosDispositivoControlando.Ok)
-                    identificador = result4.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
+                var resultadoInicializado = await RepositorioDispositivoControlandoSilvicultura.ObterOuInicializar(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorSilvicultura)identidadeTipoDeControlador.Valor).WithSync();
+                if (resultadoInicializado.TryGetValue(out var dispositivoInicializado, out var avisosInicializado) && avisosInicializado == AvisosDispositivoControlando.Ok)
+                    identificador = dispositivoInicializado.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
             }
         }
         else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.IrrigacaoDeMudas)
         {
             var result = await RepositorioDispositivoControlandoIrrigacaoDeMudas.Obter(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorIrrigacaoDeMudas)identidadeTipoDeControlador.Valor).WithSync();
-            if (result.TryGetValue(out var result2, out var avisos) && avisos == AvisosDispositivoControlando.Ok)
-                identificador = result2.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
+            if (result.TryGetValue(out var dispositivo, out var avisos) && avisos == AvisosDispositivoControlando.Ok)
+                identificador = dispositivo.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
             else
             {
-                var result3 = await RepositorioDispositivoControlandoIrrigacaoDeMudas.ObterOuInicializar(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorIrrigacaoDeMudas)identidadeTipoDeControlador.Valor).WithSync();
-                if (result3.TryGetValue(out var result4, out var avisos2) && avisos2 == AvisosDispositivoControlando.Ok)
-                    identificador = result4.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
+                var resultadoInicializado = await RepositorioDispositivoControlandoIrrigacaoDeMudas.ObterOuInicializar(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorIrrigacaoDeMudas)identidadeTipoDeControlador.Valor).WithSync();
+                if (resultadoInicializado.TryGetValue(out var dispositivoInicializado, out var avisosInicializado) && avisosInicializado == AvisosDispositivoControlando.Ok)
+                    identificador = dispositivoInicializado.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
             }
         }
         
@@ -288,8 +288,8 @@ public class ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps : PresentationM
         
         // The precise sensor is tried first, and the plain position sensor is used only if it does
         // not answer.
-        var recorrenciaPreciso = await bus.Send(new ObterSensorPosicaoPreciso(informacaoDispositivo.Identidade, identificador, false, false)).NoSync();
-        if (recorrenciaPreciso.TryGetValue(out var posicaoPreciso, out _))
+        var consultadoPreciso = await bus.Send(new ObterSensorPosicaoPreciso(informacaoDispositivo.Identidade, identificador, false, false)).NoSync();
+        if (consultadoPreciso.TryGetValue(out var posicaoPreciso, out _))
         {
             // The value passed to the view is the sensor's X offset minus the current realignment
             // X. For example, sensor X 0.6 m with realignment X 0.1 m gives 0.5. Saving adds the
@@ -301,8 +301,8 @@ public class ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps : PresentationM
         }
         else
         {
-            var recorrencia = await bus.Send(new ObterSensorPosicao(informacaoDispositivo.Identidade, identificador, false, false)).NoSync();
-            if (!recorrencia.TryGetValue(out var posicao, out _))
+            var consultado = await bus.Send(new ObterSensorPosicao(informacaoDispositivo.Identidade, identificador, false, false)).NoSync();
+            if (!consultado.TryGetValue(out var posicao, out _))
             {
                 await messageDialog.ShowAsync("Erro: Não foi possivel encontrar Sensor de Posição").WithSync();
                 sensorDePosicaoNaoEncontrado = true; 
@@ -341,40 +341,40 @@ public class ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps : PresentationM
             // Only the plain lookup is used here. Any warning other than Ok aborts the save
             // without a message.
             var result = await RepositorioDispositivoControlandoFertil.Obter(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorFertil)identidadeTipoDeControlador.Valor).WithSync();
-            if (result.TryGetValue(out var result2, out var avisos) && avisos == AvisosDispositivoControlando.Ok)
-                identificador = result2.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
+            if (result.TryGetValue(out var dispositivo, out var avisos) && avisos == AvisosDispositivoControlando.Ok)
+                identificador = dispositivo.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
             else
                 return false;
         }
         else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Veiculo)
         {
             var result = await RepositorioDispositivoControlandoVeiculo.Obter(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorVeiculo)identidadeTipoDeControlador.Valor).WithSync();
-            if (result.TryGetValue(out var result2, out var avisos) && avisos == AvisosDispositivoControlando.Ok)
-                identificador = result2.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
+            if (result.TryGetValue(out var dispositivo, out var avisos) && avisos == AvisosDispositivoControlando.Ok)
+                identificador = dispositivo.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
             else
                 return false;
         }
         else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Pulverizacao)
         {
             var result = await RepositorioDispositivoControlandoPulverizacao.Obter(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorPulverizacao)identidadeTipoDeControlador.Valor).WithSync();
-            if (result.TryGetValue(out var result2, out var avisos) && avisos == AvisosDispositivoControlando.Ok)
-                identificador = result2.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
+            if (result.TryGetValue(out var dispositivo, out var avisos) && avisos == AvisosDispositivoControlando.Ok)
+                identificador = dispositivo.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
             else
                 return false;
         }
         else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Silvicultura)
         {
             var result = await RepositorioDispositivoControlandoSilvicultura.Obter(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorSilvicultura)identidadeTipoDeControlador.Valor).WithSync();
-            if (result.TryGetValue(out var result2, out var avisos) && avisos == AvisosDispositivoControlando.Ok)
-                identificador = result2.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
+            if (result.TryGetValue(out var dispositivo, out var avisos) && avisos == AvisosDispositivoControlando.Ok)
+                identificador = dispositivo.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
             else
                 return false;
         }
         else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.IrrigacaoDeMudas)
         {
             var result = await RepositorioDispositivoControlandoIrrigacaoDeMudas.Obter(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorIrrigacaoDeMudas)identidadeTipoDeControlador.Valor).WithSync();
-            if (result.TryGetValue(out var result2, out var avisos) && avisos == AvisosDispositivoControlando.Ok)
-                identificador = result2.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
+            if (result.TryGetValue(out var dispositivo, out var avisos) && avisos == AvisosDispositivoControlando.Ok)
+                identificador = dispositivo.ComponenteTeoricoSensorPosicao.IdentidadeComponente;
             else
                 return false;
         }
@@ -414,9 +414,7 @@ public class ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps : PresentationM
 
             // Same conversion as the plain branch: centimetres to metres, plus the realignment X.
             // Y is taken from the precise sensor.
-            var deslocamento = Mathematics.Model.Dimensions.Length.Conversion.ToMetre(new Centimetre(number)) + RealinhamentoAtual.X;
-            
-            PositionUtm2D deslocamentoAposCalculoDeSoma = new (deslocamento, posicaoPreciso.Configuracao.Deslocamento.Y);
+            PositionUtm2D deslocamentoAposCalculoDeSoma = new (Mathematics.Model.Dimensions.Length.Conversion.ToMetre(new Centimetre(number)) + RealinhamentoAtual.X, posicaoPreciso.Configuracao.Deslocamento.Y);
 
             var configurarSensorPosicao = new ConfigurarSensorPosicaoPreciso(informacaoDispositivo.Identidade, identificador,
                 new Embarcado.Componentes.Mensagens.ModuloBasico.SensoresPosicaoPreciso.Dados.ConfiguracaoSensorPosicaoPreciso
