@@ -167,7 +167,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                     bus,
                     informacaoDispositivo.Identidade,
                     informacaoDispositivo.Identidade,
-                    (IdentidadeTipoControladorFertil) (int) identidadeTipoDeControlador.Valor)
+                    (IdentidadeTipoControladorFertil)identidadeTipoDeControlador.Valor)
                     .WithSync();
                 // A failed read, or a warning other than RealizadoComSucesso, is ignored silently,
                 // and the view keeps whatever value it had.
@@ -176,7 +176,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                 {
                     // The listener receives the value as a double. This event fires only when the
                     // read succeeds.
-                    InicializarDeslocamento?.Invoke((double) controlador.Deslocamento.Y.Value);
+                    InicializarDeslocamento?.Invoke(controlador.Deslocamento.Y.Value);
                 }
             }
             else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Veiculo)
@@ -185,12 +185,12 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                     bus,
                     informacaoDispositivo.Identidade,
                     informacaoDispositivo.Identidade,
-                    (IdentidadeTipoControladorVeiculo) (int) identidadeTipoDeControlador.Valor)
+                    (IdentidadeTipoControladorVeiculo)identidadeTipoDeControlador.Valor)
                     .WithSync();
                 if (resultControlador.TryGetValue(out var controlador, out var error) &&
                     error == AvisosDispositivoControlando.RealizadoComSucesso)
                 {
-                    InicializarDeslocamento?.Invoke((double) controlador.Deslocamento.Y.Value);
+                    InicializarDeslocamento?.Invoke(controlador.Deslocamento.Y.Value);
                 }
             }
             else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Pulverizacao)
@@ -199,12 +199,12 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                     bus,
                     informacaoDispositivo.Identidade,
                     informacaoDispositivo.Identidade,
-                    (IdentidadeTipoControladorPulverizacao) (int) identidadeTipoDeControlador.Valor)
+                    (IdentidadeTipoControladorPulverizacao)identidadeTipoDeControlador.Valor)
                     .WithSync();
                 if (resultControlador.TryGetValue(out var controlador, out var error) &&
                     error == AvisosDispositivoControlando.RealizadoComSucesso)
                 {
-                    InicializarDeslocamento?.Invoke((double) controlador.Deslocamento.Y.Value);
+                    InicializarDeslocamento?.Invoke(controlador.Deslocamento.Y.Value);
                 }
             }
             else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Silvicultura)
@@ -213,12 +213,12 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                     bus,
                     informacaoDispositivo.Identidade,
                     informacaoDispositivo.Identidade,
-                    (IdentidadeTipoControladorSilvicultura)(int)identidadeTipoDeControlador.Valor)
+                    (IdentidadeTipoControladorSilvicultura)identidadeTipoDeControlador.Valor)
                     .WithSync();
                 if (resultControlador.TryGetValue(out var controlador, out var error) &&
                     error == AvisosDispositivoControlando.RealizadoComSucesso)
                 {
-                    InicializarDeslocamento?.Invoke((double)controlador.Deslocamento.Y.Value);
+                    InicializarDeslocamento?.Invoke(controlador.Deslocamento.Y.Value);
                 }
             }
             else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.IrrigacaoDeMudas)
@@ -227,12 +227,12 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                         bus,
                         informacaoDispositivo.Identidade,
                         informacaoDispositivo.Identidade,
-                        (IdentidadeTipoControladorIrrigacaoDeMudas)(int)identidadeTipoDeControlador.Valor)
+                        (IdentidadeTipoControladorIrrigacaoDeMudas)identidadeTipoDeControlador.Valor)
                     .WithSync();
                 if (resultControlador.TryGetValue(out var controlador, out var error) &&
                     error == AvisosDispositivoControlando.RealizadoComSucesso)
                 {
-                    InicializarDeslocamento?.Invoke((double)controlador.Deslocamento.Y.Value);
+                    InicializarDeslocamento?.Invoke(controlador.Deslocamento.Y.Value);
                 }
             }
 
@@ -261,7 +261,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                 IsSalvarEnabled = false;
                 if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Fertil)
                 {
-                    var resultControlador = await RepositorioDispositivoControlandoFertil.Obter(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorFertil)(int)identidadeTipoDeControlador.Valor).WithSync();
+                    var resultControlador = await RepositorioDispositivoControlandoFertil.Obter(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorFertil)identidadeTipoDeControlador.Valor).WithSync();
                     if (resultControlador.TryGetValue(out var controlador, out var error) && error == AvisosDispositivoControlando.RealizadoComSucesso)
                     {
                         // Only the lateral Y component is replaced, and X is copied from the
@@ -277,7 +277,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                 }
                 else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Veiculo)
                 {
-                    var resultControlador = await RepositorioDispositivoControlandoVeiculo.Obter(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorVeiculo)(int)identidadeTipoDeControlador.Valor).WithSync();
+                    var resultControlador = await RepositorioDispositivoControlandoVeiculo.Obter(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorVeiculo)identidadeTipoDeControlador.Valor).WithSync();
                     if (resultControlador.TryGetValue(out var controlador, out var error) && error == AvisosDispositivoControlando.RealizadoComSucesso)
                     {
                         controlador.Deslocamento = new PositionUtm2D(controlador.Deslocamento.X, new Metre(f));
@@ -287,7 +287,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                 }
                 else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Pulverizacao)
                 {
-                    var resultControlador = await RepositorioDispositivoControlandoPulverizacao.Obter(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorPulverizacao)(int)identidadeTipoDeControlador.Valor).WithSync();
+                    var resultControlador = await RepositorioDispositivoControlandoPulverizacao.Obter(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorPulverizacao)identidadeTipoDeControlador.Valor).WithSync();
                     if (resultControlador.TryGetValue(out var controlador, out var error) && error == AvisosDispositivoControlando.RealizadoComSucesso)
                     {
                         controlador.Deslocamento = new PositionUtm2D(controlador.Deslocamento.X, new Metre(f));
@@ -297,7 +297,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                 }
                 else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Silvicultura)
                 {
-                    var resultControlador = await RepositorioDispositivoControlandoSilvicultura.Obter(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorSilvicultura)(int)identidadeTipoDeControlador.Valor).WithSync();
+                    var resultControlador = await RepositorioDispositivoControlandoSilvicultura.Obter(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorSilvicultura)identidadeTipoDeControlador.Valor).WithSync();
                     if (resultControlador.TryGetValue(out var controlador, out var error) && error == AvisosDispositivoControlando.RealizadoComSucesso)
                     {
                         controlador.Deslocamento = new PositionUtm2D(controlador.Deslocamento.X, new Metre(f));
@@ -307,7 +307,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                 }
                 else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.IrrigacaoDeMudas)
                 {
-                    var resultControlador = await RepositorioDispositivoControlandoIrrigacaoDeMudas.Obter(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorIrrigacaoDeMudas)(int)identidadeTipoDeControlador.Valor).WithSync();
+                    var resultControlador = await RepositorioDispositivoControlandoIrrigacaoDeMudas.Obter(bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorIrrigacaoDeMudas)identidadeTipoDeControlador.Valor).WithSync();
                     if (resultControlador.TryGetValue(out var controlador, out var error) && error == AvisosDispositivoControlando.RealizadoComSucesso)
                     {
                         controlador.Deslocamento = new PositionUtm2D(controlador.Deslocamento.X, new Metre(f));

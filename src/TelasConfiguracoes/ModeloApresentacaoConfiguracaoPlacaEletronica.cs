@@ -1043,9 +1043,7 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
         ComandoAlterarConfiguracao = new SynchronizedCommand(TaskAlterarConfiguracaoTrc);
         ComandoObterMicrocontroladores = new SynchronizedCommand(TaskObterTodosMicrocontroladores);
 
-        // Enum.GetValues of TipoSerial already returns typed values; Cast keeps them as they are.
         TipoSerialTypeList = new(Enum.GetValues<TipoSerial>()
-                                        .Cast<TipoSerial>()
                                         .ToList());
 
         // Each configuration is created before its list, and all seven exist before the

@@ -256,7 +256,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                 if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Fertil)
                 {
                     var _resultado = await RepositorioDispositivoControlandoFertil.Obter(
-                        bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorFertil)(int)identidadeTipoDeControlador.Valor).WithSync();
+                        bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorFertil)identidadeTipoDeControlador.Valor).WithSync();
                     if (_resultado.TryGetValue(out var _dispositivoAplicacao, out var _avisos))
                     {
                         // Setting the count and then the width each rebuilds the list through
@@ -289,7 +289,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                 else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Veiculo)
                 {
                     var _resultado = await RepositorioDispositivoControlandoVeiculo.Obter(
-                        bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorVeiculo)(int)identidadeTipoDeControlador.Valor).WithSync();
+                        bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorVeiculo)identidadeTipoDeControlador.Valor).WithSync();
                     if (_resultado.TryGetValue(out var _dispositivoAplicacao, out var _avisos))
                     {
                         QuantidadeSecoes = _dispositivoAplicacao.Secoes.Count;
@@ -313,7 +313,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                 else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Pulverizacao)
                 {
                     var _resultado = await RepositorioDispositivoControlandoPulverizacao.Obter(
-                        bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorPulverizacao)(int)identidadeTipoDeControlador.Valor).WithSync();
+                        bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorPulverizacao)identidadeTipoDeControlador.Valor).WithSync();
                     if (_resultado.TryGetValue(out var _dispositivoAplicacao, out var _avisos))
                     {
                         QuantidadeSecoes = _dispositivoAplicacao.Secoes.Count;
@@ -339,7 +339,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                 else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Silvicultura)
                 {
                     var _resultado = await RepositorioDispositivoControlandoSilvicultura.Obter(
-                        bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorSilvicultura)(int)identidadeTipoDeControlador.Valor).WithSync();
+                        bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorSilvicultura)identidadeTipoDeControlador.Valor).WithSync();
                     if (_resultado.TryGetValue(out var _dispositivoAplicacao, out var _avisos))
                     {
                         QuantidadeSecoes = _dispositivoAplicacao.Secoes.Count;
@@ -363,7 +363,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
                 else if (identidadeTipoDeControlador.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.IrrigacaoDeMudas)
                 {
                     var _resultado = await RepositorioDispositivoControlandoIrrigacaoDeMudas.Obter(
-                        bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorIrrigacaoDeMudas)(int)identidadeTipoDeControlador.Valor).WithSync();
+                        bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorIrrigacaoDeMudas)identidadeTipoDeControlador.Valor).WithSync();
                     if (_resultado.TryGetValue(out var _dispositivoAplicacao, out var _avisos))
                     {
                         QuantidadeSecoes = _dispositivoAplicacao.Secoes.Count;
@@ -514,31 +514,31 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
             if (identidadeTc.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Fertil)
             {
                 var _resultado = await RepositorioDispositivoControlandoFertil.ObterOuInicializar(
-                    bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorFertil)(int)identidadeTc.Valor, newList).WithSync();
+                    bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorFertil)identidadeTc.Valor, newList).WithSync();
                 if (_resultado.IsFailure) { IsSalvarEnabled = true; return; }
             }
             else if (identidadeTc.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Veiculo)
             {
                 var _resultado = await RepositorioDispositivoControlandoVeiculo.ObterOuInicializar(
-                    bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorVeiculo)(int)identidadeTc.Valor, newList).WithSync();
+                    bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorVeiculo)identidadeTc.Valor, newList).WithSync();
                 if (_resultado.IsFailure) { IsSalvarEnabled = true; return; }
             }
             else if (identidadeTc.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Pulverizacao)
             {
                 var _resultado = await RepositorioDispositivoControlandoPulverizacao.ObterOuInicializar(
-                    bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorPulverizacao)(int)identidadeTc.Valor, newList).WithSync();
+                    bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorPulverizacao)identidadeTc.Valor, newList).WithSync();
                 if (_resultado.IsFailure) { IsSalvarEnabled = true; return; }
             }
             else if (identidadeTc.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.Silvicultura)
             {
                 var _resultado = await RepositorioDispositivoControlandoSilvicultura.ObterOuInicializar(
-                    bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorSilvicultura)(int)identidadeTc.Valor, newList).WithSync();
+                    bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorSilvicultura)identidadeTc.Valor, newList).WithSync();
                 if (_resultado.IsFailure) { IsSalvarEnabled = true; return; }
             }
             else if (identidadeTc.IdentidadeTipoAplicacao == FabricaIdentidadeTipoAplicacao.IrrigacaoDeMudas)
             {
                 var _resultado = await RepositorioDispositivoControlandoIrrigacaoDeMudas.ObterOuInicializar(
-                    bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorIrrigacaoDeMudas)(int)identidadeTc.Valor, newList).WithSync();
+                    bus, informacaoDispositivo.Identidade, informacaoDispositivo.Identidade, (IdentidadeTipoControladorIrrigacaoDeMudas)identidadeTc.Valor, newList).WithSync();
                 if (_resultado.IsFailure) { IsSalvarEnabled = true; return; }
             }
 
@@ -554,7 +554,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.TelasConfi
         /// </summary>
         private void AtualizarLarguraAplicacao()
         {
-            LarguraAplicacao = ListSecoes.Sum(x => (double)x.LarguraSecao);
+            LarguraAplicacao = ListSecoes.Sum(x => x.LarguraSecao);
         }
     }
 }

@@ -611,11 +611,11 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
             {
                 // The array is copied into a new List so the placeholder can be inserted without
                 // touching the paged result.
-                var lista = paginaResultado.Itens.ToArray().ToList().ToList();
+                var lista = paginaResultado.Itens.ToList();
                 // A placeholder "Selecione a Fazenda" entry with zero identities is inserted at
                 // index 0, so the farm picker opens with no real farm chosen.
                 lista.Insert(0, new Fazenda(new IdentidadeFazenda(new Solribex.Dominio.Mensagens.ModuloCapacidade.Dados.IdentidadeCliente(0), 0), "Selecione a Fazenda", new(0), null));
-                Fazendas = new ReadOnlyCollection<Fazenda>(lista.ToList());
+                Fazendas = new ReadOnlyCollection<Fazenda>(lista);
             }
             await ObterTalhoes().WithSync();
             
