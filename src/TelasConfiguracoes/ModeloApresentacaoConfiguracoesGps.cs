@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using System.Windows;
 using System.Windows.Input;
 using Solribex.Framework.Aplicacao.Messaging;
 using Solribex.Framework.Infraestrutura.Native;
@@ -123,14 +122,14 @@ public class ModeloApresentacaoConfiguracoesGps : PresentationModelBase<Identida
         {
             // Port names are compared ordinally, so names that differ only in case count as
             // different ports.
-            if (String.Equals(portaSerial, value, StringComparison.Ordinal)) return;
+            if (string.Equals(portaSerial, value, StringComparison.Ordinal)) return;
 
             portaSerial = value;
             OnPropertyChanged(nameof(PortaSerialSelecionada));
         }
     }
 
-    public Boolean ShowVoltar
+    public bool ShowVoltar
     {
         get => showVoltar;
         set
@@ -160,28 +159,21 @@ public class ModeloApresentacaoConfiguracoesGps : PresentationModelBase<Identida
     public MessageDialog MessageDialog { get; }
     public SynchronizationContext SynchronizationContext { get; }
 
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
     private TipoSensorPosicao tipoAntena;
 
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private ObservableCollection<System.String> listaPortaSerial;
+    private ObservableCollection<string> listaPortaSerial;
 
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private System.String portaSerial;
+    private string portaSerial;
 
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
     private uint baundrate;
 
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
     private System.Windows.Input.ICommand comandoSalvar;
 
     /// <summary>
     /// The back action is visible by default.
     /// </summary>
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
     private bool showVoltar = true;
 
-    [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
     private System.Windows.Input.ICommand comandoVoltar;
     public ICommand ComandoSalvar
     {
@@ -189,9 +181,9 @@ public class ModeloApresentacaoConfiguracoesGps : PresentationModelBase<Identida
             comandoSalvar;
         set
         {
-            if (System.Object.Equals(comandoSalvar, value)) return;
+            if (Equals(comandoSalvar, value)) return;
             comandoSalvar = value;
-            OnPropertyChanged(System.String.Intern("ComandoSalvar"));
+            OnPropertyChanged(nameof(ComandoSalvar));
         }
     }
 
@@ -201,9 +193,9 @@ public class ModeloApresentacaoConfiguracoesGps : PresentationModelBase<Identida
             comandoVoltar;
         private set
         {
-            if (System.Object.Equals(comandoVoltar, value)) return;
+            if (Equals(comandoVoltar, value)) return;
             comandoVoltar = value;
-            OnPropertyChanged(System.String.Intern("ComandoVoltar"));
+            OnPropertyChanged(nameof(ComandoVoltar));
         }
     }
 
@@ -256,7 +248,7 @@ public class ModeloApresentacaoConfiguracoesGps : PresentationModelBase<Identida
         {
             // If the port factory throws, this fixed list is offered instead, so the operator
             // still has entries to pick from.
-            List<String> lista = ["/dev/cu.usbserial-14410", "COM1", "COM2", "dev/ttyHSL0", "dev/ttyHSL1"];
+            List<string> lista = ["/dev/cu.usbserial-14410", "COM1", "COM2", "dev/ttyHSL0", "dev/ttyHSL1"];
             ListaSerialPortName.AddRange(lista);
         }
 
@@ -296,7 +288,7 @@ public class ModeloApresentacaoConfiguracoesGps : PresentationModelBase<Identida
     {
         // Without device information there is no identity to query with, so loading stops and the
         // current selections stay as they are.
-        if (informacaoDispositivo == null!)
+        if (informacaoDispositivo == null)
             return;
 
         if (identidadeAplicativo == FabricaIdentidadeAplicativo.Fertilizacao)
@@ -441,14 +433,14 @@ public class ModeloApresentacaoConfiguracoesGps : PresentationModelBase<Identida
     {
         // Without device information there is no identity to save under, so the save does nothing
         // and no dialog is shown.
-        if (informacaoDispositivo == null!)
+        if (informacaoDispositivo == null)
             return;
 
         // The result starts as IdAplicativoDesconhecido. If the identity matches no module, or
         // that module's record was never loaded, no branch runs and the error dialog is shown.
         var alteracao = AvisosDispositivoAplicativo.IdAplicativoDesconhecido;
         if (identidadeAplicativo == FabricaIdentidadeAplicativo.Fertilizacao &&
-            dispositivoAplicativoFertilizacao != null!)
+            dispositivoAplicativoFertilizacao != null)
         {
             // The loaded parameters are changed in place before Alterar is called. If the save
             // reports a warning, this in-memory object still holds the operator's new values, and
@@ -462,7 +454,7 @@ public class ModeloApresentacaoConfiguracoesGps : PresentationModelBase<Identida
                 dispositivoAplicativoFertilizacao).WithSync();
         }
         else if (identidadeAplicativo == FabricaIdentidadeAplicativo.Pulverizacao &&
-                 dispositivoAplicativoPulverizacao != null!)
+                 dispositivoAplicativoPulverizacao != null)
         {
             dispositivoAplicativoPulverizacao.Parametros.Porta = PortaSerialSelecionada;
             dispositivoAplicativoPulverizacao.Parametros.Baudrate = BaundrateSelecionado;
@@ -472,7 +464,7 @@ public class ModeloApresentacaoConfiguracoesGps : PresentationModelBase<Identida
                 dispositivoAplicativoPulverizacao).WithSync();
         }
         else if (identidadeAplicativo == FabricaIdentidadeAplicativo.Silvicultura &&
-                 dispositivoAplicativoSilvicultura != null!)
+                 dispositivoAplicativoSilvicultura != null)
         {
             dispositivoAplicativoSilvicultura.Parametros.Porta = PortaSerialSelecionada;
             dispositivoAplicativoSilvicultura.Parametros.Baudrate = BaundrateSelecionado;
@@ -482,7 +474,7 @@ public class ModeloApresentacaoConfiguracoesGps : PresentationModelBase<Identida
                 dispositivoAplicativoSilvicultura).WithSync();
         }
 
-        else if (identidadeAplicativo == FabricaIdentidadeAplicativo.Sprayer && dispositivoAplicativoSprayer != null!)
+        else if (identidadeAplicativo == FabricaIdentidadeAplicativo.Sprayer && dispositivoAplicativoSprayer != null)
         {
             dispositivoAplicativoSprayer.Parametros.Porta = PortaSerialSelecionada;
             dispositivoAplicativoSprayer.Parametros.Baudrate = BaundrateSelecionado;
@@ -494,7 +486,7 @@ public class ModeloApresentacaoConfiguracoesGps : PresentationModelBase<Identida
                 dispositivoAplicativoSprayer).WithSync();
         }
         else if (identidadeAplicativo == FabricaIdentidadeAplicativo.Spreader &&
-                 dispositivoAplicativoSpreader != null!)
+                 dispositivoAplicativoSpreader != null)
         {
             dispositivoAplicativoSpreader.Parametros.Porta = PortaSerialSelecionada;
             dispositivoAplicativoSpreader.Parametros.Baudrate = BaundrateSelecionado;
@@ -503,7 +495,7 @@ public class ModeloApresentacaoConfiguracoesGps : PresentationModelBase<Identida
             alteracao = await RepositorioDispositivoAplicativoSpreader.Alterar(bus, informacaoDispositivo.Identidade,
                 dispositivoAplicativoSpreader).WithSync();
         }
-        else if (identidadeAplicativo == FabricaIdentidadeAplicativo.Veiculo && dispositivoAplicativoVeiculo != null!)
+        else if (identidadeAplicativo == FabricaIdentidadeAplicativo.Veiculo && dispositivoAplicativoVeiculo != null)
         {
             dispositivoAplicativoVeiculo.Parametros.Porta = PortaSerialSelecionada;
             dispositivoAplicativoVeiculo.Parametros.Baudrate = BaundrateSelecionado;
@@ -513,7 +505,7 @@ public class ModeloApresentacaoConfiguracoesGps : PresentationModelBase<Identida
                 dispositivoAplicativoVeiculo).WithSync();
         }
         else if (identidadeAplicativo == FabricaIdentidadeAplicativo.ColheitaFlorestal &&
-                 dispositivoAplicativoColheitaFlorestal != null!)
+                 dispositivoAplicativoColheitaFlorestal != null)
         {
             dispositivoAplicativoColheitaFlorestal.Parametros.Porta = PortaSerialSelecionada;
             dispositivoAplicativoColheitaFlorestal.Parametros.Baudrate = BaundrateSelecionado;
