@@ -38,10 +38,10 @@ public class ModeloApresentacaoSecaoCentral : PresentationModelBase<IdentidadeTi
         // The back command pops this model off the navigation stack, which ends the screen.
         this.ComandoVoltar =
           new SynchronizedCommand(
-            new Func<Task>(async () =>
+            async () =>
             {
                 await navigationController.PopAsync(this).WithSync();
-            }),
+            },
             SynchronizationBehavior.Ignore,
             true);
 
@@ -49,7 +49,7 @@ public class ModeloApresentacaoSecaoCentral : PresentationModelBase<IdentidadeTi
         // changes nothing.
         this.ComandoSalvar =
           new SynchronizedCommand(
-            new Action(this.FuncaoSalvar),
+            this.FuncaoSalvar,
             SynchronizationBehavior.Ignore,
             true);
     }

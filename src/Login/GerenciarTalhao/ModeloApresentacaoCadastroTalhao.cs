@@ -52,7 +52,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
                 emMemoriaProcessando = value;
 
-                OnPropertyChanged(nameof(Processando));;
+                OnPropertyChanged(nameof(Processando));
             }
         }
 
@@ -66,7 +66,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
                 emMemoriaTituloCadastro = value;
 
-                OnPropertyChanged(nameof(TituloCadastro));;
+                OnPropertyChanged(nameof(TituloCadastro));
             }
         }
         public string PopupMensagem
@@ -79,7 +79,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
                 emMemoriaPopupMensagem = value;
 
-                OnPropertyChanged(nameof(PopupMensagem));;
+                OnPropertyChanged(nameof(PopupMensagem));
             }
         }
         public string PopupTitle
@@ -92,7 +92,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
                 emMemoriaPopupTitle = value;
 
-                OnPropertyChanged(nameof(PopupTitle));;
+                OnPropertyChanged(nameof(PopupTitle));
             }
         }
         public bool PopupExecuteGoBack
@@ -105,7 +105,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
                 emMemoriaPopupExecuteGoBack = value;
 
-                OnPropertyChanged(nameof(PopupExecuteGoBack));;
+                OnPropertyChanged(nameof(PopupExecuteGoBack));
             }
         }
 
@@ -119,7 +119,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
                 emMemoriaComandoSalvar = value;
 
-                OnPropertyChanged(nameof(ComandoSalvar));;
+                OnPropertyChanged(nameof(ComandoSalvar));
             }
         }
 
@@ -133,7 +133,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
                 emMemoriaComandoVoltar = value;
 
-                OnPropertyChanged(nameof(ComandoVoltar));;
+                OnPropertyChanged(nameof(ComandoVoltar));
             }
         }
 
@@ -147,7 +147,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
                 emMemoriaComandoLimpar = value;
 
-                OnPropertyChanged(nameof(ComandoLimpar));;
+                OnPropertyChanged(nameof(ComandoLimpar));
             }
         }
 
@@ -161,7 +161,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
                 emMemoriaComandoCarregarArquivos = value;
 
-                OnPropertyChanged(nameof(ComandoCarregarArquivos));;
+                OnPropertyChanged(nameof(ComandoCarregarArquivos));
             }
         }
 
@@ -175,7 +175,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
                 emMemoriaRegistroTalhao = value;
 
-                OnPropertyChanged(nameof(RegistroTalhao));;
+                OnPropertyChanged(nameof(RegistroTalhao));
             }
         }
 
@@ -189,7 +189,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
                 emMemoriaListaFazenda = value;
 
-                OnPropertyChanged(nameof(ListaFazenda));;
+                OnPropertyChanged(nameof(ListaFazenda));
             }
         }
 
@@ -203,7 +203,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
                 emMemoriaFazendaSelecionada = value;
 
-                OnPropertyChanged(nameof(FazendaSelecionada));;
+                OnPropertyChanged(nameof(FazendaSelecionada));
             }
         }
 
@@ -217,7 +217,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
                 emMemoriaIsOnline = value;
 
-                OnPropertyChanged(nameof(IsOnline));;
+                OnPropertyChanged(nameof(IsOnline));
             }
         }
 
@@ -231,7 +231,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
                 emMemoriaAgora = value;
 
-                OnPropertyChanged(nameof(Agora));;
+                OnPropertyChanged(nameof(Agora));
             }
         }
 
@@ -245,7 +245,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
                 emMemoriaContorno = value;
 
-                OnPropertyChanged(nameof(Contorno));;
+                OnPropertyChanged(nameof(Contorno));
             }
         }
 
@@ -259,7 +259,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
                 emMemoriaGeoPoligonos = value;
 
-                OnPropertyChanged(nameof(GeoPoligonos));;
+                OnPropertyChanged(nameof(GeoPoligonos));
             }
         }
 
@@ -273,7 +273,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
                 emMemoriaHectares = value;
 
-                OnPropertyChanged(nameof(Hectares));;
+                OnPropertyChanged(nameof(Hectares));
             }
         }
 
@@ -287,7 +287,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
                 emMemoriaNomeArquivoShape = value;
 
-                OnPropertyChanged(nameof(NomeArquivoShape));;
+                OnPropertyChanged(nameof(NomeArquivoShape));
             }
         }
 
@@ -301,7 +301,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
                 emMemoriaArquivoContorno = value;
 
-                OnPropertyChanged(nameof(ArquivoContorno));;
+                OnPropertyChanged(nameof(ArquivoContorno));
             }
         }
 
@@ -318,7 +318,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
                 // ButtonTrashColor is derived from ArquivoValido and has no setter of its own, so
                 // its change must be announced here.
                 OnPropertyChanged(nameof(ButtonTrashColor));
-                OnPropertyChanged(nameof(ArquivoValido));;
+                OnPropertyChanged(nameof(ArquivoValido));
             }
         }
 
@@ -338,7 +338,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
                 emMemoriaBotaoSalvarHabilitado = value;
 
-                OnPropertyChanged(nameof(BotaoSalvarHabilitado));;
+                OnPropertyChanged(nameof(BotaoSalvarHabilitado));
             }
         }
 
@@ -352,7 +352,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
 
                 emMemoriaCurrentTime = value;
 
-                OnPropertyChanged(nameof(CurrentTime));;
+                OnPropertyChanged(nameof(CurrentTime));
             }
         }
 
@@ -440,9 +440,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
         {
             if (Contorno is null) return;
 
-            Mathematics.Model.Dimensions.Area.Hectare hectares;
-            var value = (Mathematics.Model.Geographic.UtmConversions.ToUtm(Contorno.Value).Area());
-            hectares = Mathematics.Model.Dimensions.Area.Conversion.ToHectare(value);
+            var hectares = Mathematics.Model.Dimensions.Area.Conversion.ToHectare(Mathematics.Model.Geographic.UtmConversions.ToUtm(Contorno.Value).Area());
             // Rounded to two places and formatted with DefaultThreadCurrentCulture, the same
             // provider TryParse uses in ValidarCampos and Salvar, so the text parses back. For
             // example, 12.3456 ha becomes "12.35", or "12,35" under a comma-decimal culture.
