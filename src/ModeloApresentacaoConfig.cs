@@ -45,7 +45,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos
 
         internal async Task<InformacoesDispositivo> InformacoesDispositivo()
         {   
-            InformacoesDispositivo? informacaoDispotivo = null;
+            InformacoesDispositivo? informacaoDispositivo = null;
             try
             {
                 var nroSerieResult = await bus.Send(new ObterNumeroSerieDoDispositivo()).WithSync();
@@ -58,21 +58,21 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos
                 var idCliente = numeroSerieDispositivo.IdentidadeCliente ?? new Solribex.Dominio.Mensagens.ModuloCapacidade.Dados.IdentidadeCliente(1);
 
                 var obterDispositivoResult = await bus.Send(new ObterInformacoesDispositivoPorNumeroSerie(idCliente, numeroSerieDispositivo.NumeroSerie, "senha")).WithSync();
-                if (!obterDispositivoResult.TryGetValue(out informacaoDispotivo, out AvisosDispositivo avisoDispositivo) || avisoDispositivo != AvisosDispositivo.Nenhum) return null!;
+                if (!obterDispositivoResult.TryGetValue(out informacaoDispositivo, out AvisosDispositivo avisoDispositivo) || avisoDispositivo != AvisosDispositivo.Nenhum) return null!;
 
-                var resultadoObterCliente = await bus.Send(new Solribex.Maquina.Mensagens.ModuloCapacidade.Clientes.ObterCliente(informacaoDispotivo.Identidade, idCliente), CancellationToken.None).WithSync();
+                var resultadoObterCliente = await bus.Send(new Solribex.Maquina.Mensagens.ModuloCapacidade.Clientes.ObterCliente(informacaoDispositivo.Identidade, idCliente), CancellationToken.None).WithSync();
                 if (!resultadoObterCliente.TryGetValue(out Solribex.Maquina.Mensagens.ModuloCapacidade.Clientes.Dados.Cliente? cliente, out Solribex.Maquina.Mensagens.ModuloCapacidade.Clientes.AvisosCliente avisosCliente) || avisosCliente != Solribex.Maquina.Mensagens.ModuloCapacidade.Clientes.AvisosCliente.Nenhum) return null!;
                 
                 // The customer's record decides the company type; the device info is changed in
                 // place before it is returned.
-                if (informacaoDispotivo.TipoEmpresa != cliente.TipoEmpresa)
-                    informacaoDispotivo.TipoEmpresa = cliente.TipoEmpresa;
-                return informacaoDispotivo;
+                if (informacaoDispositivo.TipoEmpresa != cliente.TipoEmpresa)
+                    informacaoDispositivo.TipoEmpresa = cliente.TipoEmpresa;
+                return informacaoDispositivo;
             }
             catch (Exception ex) when (ex.Message == "The table 'dispositivo'.' was not found.")
             {
                 Debug.WriteLine(ex.Message);
-                return informacaoDispotivo;
+                return informacaoDispositivo;
             }
         }        
     }

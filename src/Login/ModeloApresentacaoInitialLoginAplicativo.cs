@@ -154,8 +154,8 @@ public class ModeloApresentacaoInitialLoginAplicativo : PresentationModelBase<Id
         var resultadoNumeroSerie = await bus.Send(new ObterNumeroSerieDoDispositivo(), cancellationToken).NoSync();
         if (!resultadoNumeroSerie.TryGetValue(out var numeroSerie, out var aviso))
             throw new InvalidOperationException(aviso.ToString());
-        bool cadastrarNovoDispovitivo = numeroSerie.IdentidadeCliente == null;
-        if (cadastrarNovoDispovitivo)
+        bool cadastrarNovoDispositivo = numeroSerie.IdentidadeCliente == null;
+        if (cadastrarNovoDispositivo)
         {
             if (!await ExemploCadastrarDispositivoAtualEmGrupoSolribex(numeroSerie.NumeroSerie, cancellationToken).NoSync())
                 return;
@@ -204,7 +204,7 @@ public class ModeloApresentacaoInitialLoginAplicativo : PresentationModelBase<Id
         var retornoSessaoIniciada = await bus.Send(obterSessaoDoDispositivo, cancellationToken).WithSync();
         // A new session is started only when the lookup fails with a warning other than
         // NenhumErro. A session that already exists for today is reused as it is.
-        if (!retornoSessaoIniciada.TryGetValue(out var bie, out var aviso2) && aviso2 != AvisosSessaoDoDispositivo.NenhumErro)
+        if (!retornoSessaoIniciada.TryGetValue(out _, out var avisoSessao) && avisoSessao != AvisosSessaoDoDispositivo.NenhumErro)
         {
             var iniciarSessaoDoDispositivo = new IniciarSessaoDoDispositivo(infoSolicitante.Identidade, identidadeSessaoDoDispositivo);
             // CancellationToken.None is used here, so once the session start is sent, disposing
