@@ -660,9 +660,9 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
             _cecControleSelecionadoString = value;
             OnPropertyChanged();
             // First match by Nome wins; no match keeps the previous selection.
-            if (ListaCecControle.TryGetFirst(x => x.Nome == value, out CecControle? trc))
+            if (ListaCecControle.TryGetFirst(x => x.Nome == value, out CecControle? cec))
             {
-                CecControleSelecionado = trc;
+                CecControleSelecionado = cec;
             }
         }
     }
@@ -700,9 +700,9 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
             _grvTransmissaoSelecionadoString = value;
             OnPropertyChanged();
             // First match by Nome wins; no match keeps the previous selection.
-            if (ListaGrvTransmissao.TryGetFirst(x => x.Nome == value, out GrvTransmissao? trc))
+            if (ListaGrvTransmissao.TryGetFirst(x => x.Nome == value, out GrvTransmissao? grv))
             {
-                GrvTransmissaoSelecionado = trc;
+                GrvTransmissaoSelecionado = grv;
             }
         }
     }
@@ -740,9 +740,9 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
             _grvControleSelecionadoString = value;
             OnPropertyChanged();
             // First match by Nome wins; no match keeps the previous selection.
-            if (ListaGrvControle.TryGetFirst(x => x.Nome == value, out GrvControle? trc))
+            if (ListaGrvControle.TryGetFirst(x => x.Nome == value, out GrvControle? grv))
             {
-                GrvControleSelecionado = trc;
+                GrvControleSelecionado = grv;
             }
         }
     }
@@ -780,9 +780,9 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
             _vrpTransmissaoSelecionadoString = value;
             OnPropertyChanged();
             // First match by Nome wins; no match keeps the previous selection.
-            if (ListaVrpTransmissao.TryGetFirst(x => x.Nome == value, out VrpTransmissao? trc))
+            if (ListaVrpTransmissao.TryGetFirst(x => x.Nome == value, out VrpTransmissao? vrp))
             {
-                VrpTransmissaoSelecionado = trc;
+                VrpTransmissaoSelecionado = vrp;
             }
         }
     }
@@ -820,9 +820,9 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
             _vrpControleSelecionadoString = value;
             OnPropertyChanged();
             // First match by Nome wins; no match keeps the previous selection.
-            if (ListaVrpControle.TryGetFirst(x => x.Nome == value, out VrpControle? trc))
+            if (ListaVrpControle.TryGetFirst(x => x.Nome == value, out VrpControle? vrp))
             {
-                VrpControleSelecionado = trc;
+                VrpControleSelecionado = vrp;
             }
         }
     }
@@ -1039,8 +1039,8 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
         _navigationController = navigationController;
 
         ComandoVoltar = new SynchronizedCommand(TaskComandoVoltar);
-        ComandoLerConfiguracao = new SynchronizedCommand(TaskLerConfiguracaoTrc);
-        ComandoAlterarConfiguracao = new SynchronizedCommand(TaskAlterarConfiguracaoTrc);
+        ComandoLerConfiguracao = new SynchronizedCommand(TaskLerConfiguracao);
+        ComandoAlterarConfiguracao = new SynchronizedCommand(TaskAlterarConfiguracao);
         ComandoObterMicrocontroladores = new SynchronizedCommand(TaskObterTodosMicrocontroladores);
 
         TipoSerialTypeList = new(Enum.GetValues<TipoSerial>()
@@ -1251,7 +1251,7 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
     /// Reads the selected board of the active type and loads its configuration into the editable
     /// copy. Only one branch runs, chosen by index 1 to 7.
     /// </summary>
-    private async Task TaskLerConfiguracaoTrc()
+    private async Task TaskLerConfiguracao()
     {
         if (_identidadeDispositivo is null)
         {
@@ -1455,7 +1455,7 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
     /// board back. Without a matching type and a non-empty list, it shows a dialog with empty title
     /// and message.
     /// </summary>
-    private async Task TaskAlterarConfiguracaoTrc()
+    private async Task TaskAlterarConfiguracao()
     {
         string titulo = string.Empty;
         string mensagem = string.Empty;
@@ -1482,13 +1482,13 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
             // is.
             if (resultadoComandoConfiguracao == AvisosTrcBotao.AplicadaConfiguracaoComSucesso)
             {
-                ObterTrcBotao comandoConfiguracao2
+                ObterTrcBotao comandoLeitura
                     = new(_identidadeDispositivo, TrcBotaoSelecionado.IdentidadeMicrocontrolador, false);
-                Result<TrcBotao, AvisosTrcBotao> resultadoComandoConfiguracao2 =
-                    await _bus.Send(comandoConfiguracao2).WithSync();
+                Result<TrcBotao, AvisosTrcBotao> resultadoLeitura =
+                    await _bus.Send(comandoLeitura).WithSync();
                 // The out argument overwrites the send result. The final message therefore reports
                 // the read-back outcome, not the send.
-                if (resultadoComandoConfiguracao2.TryGetValue(out TrcBotao? trc,
+                if (resultadoLeitura.TryGetValue(out TrcBotao? trc,
                         out resultadoComandoConfiguracao))
                 {
                     // Only the selection is refreshed. The editable configuration keeps the values
@@ -1520,11 +1520,11 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
 
             if (resultadoComandoConfiguracao == AvisosTrcControle.AplicadaConfiguracaoComSucesso)
             {
-                ObterTrcControle comandoConfiguracao2
+                ObterTrcControle comandoLeitura
                     = new(_identidadeDispositivo, TrcControleSelecionado.IdentidadeMicrocontrolador, false);
-                Result<TrcControle, AvisosTrcControle> resultadoComandoConfiguracao2 =
-                    await _bus.Send(comandoConfiguracao2).WithSync();
-                if (resultadoComandoConfiguracao2.TryGetValue(out TrcControle? trcControle,
+                Result<TrcControle, AvisosTrcControle> resultadoLeitura =
+                    await _bus.Send(comandoLeitura).WithSync();
+                if (resultadoLeitura.TryGetValue(out TrcControle? trcControle,
                         out resultadoComandoConfiguracao))
                 {
                     TrcControleSelecionado = trcControle;
@@ -1551,11 +1551,11 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
 
             if (resultadoComandoConfiguracao == AvisosCecControle.AplicadaConfiguracaoComSucesso)
             {
-                ObterCecControle comandoConfiguracao2
+                ObterCecControle comandoLeitura
                     = new(_identidadeDispositivo, CecControleSelecionado.IdentidadeMicrocontrolador, false);
-                Result<CecControle, AvisosCecControle> resultadoComandoConfiguracao2 =
-                    await _bus.Send(comandoConfiguracao2).WithSync();
-                if (resultadoComandoConfiguracao2.TryGetValue(out CecControle? cecControle,
+                Result<CecControle, AvisosCecControle> resultadoLeitura =
+                    await _bus.Send(comandoLeitura).WithSync();
+                if (resultadoLeitura.TryGetValue(out CecControle? cecControle,
                         out resultadoComandoConfiguracao))
                 {
                     CecControleSelecionado = cecControle;
@@ -1583,11 +1583,11 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
 
             if (resultadoComandoConfiguracao == AvisosGrvTransmissao.AplicadaConfiguracaoComSucesso)
             {
-                ObterGrvTransmissao comandoConfiguracao2
+                ObterGrvTransmissao comandoLeitura
                     = new(_identidadeDispositivo, GrvTransmissaoSelecionado.IdentidadeMicrocontrolador, false);
-                Result<GrvTransmissao, AvisosGrvTransmissao> resultadoComandoConfiguracao2 =
-                    await _bus.Send(comandoConfiguracao2).WithSync();
-                if (resultadoComandoConfiguracao2.TryGetValue(out GrvTransmissao? grvTransmissao,
+                Result<GrvTransmissao, AvisosGrvTransmissao> resultadoLeitura =
+                    await _bus.Send(comandoLeitura).WithSync();
+                if (resultadoLeitura.TryGetValue(out GrvTransmissao? grvTransmissao,
                         out resultadoComandoConfiguracao))
                 {
                     GrvTransmissaoSelecionado = grvTransmissao;
@@ -1615,11 +1615,11 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
 
             if (resultadoComandoConfiguracao == AvisosGrvControle.AplicadaConfiguracaoComSucesso)
             {
-                ObterGrvControle comandoConfiguracao2
+                ObterGrvControle comandoLeitura
                     = new(_identidadeDispositivo, GrvControleSelecionado.IdentidadeMicrocontrolador, false);
-                Result<GrvControle, AvisosGrvControle> resultadoComandoConfiguracao2 =
-                    await _bus.Send(comandoConfiguracao2).WithSync();
-                if (resultadoComandoConfiguracao2.TryGetValue(out GrvControle? grvControle,
+                Result<GrvControle, AvisosGrvControle> resultadoLeitura =
+                    await _bus.Send(comandoLeitura).WithSync();
+                if (resultadoLeitura.TryGetValue(out GrvControle? grvControle,
                         out resultadoComandoConfiguracao))
                 {
                     GrvControleSelecionado = grvControle;
@@ -1647,11 +1647,11 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
 
             if (resultadoComandoConfiguracao == AvisosVrpTransmissao.AplicadaConfiguracaoComSucesso)
             {
-                ObterVrpTransmissao comandoConfiguracao2
+                ObterVrpTransmissao comandoLeitura
                     = new(_identidadeDispositivo, VrpTransmissaoSelecionado.IdentidadeMicrocontrolador, false);
-                Result<VrpTransmissao, AvisosVrpTransmissao> resultadoComandoConfiguracao2 =
-                    await _bus.Send(comandoConfiguracao2).WithSync();
-                if (resultadoComandoConfiguracao2.TryGetValue(out VrpTransmissao? vrpTransmissao,
+                Result<VrpTransmissao, AvisosVrpTransmissao> resultadoLeitura =
+                    await _bus.Send(comandoLeitura).WithSync();
+                if (resultadoLeitura.TryGetValue(out VrpTransmissao? vrpTransmissao,
                         out resultadoComandoConfiguracao))
                 {
                     VrpTransmissaoSelecionado = vrpTransmissao;
@@ -1679,11 +1679,11 @@ public class ModeloApresentacaoConfiguracaoPlacaEletronica : PresentationModelBa
 
             if (resultadoComandoConfiguracao == AvisosVrpControle.AplicadaConfiguracaoComSucesso)
             {
-                ObterVrpControle comandoConfiguracao2
+                ObterVrpControle comandoLeitura
                     = new(_identidadeDispositivo, VrpControleSelecionado.IdentidadeMicrocontrolador, false);
-                Result<VrpControle, AvisosVrpControle> resultadoComandoConfiguracao2 =
-                    await _bus.Send(comandoConfiguracao2).WithSync();
-                if (resultadoComandoConfiguracao2.TryGetValue(out VrpControle? vrpControle,
+                Result<VrpControle, AvisosVrpControle> resultadoLeitura =
+                    await _bus.Send(comandoLeitura).WithSync();
+                if (resultadoLeitura.TryGetValue(out VrpControle? vrpControle,
                         out resultadoComandoConfiguracao))
                 {
                     VrpControleSelecionado = vrpControle;
