@@ -312,7 +312,7 @@ public sealed class ModeloApresentacaoGerenciamentoFazenda : PresentationModelBa
 
     #region Inicialização
 
-    private void InitializarComandos()
+    private void InicializarComandos()
     {
         ComandoOrdenarAlfabeticamente = new SynchronizedCommand(() => OrdenarFazendasAlfabeticamente(), SynchronizationBehavior.Asynchronous, true);
         ComandoNovo = new SynchronizedCommand(() => AbrirNovaFazenda(), SynchronizationBehavior.Asynchronous, true);
@@ -324,8 +324,8 @@ public sealed class ModeloApresentacaoGerenciamentoFazenda : PresentationModelBa
         ComandoVoltar = new SynchronizedCommand(() => Voltar(), SynchronizationBehavior.Asynchronous, true);
 
         // Any parameter that is not a FazendaItem does nothing and completes at once.
-        ComandoEditar = new SynchronizedCommand(parameter => parameter is FazendaItem tarefa ? EditarFazenda(tarefa) : Task.CompletedTask, SynchronizationBehavior.Asynchronous, true);
-        ComandoExcluir = new SynchronizedCommand(parameter => parameter is FazendaItem tarefa ? ExcluirFazenda(tarefa) : Task.CompletedTask, SynchronizationBehavior.Asynchronous, true);
+        ComandoEditar = new SynchronizedCommand(parameter => parameter is FazendaItem fazenda ? EditarFazenda(fazenda) : Task.CompletedTask, SynchronizationBehavior.Asynchronous, true);
+        ComandoExcluir = new SynchronizedCommand(parameter => parameter is FazendaItem fazenda ? ExcluirFazenda(fazenda) : Task.CompletedTask, SynchronizationBehavior.Asynchronous, true);
         ComandoSelecionar = new SynchronizedCommand(() => Selecionar(), SynchronizationBehavior.Asynchronous, true);
     }
 
@@ -369,7 +369,7 @@ public sealed class ModeloApresentacaoGerenciamentoFazenda : PresentationModelBa
 
         // Commands are created before the handlers are registered, and the handlers before the
         // first load, so a farm event raised during the load already triggers a reload.
-        InitializarComandos();
+        InicializarComandos();
 
         disposable.Add(bus.RegisterEventHandler<FazendaCadastrada>(OnCapturarFazendaCadastrada));
         disposable.Add(bus.RegisterEventHandler<FazendaAlterada>(OnCapturarFazendaAlterada));
@@ -467,11 +467,11 @@ public sealed class ModeloApresentacaoGerenciamentoFazenda : PresentationModelBa
         }
         else
         {
-            var ordenadasAscendente = new ObservableCollection<FazendaItem>();
+            var ordenadasDescendente = new ObservableCollection<FazendaItem>();
             foreach (var f in todasFazendas!.OrderByDescending(f => f.Nome))
-                ordenadasAscendente.Add(f);
+                ordenadasDescendente.Add(f);
 
-            todasFazendas = ordenadasAscendente;
+            todasFazendas = ordenadasDescendente;
         }
 
         if (registroAlterada != null)
