@@ -25,7 +25,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos
         private readonly Factory<PresenterBase<ModeloApresentacaoConfiguracaoPlacaEletronica, Void, Void>> fabricaConfiguracaoPlacaEletronica;
         private readonly Factory<PresenterBase<ModeloApresentacaoProtocoloLocal, Void, Void>> fabricaProtocoloLocal;
         private readonly Factory<PresenterBase<ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps, IdentidadeTipoControlador, Void>> fabricaConfiguracaoDeslocamentoAntenaGps;
-        private readonly Factory<PresenterBase<ModeloApresentacaoConfiguracaoDeslocamentoImplementoY, IdentidadeTipoControlador[], Void>> fabricaConfiguracaoDeslocamentoImplementoGps;
+        private readonly Factory<PresenterBase<ModeloApresentacaoConfiguracaoDeslocamentoImplementoY, IdentidadeTipoControlador[], Void>> fabricaConfiguracaoDeslocamentoImplementoY;
         private readonly Factory<PresenterBase<ModeloApresentacaoConfiguracaoSecao, IdentidadeTipoControlador[], Void>> fabricaConfiguracaoSecaoManual;
         private readonly Factory<PresenterBase<ModeloApresentacaoSecaoCentral, IdentidadeTipoControlador, Void>> fabricaConfiguracaoSecaoCentral;
         private readonly Factory<PresenterBase<Login.GerenciarTrabalho.ModeloApresentacaoGerenciamentoTrabalho, Void, Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos.Dados.IdentidadeTrabalho>> fabricaGerenciarTrabalho;
@@ -38,7 +38,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos
         private PresenterBase<ModeloApresentacaoConfiguracaoPlacaEletronica, Void, Void> apresentacaoConfiguracaoPlacaEletronica;
         private PresenterBase<ModeloApresentacaoProtocoloLocal, Void, Void> apresentacaoProtocoloLocal;
         private PresenterBase<ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps, IdentidadeTipoControlador, Void> apresentacaoConfiguracaoDeslocamentoAntenaGps;
-        private PresenterBase<ModeloApresentacaoConfiguracaoDeslocamentoImplementoY, IdentidadeTipoControlador[], Void> apresentacaoConfiguracaoDeslocamentoImplementoGps;
+        private PresenterBase<ModeloApresentacaoConfiguracaoDeslocamentoImplementoY, IdentidadeTipoControlador[], Void> apresentacaoConfiguracaoDeslocamentoImplementoY;
         private PresenterBase<ModeloApresentacaoConfiguracaoSecao, IdentidadeTipoControlador[], Void> apresentacaoConfiguracaoSecaoManual;
         private PresenterBase<ModeloApresentacaoSecaoCentral, IdentidadeTipoControlador, Void> apresentacaoConfiguracaoSecaoCentral;
         private PresenterBase<Login.GerenciarTrabalho.ModeloApresentacaoGerenciamentoTrabalho, Void, Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos.Dados.IdentidadeTrabalho> apresentacaoGerenciarTrabalho;
@@ -58,7 +58,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos
             Factory<PresenterBase<ModeloApresentacaoConfiguracaoPlacaEletronica, Void, Void>> fabricaConfiguracaoPlacaEletronica,
             Factory<PresenterBase<ModeloApresentacaoProtocoloLocal, Void, Void>> fabricaProtocoloLocal,
             Factory<PresenterBase<ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps, IdentidadeTipoControlador, Void>> fabricaConfiguracaoDeslocamentoAntenaGps,
-            Factory<PresenterBase<ModeloApresentacaoConfiguracaoDeslocamentoImplementoY, IdentidadeTipoControlador[], Void>> fabricaConfiguracaoDeslocamentoImplementoGps,
+            Factory<PresenterBase<ModeloApresentacaoConfiguracaoDeslocamentoImplementoY, IdentidadeTipoControlador[], Void>> fabricaConfiguracaoDeslocamentoImplementoY,
             Factory<PresenterBase<ModeloApresentacaoConfiguracaoSecao, IdentidadeTipoControlador[], Void>> fabricaConfiguracaoSecaoManual,
             Factory<PresenterBase<ModeloApresentacaoSecaoCentral, IdentidadeTipoControlador, Void>> fabricaConfiguracaoSecaoCentral,
             Factory<PresenterBase<Login.GerenciarTrabalho.ModeloApresentacaoGerenciamentoTrabalho, Void, Solribex.Maquina.Mensagens.ModuloCapacidade.Trabalhos.Dados.IdentidadeTrabalho>> fabricaGerenciarTrabalho)
@@ -68,7 +68,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos
             this.fabricaConfiguracaoPlacaEletronica = fabricaConfiguracaoPlacaEletronica;
             this.fabricaProtocoloLocal = fabricaProtocoloLocal;
             this.fabricaConfiguracaoDeslocamentoAntenaGps = fabricaConfiguracaoDeslocamentoAntenaGps;
-            this.fabricaConfiguracaoDeslocamentoImplementoGps = fabricaConfiguracaoDeslocamentoImplementoGps;
+            this.fabricaConfiguracaoDeslocamentoImplementoY = fabricaConfiguracaoDeslocamentoImplementoY;
             this.fabricaConfiguracaoSecaoManual = fabricaConfiguracaoSecaoManual;
             this.fabricaConfiguracaoSecaoCentral = fabricaConfiguracaoSecaoCentral;
             this.fabricaGerenciarTrabalho = fabricaGerenciarTrabalho;
@@ -338,18 +338,18 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos
             // A new array is built on each open, so the target screen never shares a list with a
             // previous open.
             IdentidadeTipoControlador[] lista = [new (FabricaIdentidadeTipoAplicacao.Pulverizacao, 2)];
-            apresentacaoConfiguracaoDeslocamentoImplementoGps ??= fabricaConfiguracaoDeslocamentoImplementoGps.Create();
-            _ = await navigationController.PushAsync<ModeloApresentacaoConfiguracaoDeslocamentoImplementoY, IdentidadeTipoControlador[]>(apresentacaoConfiguracaoDeslocamentoImplementoGps, lista).WithSync();
+            apresentacaoConfiguracaoDeslocamentoImplementoY ??= fabricaConfiguracaoDeslocamentoImplementoY.Create();
+            _ = await navigationController.PushAsync<ModeloApresentacaoConfiguracaoDeslocamentoImplementoY, IdentidadeTipoControlador[]>(apresentacaoConfiguracaoDeslocamentoImplementoY, lista).WithSync();
         }
         /// <summary>
         /// Sends a single identity, the vehicle application type with value 1, not an array.
         /// </summary>
         private async void AbrirTelaDeslocamentoAntena()
         {
-            IdentidadeTipoControlador listaIdentificacaoTipoControlador = new(FabricaIdentidadeTipoAplicacao.Veiculo, 1);
+            IdentidadeTipoControlador identidadeTipoControlador = new(FabricaIdentidadeTipoAplicacao.Veiculo, 1);
             
             apresentacaoConfiguracaoDeslocamentoAntenaGps ??= fabricaConfiguracaoDeslocamentoAntenaGps.Create();
-            _ = await navigationController.PushAsync<ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps, IdentidadeTipoControlador>(apresentacaoConfiguracaoDeslocamentoAntenaGps, listaIdentificacaoTipoControlador).WithSync();
+            _ = await navigationController.PushAsync<ModeloApresentacaoConfiguracaoDeslocamentoAntenaGps, IdentidadeTipoControlador>(apresentacaoConfiguracaoDeslocamentoAntenaGps, identidadeTipoControlador).WithSync();
         }
         /// <summary>
         /// Uses the same spraying identity with value 2 as the implement offset screen, so both
