@@ -122,9 +122,9 @@ public sealed class ModeloApresentacaoCriacaoTrabalho :
         {
             if (resultFazendas == AvisosFazenda.Nenhum)
             {
-                foreach (var fazendasIten in fazendas.Itens)
+                foreach (var fazenda in fazendas.Itens)
                 {
-                    Fazendas.Add(fazendasIten);
+                    Fazendas.Add(fazenda);
                 }
             }
         }

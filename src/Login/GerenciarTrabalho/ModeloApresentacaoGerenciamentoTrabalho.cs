@@ -122,9 +122,9 @@ public sealed class ModeloApresentacaoGerenciamentoTrabalho :
                 this.TodosOsTrabalhos.Clear();
                 trabalhosCarregados = trabalhosConsulta.Itens;
 
-                foreach (var trabalhosConsultaIten in trabalhosConsulta.Itens)
+                foreach (var trabalho in trabalhosConsulta.Itens)
                 {
-                    this.TodosOsTrabalhos.Add(trabalhosConsultaIten);
+                    this.TodosOsTrabalhos.Add(trabalho);
                 }
             }
         }
@@ -269,13 +269,13 @@ public sealed class ModeloApresentacaoGerenciamentoTrabalho :
 
         // Synthetic "all farms" entry, placed first so the filters can recognise it by index 0. It
         // uses byte.MaxValue as its number so it has an identity of its own.
-        var tempTodasFazendas = new Fazenda(
+        var entradaTodasAsFazendas = new Fazenda(
             new IdentidadeFazenda(cliente.Identidade, byte.MaxValue),
             TodasAsFazendas,
             Area.Hectare.Zero,
             null);
 
-        Fazendas.Add(tempTodasFazendas);
+        Fazendas.Add(entradaTodasAsFazendas);
 
         // At most 100 farms are requested. On failure or a warning, only the synthetic entry
         // remains.
@@ -284,9 +284,9 @@ public sealed class ModeloApresentacaoGerenciamentoTrabalho :
         {
             if (resultFazendas == AvisosFazenda.Nenhum)
             {
-                foreach (var fazendasIten in fazendas.Itens)
+                foreach (var fazenda in fazendas.Itens)
                 {
-                    Fazendas.Add(fazendasIten);
+                    Fazendas.Add(fazenda);
                 }
             }
         }
@@ -295,7 +295,7 @@ public sealed class ModeloApresentacaoGerenciamentoTrabalho :
         // farms" identity.
         Talhoes.Add(
             new Talhao(
-                new IdentidadeTalhao(tempTodasFazendas.Identidade, byte.MaxValue),
+                new IdentidadeTalhao(entradaTodasAsFazendas.Identidade, byte.MaxValue),
                 TodosOsTalhoes,
                 TodosOsTalhoes,
                 Area.Hectare.Zero,
@@ -310,9 +310,9 @@ public sealed class ModeloApresentacaoGerenciamentoTrabalho :
         {
             if (error == AvisosTalhao.Nenhum)
             {
-                foreach (var talhoesIten in talhoes.Itens)
+                foreach (var talhao in talhoes.Itens)
                 {
-                    Talhoes.Add(talhoesIten);
+                    Talhoes.Add(talhao);
                 }
             }
         }
