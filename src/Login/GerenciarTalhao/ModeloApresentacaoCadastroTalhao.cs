@@ -491,7 +491,7 @@ namespace Solribex.Maquina.Apresentacao.ModeloApresentacaoAplicativos.Login.Gere
         {
             Processando = true;
             // Asks for page 1 with up to 32767 entries, so all farms arrive in one request.
-            var comandoListaFazenda = new Maquina.Mensagens.ModuloCapacidade.Fazendas.ConsultarFazendas(null, new Framework.Modelo.Consulta.PaginaSolicitada(1, 32767));
+            var comandoListaFazenda = new Maquina.Mensagens.ModuloCapacidade.Fazendas.ConsultarFazendas(null, new Framework.Modelo.Consulta.PaginaSolicitada(1, short.MaxValue));
             var resultadoListaFazenda = await bus.Send(comandoListaFazenda).WithSync();
             if (resultadoListaFazenda.IsFailure) await ShowMessage($"Erro ao retornar Lista de Fazendas: {resultadoListaFazenda.Value} (1)", Maquina.Mensagens.ModuloCapacidade.Fazendas.AvisosFazenda.NenhumaFazendaExistente.mensagem).WithSync();
             else if (resultadoListaFazenda.IsSuccess && resultadoListaFazenda.Value.Registros.Length > 0) ListaFazenda = resultadoListaFazenda.Value.Registros.AsReadOnly();
